@@ -1,0 +1,18 @@
+using CatCafe.Animators;
+using CatCafe.Colour;
+using CatCafe.Behaviours.EntityGroups;
+using CatCafe.Data;
+using CatCafe.Enums;
+using CatCafe.Instances;
+using CatCafe.Name;
+using CatCafe.Traits;
+using Runaway.Extensions;
+using UnityEngine;
+using Zenject;
+using CatCafe.Managers;
+namespace CatCafe.AI {
+  /// <summary>
+  /// An empty subclass, so excess cats can be told apart by type.
+  /// </summary>
+  public class ExcessCatAI : CatAI {}
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+using CatCafe.Animators;
+using CatCafe.Colour;
+using CatCafe.Behaviours.EntityGroups;
+using CatCafe.Enums;
+using CatCafe.Name;
+using CatCafe.Traits;
+using CatCafe.Data;
+using CatCafe.Instances;
+using Runaway.Extensions;
+using UnityEngine.EventSystems;
+using CatCafe.Behaviours;
+using Spine.Unity.Examples;
+using Zenject;
+using CatCafe.Managers;
+using Spine;
+
+namespace CatCafe.AI {
+  /// <summary>
+  /// An empty subclass, so furniture can be given its own AI type.
+  /// </summary>
+  public class FurnitureAI : AIBase {}
+}

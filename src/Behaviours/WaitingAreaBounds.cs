@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CatCafe.Behaviours
+{
+    /// <summary>
+    /// Marker type giving waiting customers their own world bounds.
+    /// </summary>
+    public class WaitingAreaBounds : WorldBounds
+    {
+    }
+}

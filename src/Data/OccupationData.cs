@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CatCafe.Data
+{
+	[System.Serializable]
+	public class OccupationData : ItemData
+	{
+		public string Occupation;
+		public bool ShouldLocalise;
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+using UnityEngine;
+using CatCafe.Managers;
+using CatCafe.Behaviours;
+using CatCafe.Data;
+using CatCafe.Animators;
+using CatCafe.Utils;
+using CatCafe.Constants;
+using CatCafe.AI;
+using CatCafe.Enums;
+
+namespace CatCafe.Instances
+{
+	/// <summary>
+	/// Serializable container of customer instances.
+	/// </summary>
+	[Serializable]
+	public class CustomerProvider : ItemInstanceProvider<CustomerInstance> { }
+}

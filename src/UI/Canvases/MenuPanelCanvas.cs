@@ -1,0 +1,9 @@
+using UnityEngine;
+using CatCafe.UI.Canvases;
+
+namespace CatCafe.UI.Canvases
+{
+	public class MenuPanelCanvas : BaseGameCanvas
+	{
+	}
+}

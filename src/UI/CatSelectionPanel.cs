@@ -1,0 +1,18 @@
+using CatCafe.Managers;
+using UnityEngine;
+using UnityEngine.UI;
+using CatCafe.Localization;
+using CatCafe.Enums;
+using Zenject;
+using CatCafe.Data;
+using Models;
+
+namespace CatCafe.UI
+{
+	/// <summary>
+	/// Declares no members of its own.
+	/// </summary>
+	public class CatSelectionPanel : UIBehaviour
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using CatCafe.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace CatCafe.UI.Minigame
+{
+    /// <summary>
+    /// Physical cat behaviour in the Throw Treat Minigame
+    /// </summary>
+    public class ThrowTreatMGCat : MonoBehaviour
+    {
+
+    }
+}

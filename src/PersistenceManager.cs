@@ -1,7 +1,6 @@
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Events;
-using CatCafe.Exceptions;
 using CatCafe.Injection;
 using CatCafe.Instances;
 using CatCafe.Managers;

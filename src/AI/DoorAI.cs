@@ -2,7 +2,6 @@ using CatCafe.Animators;
 using CatCafe.Enums;
 using CatCafe.Managers;
 using CatCafe.UI;
-using CatCafe.Utilities;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;

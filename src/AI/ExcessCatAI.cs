@@ -1,11 +1,8 @@
 using CatCafe.Animators;
-using CatCafe.Colour;
 using CatCafe.Behaviours.EntityGroups;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Instances;
-using CatCafe.Name;
-using CatCafe.Traits;
 using Runaway.Extensions;
 using UnityEngine;
 using Zenject;

@@ -1,11 +1,8 @@
 using UnityEngine;
 
 using CatCafe.Animators;
-using CatCafe.Colour;
 using CatCafe.Behaviours.EntityGroups;
 using CatCafe.Enums;
-using CatCafe.Name;
-using CatCafe.Traits;
 using CatCafe.Data;
 using CatCafe.Instances;
 using Runaway.Extensions;

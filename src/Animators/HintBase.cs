@@ -1,8 +1,6 @@
 using CatCafe.Enums;
-using CatCafe.Values;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace CatCafe.Animators {
   public class HintBase : BehaviourWidget {

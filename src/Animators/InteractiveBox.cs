@@ -6,7 +6,6 @@ using CatCafe.Instances;
 using Spine.Unity;
 using Spine.Unity.Modules;
 using UnityEngine;
-using UnityEngine.Rendering;
 namespace CatCafe.Animators {
   public class InteractiveBox : InteractiveFurnitureAnimatorBase {
     private Vector2 _interactionPointOffset = new Vector2(-0.1f, -0.5f);

@@ -1,6 +1,5 @@
 using CatCafe.AI;
 using CatCafe.Animators;
-using CatCafe.Components.Items;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;

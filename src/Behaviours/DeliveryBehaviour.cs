@@ -1,5 +1,4 @@
 using CatCafe.Instances;
-using CatCafe.Utilities;
 using UnityEngine;
 using Zenject;
 

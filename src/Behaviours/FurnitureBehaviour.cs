@@ -1,13 +1,11 @@
 using CatCafe.AI;
 using CatCafe.Animators;
-using CatCafe.Controllers;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Events;
 using CatCafe.Instances;
 using CatCafe.Managers;
 using CatCafe.Navigation;
-using CatCafe.Single;
 using CatCafe.UI;
 using CatCafe.UI.Effects;
 using Runaway.Extensions;

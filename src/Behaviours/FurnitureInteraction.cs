@@ -3,7 +3,6 @@ namespace CatCafe.Behaviours {
 	using CatCafe.Data;
 	using CatCafe.Enums;
 	using CatCafe.Instances;
-	using CatCafe.Misc;
 	using CatCafe.Managers;
 	using Zenject;
 

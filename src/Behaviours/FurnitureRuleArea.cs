@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using CatCafe.Enums;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace CatCafe.Behaviours {
   [ExecuteInEditMode]

@@ -2,7 +2,6 @@ namespace CatCafe.Behaviours {
 	using System.Collections.Generic;
 	using Runaway.Extensions;
 	using UnityEngine;
-	using UnityEngine.Assertions;
 
 	public class WorldBounds : MonoBehaviour {
 		/// <summary>

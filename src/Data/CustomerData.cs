@@ -1,6 +1,5 @@
 using CatCafe.Enums;
 using CatCafe.Instances;
-using RunawayAssetBundles.Contracts;
 using System;
 using System.Collections.Generic;
 

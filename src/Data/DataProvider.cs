@@ -1,4 +1,3 @@
-using RunawayAssetBundles.Contracts;
 using System.Collections.Generic;
 using System.Linq;
 using Runaway.Extensions;

@@ -4,7 +4,6 @@ using CatCafe.Managers;
 using CatCafe.Behaviours;
 using CatCafe.Data;
 using CatCafe.Animators;
-using CatCafe.Constants;
 using Newtonsoft.Json;
 using CatCafe.Enums;
 

@@ -1,6 +1,5 @@
 using CatCafe.Enums;
 using System;
-using RunawayAssetBundles.Contracts;
 
 namespace CatCafe.Data
 {

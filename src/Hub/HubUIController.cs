@@ -3,7 +3,6 @@ using CatCafe.Instances;
 using CatCafe.Managers;
 using CatCafe.UI.CatInventory;
 using CatCafe.UIControllers;
-using Runaway.DynamicLayout;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -4,7 +4,6 @@ using CatCafe.Managers;
 using CatCafe.Managers.CatLounge;
 using UPlatform;
 using CatCafe.Instances;
-using CatCafe.Extensions;
 using CatCafe.Data;
 
 namespace CatCafe.Injection

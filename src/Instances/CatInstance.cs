@@ -2,7 +2,6 @@ using CatCafe.AI;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Managers;
-using RunawayAssetBundles.Contracts;
 using System;
 using UnityEngine;
 

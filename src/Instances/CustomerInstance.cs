@@ -1,5 +1,4 @@
 using CatCafe.Enums;
-using Runaway.DayAndTime;
 using System;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using CatCafe.Data;
-using CatCafe.Sales;
 using System;
 using UnityEngine;
 

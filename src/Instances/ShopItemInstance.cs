@@ -5,8 +5,6 @@ using CatCafe.Managers;
 using CatCafe.Behaviours;
 using CatCafe.Data;
 using CatCafe.Animators;
-using CatCafe.Utils;
-using CatCafe.Constants;
 using CatCafe.AI;
 using CatCafe.Enums;
 

@@ -1,4 +1,3 @@
-using CatCafe.Sales;
 using System;
 using UnityEngine;
 

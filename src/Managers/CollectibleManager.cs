@@ -7,7 +7,6 @@ using CatCafe.Instances;
 using CatCafe.UI.Delivery;
 using Zenject;
 using UnityEngine;
-using UnityEngineInternal;
 using Runaway.Extensions;
 using CatCafe.Animators;
 

@@ -6,7 +6,6 @@ using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Events;
 using CatCafe.Instances;
-using CatCafe.UI.Popup;
 using CatCafe.UI.Delivery;
 using CatCafe.UI.Panel;
 

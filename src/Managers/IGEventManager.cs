@@ -3,7 +3,6 @@ using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Interfaces;
 using CatCafe.Managers;
-using CatCafe.UI.Dialog;
 using CatCafe.UI.InGameEvent;
 using CatCafe.UIControllers;
 using System;

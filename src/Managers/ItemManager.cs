@@ -10,7 +10,6 @@ using CatCafe.Instances;
 using CatCafe.UI;
 using CatCafe.UI.CatInfo;
 using CatCafe.UI.CatInventory;
-using CatCafe.UI.ShopCategories;
 
 namespace CatCafe.Managers
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenject;
 using System;
-using CatCafe.Managers.DataManagers;
 using CatCafe.Instances;
 using CatCafe.Enums;
 using CatCafe.Events;

@@ -7,7 +7,6 @@ using CatCafe.UI;
 using CatCafe.UI.CatInventory;
 using CatCafe.UI.UIButton;
 using CatCafe.UIControllers;
-using CatCafe.Tutorial;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using DG.Tweening;

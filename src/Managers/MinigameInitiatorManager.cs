@@ -1,11 +1,7 @@
 using CatCafe.Behaviours;
 using CatCafe.Instances;
-using CatCafe.Logic.Furnishing;
-using CatCafe.Logic.SnapShot;
-using CatCafe.Ui.Localization;
 using UnityEngine;
 using Zenject;
-using Debug = CatCafe.Logic.Debug;
 
 namespace CatCafe.Managers
 {

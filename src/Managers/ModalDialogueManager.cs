@@ -3,7 +3,6 @@ using CatCafe.Instances;
 using CatCafe.UIControllers;
 using Zenject;
 using CatCafe.UI;
-using CatCafe.InventoryItems.Upgrades;
 using CatCafe.Enums;
 using CatCafe.UI.ModalDialogue;
 using CatCafe.UI.RatePrompt;

@@ -2,32 +2,18 @@ using CatCafe.Behaviours;
 using CatCafe.Enums;
 using CatCafe.Data;
 using DG.Tweening;
-using Fyber;
 using UnityEngine;
-using UniRx.Triggers;
 using Zenject;
-using Purchasing.Bundles;
 using CatCafe.Instances;
-using CatCafe.UI.Types;
-using CatCafe.Constants;
-using CatCafe.Constants.master;
-using CatCafe.Extensions;
 using CatCafe.UI;
 using CatCafe;
 using CatCafe.Managers;
-using CatCafe.Messages;
-using CatCafe.Behaviours.UIBehaviours.Interactables;
-using CatCafe.Observables;
 using CatCafe.UI.Panel;
 using CatCafe.UIControllers;
-using CatCafe.Behaviours.CatStateActions;
-using CatCafe.UI.View.MainMenu;
-using UniRx;
 using UnityEngine.UI;
 using CatCafe.Interfaces;
 using Runaway;
 using CatCafe.Managers.UnityTaskManager;
-using CatCafe.Utilities;
 
 namespace CatCafe.Managers
 {

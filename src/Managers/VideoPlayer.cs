@@ -1,5 +1,4 @@
 using System;
-using CatCafe.Configs;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Events;

@@ -6,9 +6,6 @@ using CatCafe.Enums;
 using UnityEngine;
 using CatCafe.Data;
 using CatCafe;
-using CatCafe.Core.AppTheming;
-using CatCafe.Economy;
-using RunawayExtensions.Events;
 using Zenject;
 
 namespace CatCafe.Managers

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using CatCafe.Enums;
-using CatCafe.Extensions;
 using UnityEngine;
 
 namespace CatCafe.Navigation

@@ -4,9 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
 using CatCafe.CameraControl;
-using CatCafe.Model.IAP;
 using CatCafe.UI;
-using CatCafe.Utils;
 using CatCafe.Enums;
 using CatCafe.Managers;
 using Zenject;
@@ -17,7 +15,6 @@ using Runaway.Extensions.Social;
 using CatCafe.Instances;
 using System.Collections;
 using System.Linq;
-using CatCafe.Analytics;
 
 namespace CatCafe.SnapshotSharing
 {

@@ -1,14 +1,11 @@
 using UnityEngine;
 
-using CatCafe.Constants;
 using CatCafe.Data;
 using CatCafe.Enums;
-using CatCafe.Factories;
 using CatCafe.Instances;
 using CatCafe.Interfaces;
 using CatCafe.Managers;
 using CatCafe.UI;
-using CatCafe.UI.Dialog;
 using CatCafe.UIControllers;
 using Zenject;
 

@@ -3,7 +3,6 @@ using DG.Tweening;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
-using CatCafe.Tutorial;
 using CatCafe.UIControllers;
 using Runaway.Extensions;
 using UnityEngine;

@@ -4,11 +4,8 @@ using Zenject;
 using CatCafe.Managers;
 using Runaway.Extensions;
 using CatCafe.Enums;
-using CatCafe.Delivery;
-using CatCafe.Cats;
 using CatCafe.Localization;
 using CatCafe.Data;
-using CatCafe.Items;
 using CatCafe.Instances;
 using DG.Tweening;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 using CatCafe.Managers;
-using CatCafe.UI.Cat;
 using CatCafe.Data;
 using CatCafe.Instances;
 using CatCafe.UI;

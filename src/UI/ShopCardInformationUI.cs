@@ -2,7 +2,6 @@ using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
-using CatCafe.SceneManagement;
 using CatCafe.UI.InputBlocking;
 using CatCafe.UIControllers;
 using Runaway.Extensions;

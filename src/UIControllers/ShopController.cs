@@ -1,6 +1,5 @@
 using CatCafe.UI;
 using UnityEngine;
-using CatCafe.Journal;
 using CatCafe.Enums;
 using Zenject;
 

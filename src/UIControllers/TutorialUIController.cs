@@ -2,7 +2,6 @@ using UnityEngine;
 using CatCafe.Managers;
 using CatCafe.Enums;
 using Zenject;
-using CatCafe.GameData;
 using CatCafe.UI.Goal;
 using CatCafe.Interfaces;
 

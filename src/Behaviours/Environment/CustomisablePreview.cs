@@ -1,7 +1,6 @@
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Managers;
-using CatCafe.Tutorial;
 using CatCafe.UI;
 using CatCafe.UI.Effects;
 using UnityEngine;

@@ -15,7 +15,6 @@ using Runaway.Extensions;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Zenject;
 

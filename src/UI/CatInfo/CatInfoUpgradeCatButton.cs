@@ -9,7 +9,6 @@ using CatCafe.Instances;
 using CatCafe.Behaviours;
 using CatCafe.UI.Effects;
 using CatCafe.Data;
-using Language = CatCafe.Enums.Language;
 using Runaway.Extensions;
 
 namespace CatCafe.UI.CatInfo

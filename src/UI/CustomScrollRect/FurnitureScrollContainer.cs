@@ -7,7 +7,6 @@ using CatCafe.Behaviours;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
-using CatCafe.UI.Tutorial;
 using CatCafe.UIControllers;
 using DG.Tweening;
 using Runaway.Extensions;

@@ -1,3 +1,4 @@
+using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
 using CatCafe.UI.UIButton;

@@ -3,7 +3,6 @@ using CatCafe.Instances;
 using CatCafe.Managers;
 using CatCafe.UI;
 using CatCafe.UIControllers;
-using FyberPlugin;
 using UnityEngine;
 
 namespace CatCafe.UI.Delivery

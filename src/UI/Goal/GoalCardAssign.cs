@@ -1,9 +1,7 @@
-using CatCafe.Controllers;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
-using CatCafe.UI.CustomList;
 using CatCafe.UI.UIButton;
 using CatCafe.UIControllers;
 using DG.Tweening;

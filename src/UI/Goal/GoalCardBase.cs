@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CatCafe.UI.Townsfolk;
 using Runaway.Extensions;
 using CatCafe.Managers;
 using CatCafe.Instances;

@@ -5,14 +5,12 @@ using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Interfaces;
 using CatCafe.Managers;
-using CatCafe.UI.Toast;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using Zenject;
 using Runaway.Extensions;
-using Runaway.Data;
 
 namespace CatCafe.UI.Goal
 {	public class GoalView : MonoBehaviour, IGameTickable

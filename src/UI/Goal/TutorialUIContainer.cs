@@ -6,12 +6,10 @@ using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Localization;
 using CatCafe.Managers;
-using CatCafe.States;
 using CatCafe.UIControllers;
 using DG.Tweening;
 using Runaway.Extensions;
 using UnityEngine;
-using UnityEngine.Serialization;
 using Zenject;
 
 namespace CatCafe.UI.Goal

@@ -1,6 +1,5 @@
 using UnityEngine;
 using CatCafe.UIControllers;
-using CatCafe.Extensions;
 using Zenject;
 using CatCafe.Managers;
 using CatCafe.Enums;

@@ -5,7 +5,6 @@ using CatCafe.UIControllers;
 using CatCafe.UI.InputBlocking;
 using CatCafe.UI.ToolTip;
 using CatCafe.UI.UIButton;
-using CatCafe.UI.Window;
 using DG.Tweening;
 using Runaway.Extensions;
 using System;

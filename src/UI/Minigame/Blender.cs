@@ -6,7 +6,6 @@ using DG.Tweening;
 using Runaway.Extensions;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using AudioManager = CatCafe.Managers.AudioManager;
 using AudioEvent = CatCafe.Enums.AudioEvent;

@@ -4,7 +4,6 @@ using DG.Tweening;
 using Zenject;
 using CatCafe.Managers;
 using Runaway.Extensions;
-using Runaway.Managers;
 using UnityEngine.EventSystems;
 
 namespace CatCafe.UI.Minigame

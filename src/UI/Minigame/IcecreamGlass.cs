@@ -5,7 +5,6 @@ using Zenject;
 using DG.Tweening;
 using CatCafe.Managers;
 using Runaway.Extensions;
-using Runaway.Managers;
 using UnityEngine.EventSystems;
 
 namespace CatCafe.UI.Minigame

@@ -9,7 +9,6 @@ using Runaway.Extensions;
 using CatCafe.Behaviours;
 using CatCafe.Managers;
 using CatCafe.Enums;
-using CatCafe.Extensions;
 using CatCafe.Instances;
 using System;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using CatCafe.Behaviours;
-using CatCafe.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;

@@ -1,4 +1,3 @@
-using CatCafe.Condition;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;

@@ -1,10 +1,6 @@
-using CatCafe.Condition;
 using CatCafe.Data;
-using CatCafe.Facebook;
-using CatCafe.Fyber;
 using CatCafe.Managers;
 using DG.Tweening;
-using FyberPlugin;
 using Runaway.Extensions;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,8 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
 using CatCafe.Enums;
-using CatCafe.Utilities;
-using CatCafe.UI.CatCafeFloor;
 
 namespace CatCafe.UI.Minigame
 {

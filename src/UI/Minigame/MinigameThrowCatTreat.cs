@@ -3,7 +3,6 @@ using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Interfaces;
 using CatCafe.Managers;
-using CatCafe.UI.Entity;
 using DG.Tweening;
 using Runaway.Extensions;
 using Spine.Unity;

@@ -1,8 +1,5 @@
 using CatCafe.Managers;
-using CatCafe.Moves;
 using DG.Tweening;
-using Runaway.Admin;
-using Runaway.Event;
 using Runaway.Extensions;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using Helpshift;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 namespace CatCafe.UI.Minigame

@@ -1,4 +1,3 @@
-using CatCafe.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using CatCafe.Behaviours;
-using CatCafe.Config;
 using CatCafe.Enums;
 using CatCafe.Managers;
 using DG.Tweening;

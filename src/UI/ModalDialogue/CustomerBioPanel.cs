@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CatCafe.Animators;
 using CatCafe.Enums;
-using CatCafe.Icons;
 using CatCafe.Instances;
 using CatCafe.Localization;
 using CatCafe.Managers;

@@ -1,6 +1,5 @@
 using CatCafe.Data;
 using CatCafe.Enums;
-using CatCafe.Extensions;
 using CatCafe.Instances;
 using CatCafe.Localization;
 using CatCafe.Managers;

@@ -1,0 +1,13 @@
+namespace CatCafe.Enums
+{
+	/// <summary>
+	/// Which input a blocking layer covers.
+	/// </summary>
+	public enum BlockerLayer
+	{
+		World,
+		HUD,
+		HUDandWorld,
+		All
+	}
+}

@@ -1,0 +1,11 @@
+namespace CatCafe.Enums
+{
+	/// <summary>
+	/// Distance estimates for path finding.
+	/// </summary>
+	public enum HeuristicMethod
+	{
+		Manhattan,
+		Diagonal
+	}
+}

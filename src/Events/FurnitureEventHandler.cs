@@ -1,0 +1,4 @@
+namespace CatCafe.Events
+{
+    public delegate void FurnitureEventHandler(object sender, FurnitureEventArgs e);
+}

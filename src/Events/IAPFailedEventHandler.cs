@@ -1,0 +1,4 @@
+namespace CatCafe.Events
+{
+    public delegate void IAPFailedEventHandler(object sender, IAPFailedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace CatCafe.Events
+{
+    public delegate void ShopEventHandler(object sender, ShopEventArgs e);
+}

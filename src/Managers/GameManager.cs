@@ -1,0 +1,121 @@
+using System.Collections;
+using UnityEngine;
+using Zenject;
+
+namespace CatCafe.Managers
+{
+    /// <summary>
+    /// Begins the main scene. The saved world is already loaded when the scene opens (the login
+    /// sequence loads it first), so once every object of the scene has run its Start, this puts
+    /// the saved furniture, cats, customers, their interactions and collectibles back in the
+    /// café, prepares deliveries, minigames and the environment, and then starts the game through
+    /// StartableManager.GameStarted. From then on the game is saved on the save loop, when the
+    /// app goes to the background, when it quits and when the player logs out.
+    /// </summary>
+    public class GameManager : MonoBehaviour
+    {
+        private StartableManager _startableManager;
+        private PersistenceManager _persistenceManager;
+        private GamePauseManager _gamePauseManager;
+        private WorldManager _worldManager;
+        private NavigationManager _navigationManager;
+        private DeliveryManager _deliveryManager;
+        private FurnitureManager _furnitureManager;
+        private CatManager _catManager;
+        private CustomerManager _customerManager;
+        private InteractionManager _interactionManager;
+        private CollectibleManager _collectibleManager;
+        private MinigameManager _minigameManager;
+        private EnvironmentCustomisationManager _environmentCustomisationManager;
+
+        private bool _gameStarted;
+
+        [Inject]
+        private void Initialise(StartableManager startableManager, PersistenceManager persistenceManager, GamePauseManager gamePauseManager,
+            WorldManager worldManager, NavigationManager navigationManager, DeliveryManager deliveryManager, FurnitureManager furnitureManager,
+            CatManager catManager, CustomerManager customerManager, InteractionManager interactionManager, CollectibleManager collectibleManager,
+            MinigameManager minigameManager, EnvironmentCustomisationManager environmentCustomisationManager)
+        {
+            _startableManager = startableManager;
+            _persistenceManager = persistenceManager;
+            _gamePauseManager = gamePauseManager;
+            _worldManager = worldManager;
+            _navigationManager = navigationManager;
+            _deliveryManager = deliveryManager;
+            _furnitureManager = furnitureManager;
+            _catManager = catManager;
+            _customerManager = customerManager;
+            _interactionManager = interactionManager;
+            _collectibleManager = collectibleManager;
+            _minigameManager = minigameManager;
+            _environmentCustomisationManager = environmentCustomisationManager;
+        }
+
+        private void Start()
+        {
+            StartCoroutine(StartGame());
+        }
+
+        private IEnumerator StartGame()
+        {
+            // One frame, so every object of the scene has had its Start (and registered itself)
+            // before the world is rebuilt around them.
+            yield return null;
+
+            _navigationManager.RebuildNavigationGrid();
+            _deliveryManager.DeliveryInitialization();
+            _minigameManager.InitializeMinigameStates();
+            _environmentCustomisationManager.LoadCustomisations();
+
+            // Furniture first, so the cats and customers that follow find its obstacles and seats.
+            _furnitureManager.CreateLoadedFurnitureInWorld();
+            _catManager.CreateLoadedCatInstancesInWorld();
+            yield return _customerManager.CreateLoadedCustomerInstancesInWorld();
+            _interactionManager.InitializeLoadedCatInteractionInstances();
+            _collectibleManager.InitializeLoadedCollectibleInstances();
+
+            _worldManager.IncrementSessionCount();
+            _startableManager.GameStarted();
+            _gameStarted = true;
+
+            _persistenceManager.StartSaveLoop();
+            _persistenceManager.SaveGame();
+        }
+
+        /// <summary>
+        /// Saves what the player has before the login scene replaces this one; the save loop stops
+        /// so nothing is saved from the old scene after logout.
+        /// </summary>
+        public void SaveFromLogout()
+        {
+            _persistenceManager.StopSaveLoop();
+            _persistenceManager.SaveGame();
+        }
+
+        private void OnApplicationPause(bool paused)
+        {
+            if (!_gameStarted)
+            {
+                return;
+            }
+
+            if (paused)
+            {
+                _gamePauseManager.TriggerOnGamePaused();
+                _persistenceManager.SaveGame();
+            }
+            else
+            {
+                _gamePauseManager.TriggerOnGameResumed();
+            }
+        }
+
+        private void OnApplicationQuit()
+        {
+            if (_gameStarted)
+            {
+                _persistenceManager.SaveGame();
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace UPlatform
+{
+    public delegate void ProcessMailboxDelegate(MailboxData data);
+}

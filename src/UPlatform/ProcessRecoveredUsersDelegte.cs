@@ -1,0 +1,4 @@
+namespace UPlatform
+{
+    public delegate void ProcessRecoveredUsersDelegte<TPublicData>(RecoveredUserData<TPublicData> data);
+}

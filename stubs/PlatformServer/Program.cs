@@ -1,0 +1,51 @@
+// Console start of the platform server stand-in (see StandInServer.cs):
+//   dotnet run --project stubs/PlatformServer -- PORT [--dlc FOLDER]
+// While it runs, a line "mail USER_ID ITEM AMOUNT [MESSAGE]" on standard input puts an admin mail item in
+// that user's mailbox (USER_ID is the user's game id).
+using System;
+using System.Threading;
+
+namespace PlatformServerStandIn
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int port;
+            if (args.Length < 1 || !int.TryParse(args[0], out port))
+            {
+                Console.Error.WriteLine("usage: PlatformServer PORT [--dlc FOLDER]");
+                return 1;
+            }
+            int dlc = Array.IndexOf(args, "--dlc");
+            var server = new StandInServer(port, dlc > 0 && dlc + 1 < args.Length ? args[dlc + 1] : null);
+            server.Start();
+            Console.WriteLine("Platform server stand-in listening on " + server.Url);
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(' ', 5, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length >= 4 && words[0] == "mail")
+                {
+                    try
+                    {
+                        int id = server.PutMail(long.Parse(words[1]), words[2], int.Parse(words[3]), words.Length > 4 ? words[4] : "");
+                        Console.WriteLine("mail item " + id + " put in the mailbox of user " + words[1]);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("mail not put: " + e.Message);
+                    }
+                }
+                else if (words.Length > 0)
+                {
+                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE]");
+                }
+            }
+            // Standard input closed (for instance when started in the background): keep serving.
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,87 @@
+// The engine stand-in's own entry (not a Unity API): runs frames on the simulated clock, registers scene builders
+// (scene files do not exist headless) and resets the whole engine state between tests.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static partial class EngineStandIn
+    {
+        /// <summary>Seconds of simulated time one frame advances (default 1/30 s).</summary>
+        public static float FrameStep { get; set; } = 1f / 30f;
+
+        /// <summary>Set by Application.Quit; the host stops running frames.</summary>
+        public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Raised once every frame after all Update calls (and coroutines) and before LateUpdate. Survives Reset.</summary>
+        public static event Action FrameTick;
+
+        static readonly List<KeyValuePair<AsyncOperation, Action>> s_NextFrame = new List<KeyValuePair<AsyncOperation, Action>>();
+
+        /// <summary>Registers the builder of a scene; registration order is the build index.</summary>
+        public static void RegisterScene(string name, Action builder)
+        {
+            var list = SceneManager.s_Builders;
+            int i = list.FindIndex(b => b.Key == name);
+            if (i >= 0) list[i] = new KeyValuePair<string, Action>(name, builder);
+            else list.Add(new KeyValuePair<string, Action>(name, builder));
+        }
+
+        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, FrameTick, LateUpdate, end-of-frame coroutines, destruction, scene loads.</summary>
+        public static void RunFrame()
+        {
+            if (Engine.s_InFrame) throw new InvalidOperationException("RunFrame called from inside a frame.");
+            Engine.s_InFrame = true;
+            try
+            {
+                Time.Advance(FrameStep);
+                var due = s_NextFrame.ToArray();
+                s_NextFrame.Clear();
+                foreach (var kv in due)
+                {
+                    kv.Value();
+                    kv.Key.Finish();
+                }
+                Engine.QueueTimedDestroys();
+                Engine.RunStarts();
+                Engine.RunMessage("FixedUpdate");
+                Engine.RunMessage("Update");
+                Coroutines.Step(false);
+                FrameTick?.Invoke();
+                Engine.RunMessage("LateUpdate");
+                Coroutines.Step(true);
+                Engine.ProcessDestroyQueue();
+            }
+            finally { Engine.s_InFrame = false; }
+            SceneManager.RunPending();
+        }
+
+        public static void RunFrames(int n) { for (int i = 0; i < n && !QuitRequested; i++) RunFrame(); }
+
+        public static void RunSeconds(float seconds)
+        {
+            var end = Time.unscaledTime + seconds;
+            while (Time.unscaledTime < end - 1e-4f && !QuitRequested) RunFrame();
+        }
+
+        /// <summary>Destroys every object (DontDestroyOnLoad ones too) and clears scenes, coroutines, time, callbacks and the PlayerPrefs cache.</summary>
+        public static void Reset()
+        {
+            foreach (var go in Engine.SceneObjects())
+                if (go.transform.parent == null) { try { Engine.DestroyNow(go); } catch (Exception e) { Console.WriteLine(e); } }
+            Engine.ClearAll();
+            Coroutines.Clear();
+            s_NextFrame.Clear();
+            SceneManager.ResetState();
+            Application.ResetCallbacks();
+            Time.Reset();
+            PlayerPrefs.ClearCache();
+            SystemInfo.Reset();
+            Resources.ClearCache();
+            QuitRequested = false;
+        }
+
+        internal static void QueueNextFrame(AsyncOperation op, Action action) => s_NextFrame.Add(new KeyValuePair<AsyncOperation, Action>(op, action));
+    }
+}

@@ -1,0 +1,148 @@
+// Stand-in for UnityEngine 2D physics (Collider2D, BoxCollider2D, CircleCollider2D, Rigidbody2D,
+// ContactFilter2D, Physics2D). Overlap queries are computed for real from the world shapes of the
+// enabled colliders on active objects (boxes axis-aligned, placed and scaled by their transforms;
+// circles scaled by the larger axis), leaving out the Ignore Raycast layer as Unity's default mask
+// does. No simulation: a Rigidbody2D keeps what the code sets, and no contact messages are sent.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public abstract class Collider2D : Behaviour
+    {
+        internal Vector2 WorldCentre => transform.position;
+
+        /// <summary>World axis-aligned box of the shape.</summary>
+        public abstract Bounds bounds { get; }
+
+        internal abstract bool OverlapsBox(Vector2 centre, Vector2 halfSize);
+        internal abstract bool OverlapsCircle(Vector2 centre, float radius);
+
+        internal bool Overlaps(Collider2D other)
+        {
+            if (other is CircleCollider2D circle) return OverlapsCircle(circle.WorldCentre, circle.WorldRadius);
+            var b = other.bounds;
+            return OverlapsBox(b.center, b.extents);
+        }
+
+        /// <summary>Fills results with the other colliders overlapping this one; returns how many.</summary>
+        public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results)
+        {
+            int count = 0;
+            if (!isActiveAndEnabled) return 0;
+            foreach (var other in Physics2D.Colliders())
+                if (other != this && count < results.Length && Overlaps(other)) results[count++] = other;
+            return count;
+        }
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+
+        public override Bounds bounds
+        {
+            get
+            {
+                var scale = transform.lossyScale;
+                var c = WorldCentre;
+                return new Bounds(new Vector3(c.x, c.y, transform.position.z), new Vector3(Mathf.Abs(size.x * scale.x), Mathf.Abs(size.y * scale.y), 0f));
+            }
+        }
+
+        internal override bool OverlapsBox(Vector2 centre, Vector2 halfSize)
+        {
+            var b = bounds;
+            return Mathf.Abs(b.center.x - centre.x) <= b.extents.x + halfSize.x
+                && Mathf.Abs(b.center.y - centre.y) <= b.extents.y + halfSize.y;
+        }
+
+        internal override bool OverlapsCircle(Vector2 centre, float radius)
+        {
+            var b = bounds;
+            var closest = new Vector2(Mathf.Clamp(centre.x, b.min.x, b.max.x), Mathf.Clamp(centre.y, b.min.y, b.max.y));
+            return (closest - centre).sqrMagnitude <= radius * radius;
+        }
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+
+        internal float WorldRadius
+        {
+            get
+            {
+                var scale = transform.lossyScale;
+                return radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y));
+            }
+        }
+
+        public override Bounds bounds
+        {
+            get
+            {
+                var c = WorldCentre;
+                float d = 2f * WorldRadius;
+                return new Bounds(new Vector3(c.x, c.y, transform.position.z), new Vector3(d, d, 0f));
+            }
+        }
+
+        internal override bool OverlapsBox(Vector2 centre, Vector2 halfSize)
+        {
+            var c = WorldCentre;
+            var closest = new Vector2(Mathf.Clamp(c.x, centre.x - halfSize.x, centre.x + halfSize.x), Mathf.Clamp(c.y, centre.y - halfSize.y, centre.y + halfSize.y));
+            return (closest - c).sqrMagnitude <= WorldRadius * WorldRadius;
+        }
+
+        internal override bool OverlapsCircle(Vector2 centre, float radius)
+        {
+            float r = WorldRadius + radius;
+            return (WorldCentre - centre).sqrMagnitude <= r * r;
+        }
+    }
+
+    public class Rigidbody2D : Component
+    {
+        public Vector2 velocity { get; set; }
+        public float drag { get; set; }
+        public float gravityScale { get; set; } = 1f;
+
+        /// <summary>No simulation headless: the force is not applied.</summary>
+        public void AddForce(Vector2 force) { }
+    }
+
+    public struct ContactFilter2D
+    {
+        /// <summary>A filter that lets every contact through.</summary>
+        public ContactFilter2D NoFilter() => new ContactFilter2D();
+    }
+
+    public static class Physics2D
+    {
+        private const int IgnoreRaycastLayer = 2;
+
+        /// <summary>Enabled colliders on active objects that the default layer mask reaches.</summary>
+        internal static IEnumerable<Collider2D> Colliders()
+        {
+            foreach (var collider in Object.FindObjectsOfType<Collider2D>())
+                if (collider.isActiveAndEnabled && collider.gameObject.layer != IgnoreRaycastLayer) yield return collider;
+        }
+
+        /// <summary>Colliders overlapping the box centred on point (angle 0: axis-aligned, as the game calls it).</summary>
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle)
+        {
+            var hits = new List<Collider2D>();
+            foreach (var collider in Colliders())
+                if (collider.OverlapsBox(point, size * 0.5f)) hits.Add(collider);
+            return hits.ToArray();
+        }
+
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius)
+        {
+            var hits = new List<Collider2D>();
+            foreach (var collider in Colliders())
+                if (collider.OverlapsCircle(point, radius)) hits.Add(collider);
+            return hits.ToArray();
+        }
+    }
+}

@@ -1,0 +1,80 @@
+// Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle, Slider, InputField) and
+// ScrollRect: they keep what the code sets; Button and Toggle answer a pointer click as Unity's do
+// (onClick when interactable; Toggle flips isOn), and value changes invoke their listeners.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable { get; set; } = true;
+
+        /// <summary>Interactable and on an active, enabled object.</summary>
+        public bool IsInteractable() => interactable && isActiveAndEnabled;
+    }
+
+    public class Button : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        private ButtonClickedEvent _onClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick { get { return _onClick; } set { _onClick = value; } }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsInteractable()) _onClick.Invoke();
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        private bool _isOn;
+
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public bool isOn
+        {
+            get { return _isOn; }
+            set
+            {
+                if (_isOn == value) return;
+                _isOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsInteractable()) isOn = !isOn;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        private float _value;
+        private float _maxValue = 1f;
+
+        public float maxValue { get { return _maxValue; } set { _maxValue = value; this.value = _value; } }
+
+        /// <summary>Clamped to 0..maxValue, as Unity's.</summary>
+        public float value { get { return _value; } set { _value = Mathf.Clamp(value, 0f, _maxValue); } }
+    }
+
+    public class InputField : Selectable
+    {
+        public string text { get; set; } = "";
+    }
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public RectTransform content { get; set; }
+        public float verticalNormalizedPosition { get; set; }
+    }
+}

@@ -114,6 +114,16 @@ public static class Constants
         OFFLINE_OK = 41,
         OFFLINE_ERROR = 42,
         OFFLINE_NOPE = 43,
+        ERROR_NO_AUTH = 2,
+        ERROR_NO_PLAYER = 44,
+        MALFORMED_DATA = 45,
+        MISSING_REQUIRED_FIELDS = 46,
+        KEY_EXHAUSTION = 47,
+        ERROR_NO_AUTH_FB = 48,
+        ERROR_INVALID_AUTH_FB = 49,
+        ERROR_AUTH_EXHAUSTION_FB = 50,
+        ERROR_NO_MAIL = 51,
+        ERROR_FACEBOOK_LOGIN_FAKE_STATUS = 52,
     }
 
     /// <summary>

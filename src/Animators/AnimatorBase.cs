@@ -301,6 +301,26 @@ namespace CatCafe.Animators
             _animationState.TimeScale = modifier;
         }
 
+        public Vector2 GetRendererSize()
+        {
+            return BaseRenderer.bounds.size;
+        }
+
+        public void SetAnimatorOffset(Vector2 offset)
+        {
+            transform.localPosition = offset;
+        }
+
+        public void SetRendererTint(Color color)
+        {
+            SkeletonAnimation.skeleton.SetColor(color);
+        }
+
+        public void ResetRendererTint()
+        {
+            SetRendererTint(Color.white);
+        }
+
         public static int CalculateSortingOrderFromCoordinate(Vector2 position)
         {
             // Higher on screen sorts further back. For example, (1.5, 2) gives -1500 - 200 =

@@ -520,7 +520,7 @@ namespace CatCafe.Behaviours
 			_furnitureManager.RemoveFurniture((FurnitureInstance)ItemInstance, recycle);
 		}
 
-		public virtual void PickUp(PointerEventData data, CustomScrollRect.FurnitureCard card)
+		public virtual void PickUp(PointerEventData data, UI.CustomScrollRect.FurnitureCard card)
 		{
 			EventSystem.current.SetSelectedGameObject(gameObject);
 			PickedUp = true;

@@ -66,15 +66,15 @@ namespace CatCafe.Behaviours
             return false;
         }
 
-        public bool GetIsElsavexRow(Vector2 point)
+        public bool GetIsJeffRow(Vector2 point)
         {
             foreach (FurnitureRuleArea fra in _fras)
             {
                 // True if any area holding the point is marked, even where an earlier unmarked
                 // area also holds it.
-                if (fra.ElsavexRow && fra.IsPointInBounds(point))
+                if (fra.JeffRow && fra.IsPointInBounds(point))
                 {
-                    return fra.ElsavexRow;
+                    return fra.JeffRow;
                 }
             }
             return false;

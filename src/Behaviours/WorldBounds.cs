@@ -162,7 +162,7 @@ namespace CatCafe.Behaviours {
 			return pointsInBounds;
 		}
 
-		public List<Vector2> GetLeftHorizontalDistributedPoints(int numberOfPoints, float yScatter) {
+		public List<Vector2> GetLeftHorizontalDistributedPoints(int numberOfPoints, float yScatter = 0) {
 			var pointsInBounds = new List<Vector2>();
 
 			Bounds worldBounds = Bounds;

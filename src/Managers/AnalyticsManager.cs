@@ -63,7 +63,7 @@ namespace CatCafe.Managers
             return false;
         }
 
-        public void LogAnalytic(TrackedEvent thisEvent, Dictionary<string, string> data)
+        public void LogAnalytic(TrackedEvent thisEvent, Dictionary<string, string> data = null)
         {
             if (ShouldSendAnalytics())
             {

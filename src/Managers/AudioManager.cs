@@ -42,7 +42,7 @@ namespace CatCafe.Managers
             MusicVolume = PlayerPrefs.GetFloat(MUSIC_VOLUME_KEY, 1f);
             SFXVolume = PlayerPrefs.GetFloat(SFX_VOLUME_KEY, 1f);
 
-            _musicChannel = CreateChannel();
+            _musicChannel = _channelFactory.Create();
             UpdateMusicVolume();
             AudioClip music = Resources.Load<AudioClip>(MUSIC_RESOURCE_PATH);
             if (music != null)
@@ -72,7 +72,7 @@ namespace CatCafe.Managers
             // The ring fills up to its size, then the oldest channel is reused.
             if (_sfxChannels.Count < SFX_CHANNEL_COUNT)
             {
-                _sfxChannels.Add(CreateChannel());
+                _sfxChannels.Add(_channelFactory.Create());
             }
             AudioChannel channel = _sfxChannels[_nextSfxChannel % _sfxChannels.Count];
             _nextSfxChannel = (_nextSfxChannel + 1) % SFX_CHANNEL_COUNT;
@@ -108,14 +108,6 @@ namespace CatCafe.Managers
         private void UpdateMusicVolume()
         {
             _musicChannel.Volume = MusicVolume * _volumeMultiplier;
-        }
-
-        private AudioChannel CreateChannel()
-        {
-            AudioChannel channel = _channelFactory.Create();
-            // The channels outlive scene loads, like the manager that owns them.
-            Object.DontDestroyOnLoad(channel.gameObject);
-            return channel;
         }
     }
 }

@@ -84,7 +84,7 @@ namespace CatCafe.Managers
             return _collectableBehaviourFactory.CreateCustomCollectible(icon, spawnLocation, Quantity);
         }
 
-        public CatCafe.Behaviours.CollectibleBehaviour CreateCollectible(Currency currency, long currencyAmount, Vector2 spawnLocation, bool autoCollect)
+        public CatCafe.Behaviours.CollectibleBehaviour CreateCollectible(Currency currency, long currencyAmount, Vector2 spawnLocation, bool autoCollect = true)
         {
             return CreateCollectible(currency, currencyAmount, spawnLocation, autoCollect, false);
         }

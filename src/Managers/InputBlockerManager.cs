@@ -41,7 +41,7 @@ namespace CatCafe.Managers
 			_inputBlockerController = inputBlockerController;
 		}
 
-		public void CreateBlockingLayer(BlockerLayer layer, bool fade, bool tapToClose = false, OnBlockerDismissedHandler handle = null, bool visible = true)
+		public void CreateBlockingLayer(BlockerLayer layer, bool fade = true, bool tapToClose = false, OnBlockerDismissedHandler handle = null, bool visible = true)
 		{
 			const int FRONT_SORTING_ORDER = 10000;
 			string canvasLayer;

@@ -24,7 +24,7 @@ namespace CatCafe.Managers
         /// free navigation point inside the world bounds; with a null instance the factory result
         /// keeps whatever position it was created with.
         /// </summary>
-        public MinigameInitiator CreateMinigameInitiator(ItemInstance instance)
+        public MinigameInitiator CreateMinigameInitiator(ItemInstance instance = null)
         {
             var minigameInitiator = _minigameInitiatorFactory.Create(instance);
             if(instance != null)

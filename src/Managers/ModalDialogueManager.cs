@@ -48,7 +48,7 @@ namespace CatCafe.Managers
         /// Every dialogue is added to the end of the queue and is not shown at once if another
         /// dialogue is already open.
         /// </summary>
-        public void CreateModalDialogueWithTitleAndDescriptionAndDeniability(string title, string description, bool canDeny, ModalDialogueType type, OnDialogueDismissedHandler onDialogueDismissedHandler, string description2 = "", float animationDuration = 0.2f)
+        public void CreateModalDialogueWithTitleAndDescriptionAndDeniability(string title, string description, bool canDeny, ModalDialogueType type, OnDialogueDismissedHandler onDialogueDismissedHandler = null, string description2 = "", float animationDuration = 0.2f)
         {
             ModalDialogueBase dialogueBase = new ModalDialogueBase(title, description, canDeny, type, onDialogueDismissedHandler, animationDuration, description2);
             _modalDialogueController.AddModalDialogueToQueue(dialogueBase);
@@ -79,7 +79,7 @@ namespace CatCafe.Managers
             }
         }
 
-        public void CreateLevelUpDialogue(string level, string description, Sprite cashSprite, string cashAmountAndDescription, Sprite itemEarnedSprite, string itemEarnedName, Sprite extraTypeUnlocked, string extraTypeName, ModalDialogueType modalType, OnDialogueDismissedHandler onDialogueDismissed)
+        public void CreateLevelUpDialogue(string level, string description, Sprite cashSprite, string cashAmountAndDescription, Sprite itemEarnedSprite, string itemEarnedName, Sprite extraTypeUnlocked, string extraTypeName, ModalDialogueType modalType, OnDialogueDismissedHandler onDialogueDismissed = null)
         {
             LevelUpModalBase dialogue = new LevelUpModalBase(level, description, cashSprite, cashAmountAndDescription, 
                                                             itemEarnedSprite, itemEarnedName, extraTypeUnlocked, 
@@ -98,18 +98,18 @@ namespace CatCafe.Managers
             _modalDialogueController.AddModalDialogueToQueue(dialogueBase);
         }
 
-        public void CreateAlertDialogue(string title, string description, OnDialogueDismissedHandler onDialogueDismissedHandler)
+        public void CreateAlertDialogue(string title, string description, OnDialogueDismissedHandler onDialogueDismissedHandler = null)
         {
             // Alerts cannot be denied and use the Error dialogue type.
             CreateModalDialogueWithTitleAndDescriptionAndDeniability(title, description, false, ModalDialogueType.Error, onDialogueDismissedHandler);
         }
 
-        public void CreateNotificationDialogue(string title, string description, bool canDeny, OnDialogueDismissedHandler onDialogueDismissedHandler, string description2 = "")
+        public void CreateNotificationDialogue(string title, string description, bool canDeny = false, OnDialogueDismissedHandler onDialogueDismissedHandler = null, string description2 = "")
         {
             CreateModalDialogueWithTitleAndDescriptionAndDeniability(title, description, canDeny, ModalDialogueType.Notification, onDialogueDismissedHandler, description2);
         }
 
-        public void CreateErrorViewerDialogue(string title, string description, bool canDeny, OnDialogueDismissedHandler onDialogueDismissedHandler)
+        public void CreateErrorViewerDialogue(string title, string description, bool canDeny, OnDialogueDismissedHandler onDialogueDismissedHandler = null)
         {
             CreateModalDialogueWithTitleAndDescriptionAndDeniability(title, description, canDeny, ModalDialogueType.ErrorViewer, onDialogueDismissedHandler);
         }

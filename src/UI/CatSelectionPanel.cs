@@ -5,7 +5,6 @@ using CatCafe.Localization;
 using CatCafe.Enums;
 using Zenject;
 using CatCafe.Data;
-using Models;
 
 namespace CatCafe.UI
 {

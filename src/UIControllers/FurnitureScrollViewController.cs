@@ -29,7 +29,7 @@ namespace CatCafe.UIControllers
             SetUIBehaviour(_scrollRectContainer);
         }
 
-        public void ShowScrollView(ItemType itemType, BehaviourBase selectedBehaviour, FurnitureType furnitureType = FurnitureType.Normal)
+        public void ShowScrollView(ItemType itemType, BehaviourBase selectedBehaviour = null, FurnitureType furnitureType = FurnitureType.Normal)
         {
             // The menu is shown before the types are stored and the container is filled.
             ShowMenu();

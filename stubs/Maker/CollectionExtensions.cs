@@ -12,5 +12,11 @@ namespace Runaway.Extensions
             var list = items as IList<T> ?? items.ToList();
             return list.Count == 0 ? default(T) : list[UnityEngine.Random.Range(0, list.Count)];
         }
+
+        /// <summary>The items' strings joined with the separator.</summary>
+        public static string ToString<T>(this IEnumerable<T> items, string separator)
+        {
+            return string.Join(separator, items);
+        }
     }
 }

@@ -133,7 +133,7 @@ namespace CatCafe.Behaviours.Environment
             }
         }
 
-        public void PickUp(PointerEventData data, CustomScrollRect.FurnitureCard card)
+        public void PickUp(PointerEventData data, UI.CustomScrollRect.FurnitureCard card)
         {
             Vector3 mousePos = _mainCamera.ScreenToWorldPoint(data.position);
             transform.position = mousePos;

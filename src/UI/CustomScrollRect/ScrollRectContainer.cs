@@ -284,7 +284,7 @@ namespace CatCafe.UI.CustomScrollRect
             }
         }
 
-        public void UpdateCardsInScrollView(bool easeIn)
+        public void UpdateCardsInScrollView(bool easeIn = false)
         {
             float timeToTake = 0f;
 

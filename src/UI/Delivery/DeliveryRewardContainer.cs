@@ -922,7 +922,7 @@ namespace CatCafe.UI.Delivery
                     if (!_tapToContinue.IsActive())
                     {
 	                    _tapToContinue.gameObject.SetActive(true);
-                        _tapToContinue.GetComponent<Effects.TextEffects>().RestartEffect();
+                        _tapToContinue.GetComponent<CatCafe.Effects.TextEffects>().RestartEffect();
                     }
                 }
             }
@@ -942,7 +942,7 @@ namespace CatCafe.UI.Delivery
                     if (!_swipeUpToOpen.IsActive())
                     {
 	                    _swipeUpToOpen.gameObject.SetActive(true);
-                        _swipeUpToOpen.GetComponent<Effects.TextEffects>().RestartEffect();
+                        _swipeUpToOpen.GetComponent<CatCafe.Effects.TextEffects>().RestartEffect();
                     }
                 }
             }

@@ -1,0 +1,179 @@
+// The start (not part of the game): what Unity's scenes and project settings did, and no more. Scene files are not
+// written headless, so each scene the game's code loads has a builder here that makes the scene's context object with
+// its installer, the root behaviours whose code begins the scene and the views (src/Resources/Prefabs) the scene holds,
+// and fills their serialized references as the scene file did: a field named XPrefab gets the view Prefabs/X, any other
+// field of a component type gets that component of the scene. The project context comes from
+// Resources/ProjectContext.json; the builders point its platform server at the server given on the command line. Every
+// scene has a camera tagged MainCamera (the main scene's with its camera controller and panner) and an event system.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using CatCafe.CameraControl;
+using CatCafe.Data;
+using CatCafe.Injection;
+using CatCafe.Instances;
+using CatCafe.Managers;
+using CatCafe.Managers.CatLounge;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UPlatform;
+using Zenject;
+
+namespace Host
+{
+    public static class Start
+    {
+        public const string LoginScene = "LoginScene";
+        public const string MainScene = "MainScene";
+        public const string CatLoungeScene = "CatLounge";
+        public const string CustomerViewerScene = "CustomerViewer";
+
+        static readonly string[] LoginSceneViews = { "LoadingScreen", "DeviceAccounts", "ModalDialogueLoginScreen", "ModalDialogueGDPR" };
+        static readonly string[] MainSceneViews = { "World", "MainUI" };
+
+        static string s_ServerUrl;
+        static bool s_DownloadDLC;
+
+        /// <summary>Registers the scene builders; the login scene first, so it is build index 0.</summary>
+        public static void Register(string serverUrl, bool downloadDLC)
+        {
+            s_ServerUrl = serverUrl;
+            s_DownloadDLC = downloadDLC;
+            EngineStandIn.RegisterScene(LoginScene, BuildLoginScene);
+            EngineStandIn.RegisterScene(MainScene, BuildMainScene);
+            EngineStandIn.RegisterScene(CatLoungeScene, BuildCatLoungeScene);
+            EngineStandIn.RegisterScene(CustomerViewerScene, BuildCustomerViewerScene);
+        }
+
+        /// <summary>
+        /// The project context is made from Resources/ProjectContext.json when first asked for (again after the game
+        /// destroys it to recover from an error); its platform server is then pointed at the server.
+        /// </summary>
+        static void SetUpProjectContext()
+        {
+            ProjectContext context = ProjectContext.Instance;
+            context.Container.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>().SetUrlBase(s_ServerUrl);
+            if (s_DownloadDLC)
+            {
+                context.GetComponent<GlobalSettings>().DownloadDLC = true;
+            }
+        }
+
+        static void BuildLoginScene()
+        {
+            SetUpProjectContext();
+            BuildScene(LoginScene, LoginSceneViews,
+                MainCamera(),
+                Root("LoginSceneManager", typeof(LoginSceneManager), typeof(StartableManager)),
+                Root("LoginController", typeof(LoginController)),
+                Root("SceneContext", typeof(SceneContext), typeof(LoginInstaller)));
+        }
+
+        static void BuildMainScene()
+        {
+            SetUpProjectContext();
+            GameObject camera = MainCamera();
+            camera.AddComponent<CameraController>().transform.position = new Vector3(0f, 0f, -10f);
+            GameObject panner = Root("CameraPanner", typeof(CameraPanner), typeof(EventTrigger));
+            panner.transform.SetParent(camera.transform, false);
+            BuildScene(MainScene, MainSceneViews,
+                camera,
+                Root("GameManager", typeof(GameManager), typeof(StartableManager)),
+                Root("ErrorHandlerManager", typeof(ErrorHandlerManager)),
+                Root("StartOfGameContainer", typeof(StartOfGameContainer)),
+                Root("SceneContext", typeof(SceneContext), typeof(MainInstaller)));
+        }
+
+        static void BuildCatLoungeScene()
+        {
+            SetUpProjectContext();
+            BuildScene(CatLoungeScene, new string[0],
+                MainCamera(),
+                Root("CatLoungeSceneManager", typeof(CatLoungeSceneManager)),
+                Root("SceneContext", typeof(SceneContext), typeof(CatLoungeInstaller)));
+        }
+
+        static void BuildCustomerViewerScene()
+        {
+            SetUpProjectContext();
+            BuildScene(CustomerViewerScene, new[] { "CustomerViewer" }, MainCamera());
+        }
+
+        static GameObject MainCamera()
+        {
+            GameObject camera = Root("Main Camera", typeof(Camera));
+            camera.tag = "MainCamera";
+            return camera;
+        }
+
+        /// <summary>An event system, the scene's views and root objects, then the root objects' references.</summary>
+        static void BuildScene(string sceneName, string[] views, params GameObject[] roots)
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            foreach (string view in views)
+            {
+                GameObject prefab = Resources.Load<GameObject>("Prefabs/" + view);
+                if (prefab == null)
+                {
+                    Console.WriteLine("[host] " + sceneName + ": no view Prefabs/" + view);
+                    continue;
+                }
+                UnityEngine.Object.Instantiate(prefab).name = view;
+            }
+            Component[] components = SceneManager.GetSceneByName(sceneName).GetRootGameObjects()
+                .SelectMany(root => root.GetComponentsInChildren<Component>(true)).ToArray();
+            foreach (GameObject root in roots)
+            {
+                foreach (Component component in root.GetComponents<MonoBehaviour>())
+                {
+                    FillReferences(component, components);
+                }
+            }
+        }
+
+        static GameObject Root(string name, params Type[] components)
+        {
+            var gameObject = new GameObject(name);
+            foreach (Type type in components)
+            {
+                gameObject.AddComponent(type);
+            }
+            return gameObject;
+        }
+
+        /// <summary>
+        /// Sets each public field of a component or GameObject type that is still empty: XPrefab from the view
+        /// Prefabs/X (left empty when there is none), anything else from the scene (the component of exactly that
+        /// type first, or the root object of the field's name).
+        /// </summary>
+        static void FillReferences(Component target, Component[] scene)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                Type type = field.FieldType;
+                bool isComponent = typeof(Component).IsAssignableFrom(type);
+                if ((!isComponent && type != typeof(GameObject)) || field.GetValue(target) as UnityEngine.Object != null)
+                {
+                    continue;
+                }
+                object value;
+                if (field.Name.EndsWith("Prefab"))
+                {
+                    GameObject prefab = Resources.Load<GameObject>("Prefabs/" + field.Name.Substring(0, field.Name.Length - "Prefab".Length));
+                    value = prefab == null ? null : isComponent ? (object)prefab.GetComponent(type) : prefab;
+                }
+                else if (isComponent)
+                {
+                    value = scene.FirstOrDefault(c => c.GetType() == type) ?? scene.FirstOrDefault(c => type.IsInstanceOfType(c));
+                }
+                else
+                {
+                    value = scene.Select(c => c.gameObject).FirstOrDefault(g => g.name == field.Name && g.transform.parent == null);
+                }
+                field.SetValue(target, value);
+            }
+        }
+    }
+}

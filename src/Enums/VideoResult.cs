@@ -1,0 +1,12 @@
+namespace CatCafe.Enums
+{
+	/// <summary>
+	/// How a rewarded video ended.
+	/// </summary>
+	public enum VideoResult
+	{
+		Completed,
+		Interrupted,
+		Error
+	}
+}

@@ -126,7 +126,7 @@ namespace CatCafe
         public void GiveHeartsHandler()
         {
             // Grants exactly the number of hearts GetHeartsNeeded reports, no more.
-            int heartsNeeded = _inventoryManager.GetHeartsNeeded();
+            long heartsNeeded = _inventoryManager.GetHeartsNeeded();
             _inventoryManager.ModifyCurrency(Currency.Hearts, heartsNeeded);
         }
 

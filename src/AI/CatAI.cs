@@ -115,6 +115,23 @@ namespace CatCafe.AI
             _thoughtBubbleManager = thoughtBubbleManager;
         }
 
+        public CatAI()
+        {
+        }
+
+        /// <summary>
+        /// For subclasses built by a factory with their animator and behaviour; the container's
+        /// Initialise call afterwards sets the managers not passed here.
+        /// </summary>
+        protected CatAI(AnimatorBase animator, BehaviourBase behaviour, WorldManager worldManager, NavigationManager navigationManager, FurnitureManager furnitureManager, ThoughtBubbleManager thoughtBubbleManager, TimeManager timeManager, MinigameManager minigameManager, HintsManager hintManager, MinigameInitiatorManager minigameInitiatorManager, FurnitureRoot furnitureRoot)
+        {
+            Initialise(worldManager, navigationManager, furnitureManager, thoughtBubbleManager, timeManager, minigameManager, hintManager, minigameInitiatorManager, furnitureRoot, null, null, null, null, null);
+            Animator = animator;
+            Behaviour = behaviour;
+            _catBehaviour = (CatBehaviour)behaviour;
+            _catInstance = (CatInstance)behaviour.ItemInstance;
+        }
+
         public void Setup()
         {
             _catBehaviour = (CatBehaviour)Behaviour;
@@ -773,7 +790,7 @@ namespace CatCafe.AI
                 // below the spot, its sorting is raised above the furniture, and then it is forced
                 // onto the spot.
                 case FurnitureInteractionType.CatSleep_Backing:
-                    BeginWalkToPoint(TargetFurnitureInteraction.transform.position + SleepBackingOffsetVector, false);
+                    BeginWalkToPoint((Vector2)TargetFurnitureInteraction.transform.position + SleepBackingOffsetVector, false);
                     while (!Behaviour.HasReachedTarget)
                     {
                         yield return null;
@@ -825,7 +842,7 @@ namespace CatCafe.AI
                 switch (TargetFurnitureInteraction.InteractionType)
                 {
                     case FurnitureInteractionType.CatSleep_Backing:
-                        BeginWalkToPoint(TargetFurnitureInteraction.transform.position + SleepBackingOffsetVector, true);
+                        BeginWalkToPoint((Vector2)TargetFurnitureInteraction.transform.position + SleepBackingOffsetVector, true);
                         while (!Behaviour.HasReachedTarget)
                         {
                             yield return null;

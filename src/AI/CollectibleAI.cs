@@ -379,13 +379,13 @@ namespace CatCafe.AI
                     _currencyFeedbackManager.OnCurrencyFeedback.Invoke(_transactionReceipt);
                 }
 
-                Destroy(behaviour.gameObject);
+                GameObject.Destroy(behaviour.gameObject);
             });
         }
         
         private void DoHeartCollectionEffect(CollectibleBehaviour behaviour)
         {
-            Destroy(behaviour.gameObject);
+            GameObject.Destroy(behaviour.gameObject);
             
             if (_panel != null)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using CatCafe.Behaviours;
 using CatCafe.Behaviours.EntityGroups;
+using CatCafe.Data;
 using CatCafe.Instances;
 using CatCafe.Managers;
 using Runaway.Extensions;

@@ -53,16 +53,16 @@ namespace CatCafe.Behaviours
 			switch ((ItemInstance as KittenBoxInstance).KittenBoxState)
 			{
 				case KittenBoxState.TransitionIn:
-					((this.AI as KittenBoxAI).PlayCloseBoxAnimation());
+					(this.AI as KittenBoxAI).PlayCloseBoxAnimation();
 					break;
 				case KittenBoxState.KittenModeInProgress:
-					((this.AI as KittenBoxAI).PlayOpenBoxAnimation());
+					(this.AI as KittenBoxAI).PlayOpenBoxAnimation();
 					break;
 				case KittenBoxState.WaitingForKittens:
-					((this.AI as KittenBoxAI).PlayOpenBoxAnimation());
+					(this.AI as KittenBoxAI).PlayOpenBoxAnimation();
 					break;
 				case KittenBoxState.TransitionOut:
-					((this.AI as KittenBoxAI).PlayCloseBoxAnimation());
+					(this.AI as KittenBoxAI).PlayCloseBoxAnimation();
 					break;
 				default:
 					break;

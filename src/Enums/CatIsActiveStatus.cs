@@ -5,6 +5,7 @@ namespace CatCafe.Enums
 	/// </summary>
 	public enum CatIsActiveStatus
 	{
-		Active
+		Active,
+		No
 	}
 }

@@ -13,6 +13,7 @@ namespace CatCafe.Enums
 		Challenge,
 		RewardBasket,
 		RewardDoubleBasket,
-		RewardAllInOneBasket
+		RewardAllInOneBasket,
+		UnlockReward
 	}
 }

@@ -49,13 +49,13 @@ namespace CatCafe.Instances
 			ShouldDisplayBonusRibbon = displayBonusRibbon;
 		}
 
-		public CollectibleInstance(string reward, long currencyAmount, List<CustomerComponentInstance> customerComponents, string catID, string customerName, TimeSpan timeTaken, bool displayBonusRibbon = false)
+		public CollectibleInstance(string reward, long currencyAmount, List<CustomerComponentInstance> customerComponents = null, string catID = null, string customerName = null, TimeSpan timeTaken = default(TimeSpan), bool displayBonusRibbon = false)
 			: this(currencyAmount, customerComponents, catID, customerName, timeTaken, displayBonusRibbon)
 		{
 			Reward = reward;
 		}
 
-		public CollectibleInstance(CatCafe.Enums.Currency currency, long currencyAmount, List<CustomerComponentInstance> customerComponents, string catID, string customerName, TimeSpan timeTaken, bool displayBonusRibbon = false)
+		public CollectibleInstance(CatCafe.Enums.Currency currency, long currencyAmount, List<CustomerComponentInstance> customerComponents = null, string catID = null, string customerName = null, TimeSpan timeTaken = default(TimeSpan), bool displayBonusRibbon = false)
 			: this(currencyAmount, customerComponents, catID, customerName, timeTaken, displayBonusRibbon)
 		{
 			Currency = currency;

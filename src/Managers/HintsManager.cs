@@ -5,9 +5,9 @@ using Zenject;
 namespace CatCafe.Managers
 {
     /// <summary>
-    /// Gives the game's callers the hint widgets that live under the scene's HintsRoot: the soft
-    /// guidance arrows and circles, the drag hint from the scroll views and the tap hint that a
-    /// customer borrows while it waits.
+    /// Gives the game's callers the scene's hint widgets in one place: the soft guidance arrows
+    /// and circles, the drag hint from the scroll views and the tap hint, which lives under the
+    /// HintsRoot whenever a waiting customer is not borrowing it.
     /// </summary>
     public class HintsManager
     {
@@ -16,11 +16,11 @@ namespace CatCafe.Managers
         public TapHint TapHint { get; private set; }
 
         [Inject]
-        private void Initialise(HintsRoot hintsRoot)
+        private void Initialise(SoftGuidance softGuidance, DragHint dragHint, HintsRoot hintsRoot)
         {
-            // Inactive hints count too: each one starts hidden until something shows it.
-            SoftGuidance = hintsRoot.GetComponentInChildren<SoftGuidance>(true);
-            DragHint = hintsRoot.GetComponentInChildren<DragHint>(true);
+            SoftGuidance = softGuidance;
+            DragHint = dragHint;
+            // The tap hint starts hidden, so inactive objects are searched too.
             TapHint = hintsRoot.GetComponentInChildren<TapHint>(true);
         }
     }

@@ -188,7 +188,7 @@ namespace CatCafe.Managers
                 }
             }
             // Failing that, see if there's one that should currently be active.
-            List<IGEventData> validEvents = _dataManager.InGameEventDB.Items;
+            IList<IGEventData> validEvents = _dataManager.InGameEventDB.Items;
             // Every event whose window covers the current time is initialised in turn, and each
             // call resets the tracker, so the last matching event in the list ends up active.
             foreach (IGEventData eventData in validEvents)
@@ -205,7 +205,7 @@ namespace CatCafe.Managers
 
         private void DetermineNextEvent()
         {
-            List<IGEventData> events = _dataManager.InGameEventDB.Items;
+            IList<IGEventData> events = _dataManager.InGameEventDB.Items;
             DateTime Now = _timeManager.GetTime();
             // Events not yet ended, including one already under way, so the earliest start may lie
             // in the past; null when there are none.

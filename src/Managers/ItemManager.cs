@@ -612,7 +612,7 @@ namespace CatCafe.Managers
         /// </summary>
         public void OnEventFinishedHandler(IGEventData eventData)
         {
-            if(eventData.EventType == EventType.UnlockReward)
+            if(eventData.EventType == IGEventType.UnlockReward)
             {
                 int totalTier = eventData.TierRewards.Count() - 1;
                 for(int i = 0; i < totalTier; i++)

@@ -29,7 +29,7 @@ namespace CatCafe.UI
         //Most basic implementation of tracking mailbox items and presenting them to the player
         void _mailboxManager_OnMailItemReceived(object sender, Events.MailboxItemReceivedEventArgs e)
         {
-            if(e.MailType == Data.MailItem.ADMIN_MAIL_ITEM)
+            if(e.MailType == MailItem.ADMIN_MAIL_ITEM)
             {
                 // false is passed for deniability, so the player can only acknowledge.
                 _modalDialogueManager.CreateModalDialogueWithTitleAndDescriptionAndDeniability("You've got mail!", e.Message, false, ModalDialogueType.Notification);

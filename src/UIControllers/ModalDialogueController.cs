@@ -131,7 +131,7 @@ namespace CatCafe.UIControllers
 				case ModalDialogueType.RatePrompt:
 					{
 						var _stage = ((_currentModalBase as UI.RatePrompt.RatePromptDialogBase).Stage);
-						if (_stage == UI.RatePrompt.RatePromptStage.Stage1)
+						if (_stage == RatePromptDialogStage.Start)
 						{
 							_currentModalPanel = _modalDialogueContainer.RatePromptDialoguePanel;
 						}

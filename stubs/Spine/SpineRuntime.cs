@@ -55,6 +55,12 @@ namespace Spine
 
         public bool FlipX { get; set; }
 
+        /// <summary>The tint, white by default; the stand-in keeps it and draws nothing.</summary>
+        public float R { get; set; } = 1f;
+        public float G { get; set; } = 1f;
+        public float B { get; set; } = 1f;
+        public float A { get; set; } = 1f;
+
         public void SetSkin(string skinName)
         {
             Skin = Data.FindSkin(skinName);

@@ -123,6 +123,18 @@ namespace Spine.Unity
         }
     }
 
+    public static class SkeletonExtensions
+    {
+        /// <summary>Tints the whole skeleton.</summary>
+        public static void SetColor(this Skeleton skeleton, Color color)
+        {
+            skeleton.R = color.r;
+            skeleton.G = color.g;
+            skeleton.B = color.b;
+            skeleton.A = color.a;
+        }
+    }
+
     /// <summary>Inspector attribute: picks a skin name. The stand-in keeps nothing from it.</summary>
     [AttributeUsage(AttributeTargets.Field)]
     public class SpineSkin : Attribute

@@ -66,7 +66,7 @@ namespace CatCafe.UI.CatInfo
 			CatInstance catInstance = _catInfoContainer._catInstance;
 			CatItemData catItemData = _dataManager.CatsDB.GetByID(catInstance.ItemID);
 			var itemsToUpgrade = _catManager.GetItemRequirementsToUpgradeForCatInstance(catInstance);
-			WorldData currentWorld = _worldManager.GetInventory();
+			InventoryInstance currentWorld = _worldManager.GetInventory();
 
             bool canAfford = true;
             long amountNeededToBuy = -1;

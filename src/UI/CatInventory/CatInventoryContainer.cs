@@ -121,7 +121,7 @@ namespace CatCafe.UI.CatInventory
 
             foreach (var itemDatum in catsDataSorted)
             {
-                if (itemDatum.IsActiveStatus == CatIsActive.No)
+                if (itemDatum.IsActiveStatus == CatIsActiveStatus.No)
                 {
                     continue;
                 }

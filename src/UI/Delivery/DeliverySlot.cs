@@ -612,7 +612,7 @@ namespace CatCafe.UI.Delivery
 
             hurryConfirm = true;
             float lifetime = 2.5f;
-            _hurryConfirmFloatyText = _floatyTextFactory.Create("TOOLTIP_TAP_CONFIRM", _hurryButton.transform.position + new Vector3(0f, 0.5f, 0f), duration: lifetime);
+            _hurryConfirmFloatyText = _floatyTextFactory.Create("TOOLTIP_TAP_CONFIRM", _hurryButton.transform.position + new Vector3(0f, 0.5f, 0f), deathTimer: lifetime);
 
             // The confirm window ends after the same 2.5 s the tooltip lasts. This coroutine is
             // stopped by StopAllCoroutines, so toggling the card also resets the flag directly.

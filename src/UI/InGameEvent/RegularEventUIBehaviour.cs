@@ -480,7 +480,7 @@ namespace CatCafe.UI.InGameEvent
         public void HandleProgressBarMilestoneClicked(Milestone milestone)
         {
             _tooltipController.ShowMenu(_eventRewardsTooltip, milestone.transform.position + _tooltipOffset,
-                sortingLayerName: "UIFrontEffects", orderInLayer: 1200);
+                blockerLayer: "UIFrontEffects", orderInLayer: 1200);
 
             string reward = milestone.RewardString;
 

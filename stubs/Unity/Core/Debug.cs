@@ -1,9 +1,14 @@
-// Stand-in for UnityEngine.Debug and LogType: messages go to stdout and to Application.logMessageReceived(Threaded).
+// Stand-in for UnityEngine.Debug, LogType and UnityException: messages go to stdout and to Application.logMessageReceived(Threaded).
 using System;
 
 namespace UnityEngine
 {
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
 
     public static class Debug
     {

@@ -1,4 +1,5 @@
 using System.Collections;
+using CatCafe.Injection;
 using UnityEngine;
 using Zenject;
 
@@ -8,12 +9,14 @@ namespace CatCafe.Managers
     /// Begins the main scene. The saved world is already loaded when the scene opens (the login
     /// sequence loads it first), so once every object of the scene has run its Start, this puts
     /// the saved furniture, cats, customers, their interactions and collectibles back in the
-    /// café, prepares deliveries, minigames and the environment, and then starts the game through
-    /// StartableManager.GameStarted. From then on the game is saved on the save loop, when the
-    /// app goes to the background, when it quits and when the player logs out.
+    /// café, prepares statistics, goals, deliveries, minigames and the environment, and then starts
+    /// the game through StartableManager.GameStarted. From then on the mailbox is checked every
+    /// CheckMailFrequency seconds, and the game is saved on the save loop, when the app goes to
+    /// the background, when it quits and when the player logs out.
     /// </summary>
     public class GameManager : MonoBehaviour
     {
+        private GlobalSettings _globalSettings;
         private StartableManager _startableManager;
         private PersistenceManager _persistenceManager;
         private GamePauseManager _gamePauseManager;
@@ -27,15 +30,20 @@ namespace CatCafe.Managers
         private CollectibleManager _collectibleManager;
         private MinigameManager _minigameManager;
         private EnvironmentCustomisationManager _environmentCustomisationManager;
+        private StatisticsManager _statisticsManager;
+        private GoalManager _goalManager;
+        private MailboxManager _mailboxManager;
 
         private bool _gameStarted;
 
         [Inject]
-        private void Initialise(StartableManager startableManager, PersistenceManager persistenceManager, GamePauseManager gamePauseManager,
+        private void Initialise(GlobalSettings globalSettings, StartableManager startableManager, PersistenceManager persistenceManager, GamePauseManager gamePauseManager,
             WorldManager worldManager, NavigationManager navigationManager, DeliveryManager deliveryManager, FurnitureManager furnitureManager,
             CatManager catManager, CustomerManager customerManager, InteractionManager interactionManager, CollectibleManager collectibleManager,
-            MinigameManager minigameManager, EnvironmentCustomisationManager environmentCustomisationManager)
+            MinigameManager minigameManager, EnvironmentCustomisationManager environmentCustomisationManager, StatisticsManager statisticsManager,
+            GoalManager goalManager, MailboxManager mailboxManager)
         {
+            _globalSettings = globalSettings;
             _startableManager = startableManager;
             _persistenceManager = persistenceManager;
             _gamePauseManager = gamePauseManager;
@@ -49,6 +57,9 @@ namespace CatCafe.Managers
             _collectibleManager = collectibleManager;
             _minigameManager = minigameManager;
             _environmentCustomisationManager = environmentCustomisationManager;
+            _statisticsManager = statisticsManager;
+            _goalManager = goalManager;
+            _mailboxManager = mailboxManager;
         }
 
         private void Start()
@@ -62,6 +73,7 @@ namespace CatCafe.Managers
             // before the world is rebuilt around them.
             yield return null;
 
+            _statisticsManager.SetupEventLists();
             _navigationManager.RebuildNavigationGrid();
             _deliveryManager.DeliveryInitialization();
             _minigameManager.InitializeMinigameStates();
@@ -74,12 +86,24 @@ namespace CatCafe.Managers
             _interactionManager.InitializeLoadedCatInteractionInstances();
             _collectibleManager.InitializeLoadedCollectibleInstances();
 
+            _goalManager.Setup();
             _worldManager.IncrementSessionCount();
             _startableManager.GameStarted();
             _gameStarted = true;
 
             _persistenceManager.StartSaveLoop();
             _persistenceManager.SaveGame();
+            StartCoroutine(CheckMailLoop());
+        }
+
+        private IEnumerator CheckMailLoop()
+        {
+            WaitForSeconds waiter = new WaitForSeconds(_globalSettings.CheckMailFrequency);
+            while (true)
+            {
+                _mailboxManager.CheckForMail();
+                yield return waiter;
+            }
         }
 
         /// <summary>

@@ -33,6 +33,7 @@ namespace CatCafe.Managers
         private GameLoadManager _gameLoadManager;
         private PlayerAccountManager _playerAccountManager;
         private DLCManager _dlcManager;
+        private DataManager _dataManager;
         private PlatformSettingsManager _platformSettingsManager;
         private RemoteErrorHandler _remoteErrorHandler;
         private DeviceAccountCard.Factory _deviceAccountCardFactory;
@@ -48,12 +49,13 @@ namespace CatCafe.Managers
 
         [Inject]
         private void Initialise(GameLoadManager gameLoadManager, PlayerAccountManager playerAccountManager, DLCManager dlcManager,
-            PlatformSettingsManager platformSettingsManager, RemoteErrorHandler remoteErrorHandler,
+            DataManager dataManager, PlatformSettingsManager platformSettingsManager, RemoteErrorHandler remoteErrorHandler,
             DeviceAccountCard.Factory deviceAccountCardFactory, InputBlocker.Factory inputBlockerFactory)
         {
             _gameLoadManager = gameLoadManager;
             _playerAccountManager = playerAccountManager;
             _dlcManager = dlcManager;
+            _dataManager = dataManager;
             _platformSettingsManager = platformSettingsManager;
             _remoteErrorHandler = remoteErrorHandler;
             _deviceAccountCardFactory = deviceAccountCardFactory;
@@ -140,9 +142,14 @@ namespace CatCafe.Managers
             _loadingBar.EnableText(true);
         }
 
+        /// <summary>
+        /// With the DLC in place (or skipped), the game data is loaded from wherever the manifest
+        /// says, before the login and the save that use it.
+        /// </summary>
         private void HandleDownloadingDLCComplete(object sender, EventArgs e)
         {
             _loadingBar.EnableText(false);
+            _dataManager.LoadDataBlobs();
         }
 
         private void HandleGameSceneLoading(object sender, EventArgs e)

@@ -114,10 +114,33 @@ namespace CatCafe.Managers
 
         /// <summary>
         /// Makes behaviours for the saved pieces at their saved positions. A piece that was never
-        /// put down (saved while first dragged out of storage) goes back to storage instead.
+        /// put down (saved while first dragged out of storage) goes back to storage instead. A new
+        /// save first gets the café's starting furniture: the placed pieces in the world, the
+        /// others in storage.
         /// </summary>
         public void CreateLoadedFurnitureInWorld()
         {
+            if (_worldManager.WorldInstance.IsNewSave)
+            {
+                foreach (NewGameFurnitureData newGameFurniture in _dataManager.NewGameFurnitureDB.Items)
+                {
+                    FurnitureInstance furniture = newGameFurniture.ToFurnitureInstance(_dataManager.FurnitureDB.GetByID(newGameFurniture.ItemID));
+                    if (furniture.IsPlaced)
+                    {
+                        // Its spot counts as the last good drop, so a bad drag returns it there.
+                        furniture.HasPreDragPosition = true;
+                        furniture.preDraggingPositionX = furniture.PositionX;
+                        furniture.preDraggingPositionY = furniture.PositionY;
+                        _worldManager.AddFurnitureToWorld(furniture);
+                    }
+                    else
+                    {
+                        _worldManager.AddFurnitureToStorage(furniture);
+                    }
+                }
+                _worldManager.WorldInstance.IsNewSave = false;
+            }
+
             foreach (FurnitureInstance furniture in _worldManager.GetAllFurnitureInWorld())
             {
                 furniture.Data = _dataManager.FurnitureDB.GetByID(furniture.ItemID);

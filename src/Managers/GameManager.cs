@@ -7,10 +7,11 @@ namespace CatCafe.Managers
 {
     /// <summary>
     /// Begins the main scene. The saved world is already loaded when the scene opens (the login
-    /// sequence loads it first), so once every object of the scene has run its Start, this puts
-    /// the saved furniture, cats, customers, their interactions and collectibles back in the
-    /// café, prepares statistics, goals, deliveries, minigames and the environment, and then starts
-    /// the game through StartableManager.GameStarted. From then on the mailbox is checked every
+    /// sequence loads it first), so once every object of the scene has run its Start and the
+    /// sprite atlases are cached, this puts the saved furniture, cats, customers, their
+    /// interactions and collectibles back in the café, prepares statistics, goals, deliveries,
+    /// minigames and the environment, and then starts the game through
+    /// StartableManager.GameStarted. From then on the mailbox is checked every
     /// CheckMailFrequency seconds, and the game is saved on the save loop, when the app goes to
     /// the background, when it quits and when the player logs out.
     /// </summary>
@@ -33,6 +34,7 @@ namespace CatCafe.Managers
         private StatisticsManager _statisticsManager;
         private GoalManager _goalManager;
         private MailboxManager _mailboxManager;
+        private ResourceManager _resourceManager;
 
         private bool _gameStarted;
 
@@ -41,7 +43,7 @@ namespace CatCafe.Managers
             WorldManager worldManager, NavigationManager navigationManager, DeliveryManager deliveryManager, FurnitureManager furnitureManager,
             CatManager catManager, CustomerManager customerManager, InteractionManager interactionManager, CollectibleManager collectibleManager,
             MinigameManager minigameManager, EnvironmentCustomisationManager environmentCustomisationManager, StatisticsManager statisticsManager,
-            GoalManager goalManager, MailboxManager mailboxManager)
+            GoalManager goalManager, MailboxManager mailboxManager, ResourceManager resourceManager)
         {
             _globalSettings = globalSettings;
             _startableManager = startableManager;
@@ -60,6 +62,7 @@ namespace CatCafe.Managers
             _statisticsManager = statisticsManager;
             _goalManager = goalManager;
             _mailboxManager = mailboxManager;
+            _resourceManager = resourceManager;
         }
 
         private void Start()
@@ -72,6 +75,8 @@ namespace CatCafe.Managers
             // One frame, so every object of the scene has had its Start (and registered itself)
             // before the world is rebuilt around them.
             yield return null;
+            // The world's objects take their sprites from these atlases as they are made.
+            yield return _resourceManager.CacheSpriteAtlases();
 
             _statisticsManager.SetupEventLists();
             _navigationManager.RebuildNavigationGrid();
@@ -114,6 +119,14 @@ namespace CatCafe.Managers
         {
             _persistenceManager.StopSaveLoop();
             _persistenceManager.SaveGame();
+        }
+
+        /// <summary>
+        /// Leaving the scene (logout, restart) lets go of the atlases it cached.
+        /// </summary>
+        private void OnDestroy()
+        {
+            _resourceManager.UnloadCachedAssets();
         }
 
         private void OnApplicationPause(bool paused)

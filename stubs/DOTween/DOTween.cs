@@ -63,15 +63,23 @@ namespace DG.Tweening
             Active.Remove(t);
         }
 
+        /// <summary>Forgets every tween (the engine stand-in's reset).</summary>
+        internal static void Clear()
+        {
+            Active.Clear();
+        }
+
         static void Tick()
         {
             float dt = Time.deltaTime;
             foreach (var t in Active.ToArray())
             {
                 if (!t.active) continue;
-                // As DOTween's safe mode: a tween whose target was destroyed is killed, not run.
+                // As DOTween's safe mode: a tween whose target was destroyed is killed, not run, and
+                // so is one whose target or field turns out missing (null) as it runs.
                 if (t.TargetGone) { t.DoKill(); continue; }
-                t.Step(dt);
+                try { t.Step(dt); }
+                catch (NullReferenceException e) { Debug.LogWarning("DOTween safe mode: target or field is missing/null, tween killed: " + e.Message); t.DoKill(); }
             }
         }
 

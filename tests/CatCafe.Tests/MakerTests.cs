@@ -1,8 +1,16 @@
 using System;
+using System.Globalization;
+using System.IO;
 using CatCafe.Animators;
 using CatCafe.Behaviours;
+using CatCafe.Data;
+using CatCafe.Instances;
+using CatCafe.UI;
+using PlatformServerStandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using UPlatform;
 using Xunit;
 
 namespace CatCafe.Tests
@@ -10,8 +18,20 @@ namespace CatCafe.Tests
     [Collection("Engine")]
     public class MakerTests : IDisposable
     {
-        public MakerTests() { EngineStandIn.Reset(); }
-        public void Dispose() { EngineStandIn.Reset(); }
+        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-maker-" + Guid.NewGuid().ToString("N"));
+
+        public MakerTests()
+        {
+            Directory.CreateDirectory(_dataPath);
+            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
+            EngineStandIn.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineStandIn.Reset();
+            Directory.Delete(_dataPath, true);
+        }
 
         static GameObject Child(GameObject parent, string name)
         {
@@ -36,6 +56,31 @@ namespace CatCafe.Tests
 
             Assert.Equal("12", label.text);
             Assert.False(canvas.activeSelf);
+        }
+
+        [Fact]
+        public void ReinstalledGameShowsTheDevicesSavedAccountWithTheDayItWasMade()
+        {
+            using (StandInServer server = StandInServer.StartOnFreePort())
+            {
+                // A game played on this device before the reinstall.
+                string device = SystemInfo.deviceUniqueIdentifier;
+                LoginData earlier = null;
+                new PlatformServer<WorldInstance, CatCafePublicData>(server.Url)
+                    .Login(device, "guest-earlier", device, (int)Constants.AccountTypes.GUEST, null, d => earlier = d);
+                MainScene.RunUntil(() => earlier != null, "the earlier login");
+
+                Host.Start.Register(server.Url, false);
+                SceneManager.LoadScene(Host.Start.LoginScene);
+                MainScene.RunUntil(() => GameObject.Find("DeviceAccounts/Cards/DeviceAccountCard") != null, "the device's accounts");
+
+                // The server keeps Unix times; the card shows the local day as day/month/year.
+                var card = GameObject.Find("DeviceAccounts/Cards/DeviceAccountCard").GetComponent<DeviceAccountCard>();
+                string today = DateTime.Now.ToString("dd/MM/yy", CultureInfo.InvariantCulture);
+                Assert.Equal("guest-earlier", card.AccountID);
+                Assert.Equal(today, card.CreatedOn);
+                Assert.Equal(today, card.UpdatedOn);
+            }
         }
     }
 }

@@ -1,6 +1,13 @@
 using System;
+using System.IO;
+using System.Linq;
+using CatCafe.Behaviours;
+using CatCafe.Instances;
+using CatCafe.Managers;
 using CatCafe.UI.ModalDialogue;
+using CatCafe.UI.UIButton;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,9 +16,20 @@ namespace CatCafe.Tests
     [Collection("Engine")]
     public class PhysicsUiTests : IDisposable
     {
-        public PhysicsUiTests() { EngineStandIn.Reset(); }
+        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-physicsui-" + Guid.NewGuid().ToString("N"));
 
-        public void Dispose() { EngineStandIn.Reset(); }
+        public PhysicsUiTests()
+        {
+            Directory.CreateDirectory(_dataPath);
+            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
+            EngineStandIn.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineStandIn.Reset();
+            Directory.Delete(_dataPath, true);
+        }
 
         [Fact]
         public void LoginDialogButtonsRunOnlyTheirOwnCallbackOnceAndClose()
@@ -38,6 +56,37 @@ namespace CatCafe.Tests
             Assert.True(root.transform.Find("ErrorBackground").gameObject.activeSelf);
             Assert.True(EngineStandIn.Click("LoginDialog/CancelButton"));
             Assert.Equal((1, 1), (accepted, cancelled));
+        }
+
+        [Fact]
+        public void FurnitureTakesTapsOnlyWhileTheFurnitureViewIsOpen()
+        {
+            using (var scene = new MainScene())
+            {
+                FurnitureInstance chair = scene.Resolve<WorldManager>().GetAllFurnitureInWorld().Single(f => f.ItemID == "FURN_002");
+                var spot = new Vector2(chair.PositionX, chair.PositionY);
+                Func<Collider2D[]> piecesUnderFinger = () => Physics2D.OverlapCircleAll(spot, 0.1f).Where(c => c.GetComponent<FurnitureBehaviour>() != null).ToArray();
+                bool selected = false;
+                scene.Resolve<FurnitureManager>().OnFurnitureSelected += (sender, e) => selected = e.FurnitureInstance == chair;
+                EngineStandIn.RunFrame();
+
+                // In play, a finger on the chair passes through to the cats and customers.
+                Assert.Empty(piecesUnderFinger());
+
+                // The menu bar's furniture button opens the furniture view: the pieces take taps,
+                // and a tap on the chair selects it.
+                UnityEngine.Object.FindObjectOfType<FurnitureInventoryButtonDisplay>().OnFurnitureInventoryButtonClickedHandler();
+                Collider2D hit = Assert.Single(piecesUnderFinger());
+                Assert.Same(chair.Behaviour, hit.GetComponent<FurnitureBehaviour>());
+                var tap = new PointerEventData(EventSystem.current) { position = Camera.main.WorldToScreenPoint(spot) };
+                hit.GetComponent<EventTrigger>().OnPointerDown(tap);
+                hit.GetComponent<EventTrigger>().OnPointerUp(tap);
+                Assert.Same(hit.gameObject, EventSystem.current.currentSelectedGameObject);
+                Assert.True(selected);
+
+                scene.Resolve<ItemSelectionScrollViewManager>().HideScrollView();
+                Assert.Empty(piecesUnderFinger());
+            }
         }
     }
 }

@@ -1,10 +1,63 @@
+using System;
+using System.IO;
+using CatCafe.Enums;
+using CatCafe.Events;
 using CatCafe.Managers;
+using UnityEngine;
+using UPlatform;
 using Xunit;
 
 namespace CatCafe.Tests
 {
-    public class ServicesTests
+    [Collection("Engine")]
+    public class ServicesTests : IDisposable
     {
+        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-services-" + Guid.NewGuid().ToString("N"));
+
+        public ServicesTests()
+        {
+            Directory.CreateDirectory(_dataPath);
+            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
+            EngineStandIn.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineStandIn.Reset();
+            Directory.Delete(_dataPath, true);
+        }
+
+        [Fact]
+        public void StorePurchaseThroughTheShopEndsUnpaid()
+        {
+            using (var scene = new MainScene())
+            {
+                ShopManager shop = scene.Resolve<ShopManager>();
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                long hardCurrency = inventory.GetCurrency(Currency.HC);
+                int deliveries = scene.Resolve<DeliveryManager>().EarnedDeliveries.Count;
+                IAPFailedEventArgs failed = null;
+                string shopFailed = null;
+                bool completed = false;
+                shop.OnIAPPurchaseFailed += (sender, e) => failed = e;
+                shop.OnPurchaseFailed += (sender, e) => shopFailed = e.PackID;
+                shop.OnPurchaseComplete += (sender, e) => completed = true;
+
+                // A basket and 10 HC for real money, as the pack's card buys it.
+                shop.Purchase("PACK_BASKET_STORE", false);
+                EngineStandIn.RunFrames(5);
+
+                Assert.True(shop.PurchasingAvailable);
+                Assert.Equal("PACK_BASKET_STORE", failed.PackID);
+                Assert.Equal(IAPErrors.UnknownError, failed.IAPError);
+                Assert.Equal("PACK_BASKET_STORE", shopFailed);
+                Assert.False(completed);
+                Assert.Equal(hardCurrency, inventory.GetCurrency(Currency.HC));
+                Assert.Equal(deliveries, scene.Resolve<DeliveryManager>().EarnedDeliveries.Count);
+                Assert.False(inventory.HasPlayerPaid());
+            }
+        }
+
         [Fact]
         public void FacebookLoginStartsTheSdkThenReusesTheLocalSession()
         {

@@ -65,13 +65,14 @@ namespace UnityEngine
             while (Time.unscaledTime < end - 1e-4f && !QuitRequested) RunFrame();
         }
 
-        /// <summary>Destroys every object (DontDestroyOnLoad ones too) and clears scenes, coroutines, time, callbacks and the PlayerPrefs cache.</summary>
+        /// <summary>Destroys every object (DontDestroyOnLoad ones too) and clears scenes, coroutines, tweens, time, callbacks and the PlayerPrefs cache.</summary>
         public static void Reset()
         {
             foreach (var go in Engine.SceneObjects())
                 if (go.transform.parent == null) { try { Engine.DestroyNow(go); } catch (Exception e) { Console.WriteLine(e); } }
             Engine.ClearAll();
             Coroutines.Clear();
+            DG.Tweening.TweenManager.Clear();
             s_NextFrame.Clear();
             SceneManager.ResetState();
             Application.ResetCallbacks();

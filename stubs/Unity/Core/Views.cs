@@ -39,7 +39,6 @@ namespace UnityEngine
             if (node["tag"] != null) go.tag = (string)node["tag"];
             if (parent != null) { go.m_Transform.m_Parent = parent.m_Transform; parent.m_Transform.m_Children.Add(go.m_Transform); }
             var t = go.m_Transform;
-            if (node["localPosition"] != null) t.m_LocalPosition = node["localPosition"].ToObject<Vector3>();
             if (node["localScale"] != null) t.m_LocalScale = node["localScale"].ToObject<Vector3>();
             if (t is RectTransform rt)
             {
@@ -49,13 +48,18 @@ namespace UnityEngine
                 if (node["sizeDelta"] != null) rt.sizeDelta = node["sizeDelta"].ToObject<Vector2>();
                 if (node["anchoredPosition"] != null) rt.anchoredPosition = node["anchoredPosition"].ToObject<Vector2>();
             }
+            // Set once the rect is known: a RectTransform keeps its position as the anchored position.
+            if (node["localPosition"] != null) t.localPosition = node["localPosition"].ToObject<Vector3>();
+            var listed = new List<Component>();
             if (node["components"] is JArray comps)
                 foreach (var entry in comps)
                 {
                     var typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
                     var type = FindType(typeName);
                     if (type == null) throw new InvalidDataException("View component type not found: " + typeName);
-                    var c = go.AddComponent(type);
+                    // One that a RequireComponent of an earlier entry put there is this entry, as in a saved prefab.
+                    var c = go.GetComponents<Component>().FirstOrDefault(x => x.GetType() == type && !listed.Contains(x)) ?? go.AddComponent(type);
+                    listed.Add(c);
                     if (entry is JObject e)
                     {
                         if (e["enabled"] != null && c is Behaviour b) b.enabled = (bool)e["enabled"];

@@ -29,7 +29,8 @@ namespace CatCafe.Tests
         {
             Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
             EngineStandIn.Reset();
-            _server = StandInServer.StartOnFreePort();
+            // The host's DLC folder holds the asset bundles the game's art comes from (blank headless).
+            _server = StandInServer.StartOnFreePort(Path.Combine(AppContext.BaseDirectory, "DLC"));
         }
 
         public void Dispose()

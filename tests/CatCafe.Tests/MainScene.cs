@@ -1,0 +1,63 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using CatCafe.Managers;
+using PlatformServerStandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+namespace CatCafe.Tests
+{
+    /// <summary>
+    /// The program as it starts: the start's scene builders against the server stand-in, the
+    /// login scene on a new device (privacy terms accepted as a player taps them), then frames
+    /// until the main scene's game has started. Managers come from the main scene's container.
+    /// </summary>
+    internal sealed class MainScene : IDisposable
+    {
+        // The server serves the start's DLC (copied beside the tests), as it does for the program.
+        private readonly StandInServer _server = StandInServer.StartOnFreePort(Path.Combine(AppContext.BaseDirectory, "DLC"));
+
+        public DiContainer Container { get; private set; }
+
+        public MainScene()
+        {
+            Host.Start.Register(_server.Url, false);
+            SceneManager.LoadScene(Host.Start.LoginScene);
+            RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");
+            EngineStandIn.Click("ModalDialogueGDPR/Toggle");
+            EngineStandIn.Click("ModalDialogueGDPR/Submit");
+            RunUntil(() => SceneManager.GetSceneByName(Host.Start.MainScene).isLoaded, "the main scene");
+            Container = UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
+            StartableManager startableManager = Container.Resolve<StartableManager>();
+            RunUntil(startableManager.IsGameStarted, "the game start");
+        }
+
+        public T Resolve<T>()
+        {
+            return Container.Resolve<T>();
+        }
+
+        /// <summary>Frames, paced to the server's replies, until the condition holds.</summary>
+        public static void RunUntil(Func<bool> condition, string what)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed > TimeSpan.FromSeconds(20))
+                {
+                    throw new TimeoutException("The program did not reach " + what);
+                }
+                EngineStandIn.RunFrame();
+                Thread.Sleep(1);
+            }
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+        }
+    }
+}

@@ -13,23 +13,8 @@ using Zenject;
 namespace CatCafe.Tests
 {
     [Collection("Engine")]
-    public class DataTests : IDisposable
+    public class DataTests : EngineTest
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-data-" + Guid.NewGuid().ToString("N"));
-
-        public DataTests()
-        {
-            Directory.CreateDirectory(_dataPath);
-            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
-            EngineStandIn.Reset();
-        }
-
-        public void Dispose()
-        {
-            EngineStandIn.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
         /// <summary>DataManager and what it injects, bound as GlobalInstaller binds them.</summary>
         private static DataManager CreateDataManager()
         {

@@ -16,23 +16,8 @@ using Xunit;
 namespace CatCafe.Tests
 {
     [Collection("Engine")]
-    public class MakerTests : IDisposable
+    public class MakerTests : EngineTest
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-maker-" + Guid.NewGuid().ToString("N"));
-
-        public MakerTests()
-        {
-            Directory.CreateDirectory(_dataPath);
-            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
-            EngineStandIn.Reset();
-        }
-
-        public void Dispose()
-        {
-            EngineStandIn.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
         static GameObject Child(GameObject parent, string name)
         {
             var child = new GameObject(name);

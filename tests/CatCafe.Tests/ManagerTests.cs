@@ -22,23 +22,8 @@ namespace CatCafe.Tests
     /// main scene the café's furniture, its expansions and the local notifications.
     /// </summary>
     [Collection("Engine")]
-    public class ManagerTests : IDisposable
+    public class ManagerTests : EngineTest
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-managers-" + Guid.NewGuid().ToString("N"));
-
-        public ManagerTests()
-        {
-            Directory.CreateDirectory(_dataPath);
-            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
-            EngineStandIn.Reset();
-        }
-
-        public void Dispose()
-        {
-            EngineStandIn.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
         private static GlobalSettings StartProjectContext()
         {
             var projectObject = new GameObject("ProjectContext");

@@ -14,23 +14,8 @@ using Xunit;
 namespace CatCafe.Tests
 {
     [Collection("Engine")]
-    public class PhysicsUiTests : IDisposable
+    public class PhysicsUiTests : EngineTest
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-physicsui-" + Guid.NewGuid().ToString("N"));
-
-        public PhysicsUiTests()
-        {
-            Directory.CreateDirectory(_dataPath);
-            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
-            EngineStandIn.Reset();
-        }
-
-        public void Dispose()
-        {
-            EngineStandIn.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
         [Fact]
         public void LoginDialogButtonsRunOnlyTheirOwnCallbackOnceAndClose()
         {

@@ -10,23 +10,8 @@ using Xunit;
 namespace CatCafe.Tests
 {
     [Collection("Engine")]
-    public class ServicesTests : IDisposable
+    public class ServicesTests : EngineTest
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-services-" + Guid.NewGuid().ToString("N"));
-
-        public ServicesTests()
-        {
-            Directory.CreateDirectory(_dataPath);
-            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
-            EngineStandIn.Reset();
-        }
-
-        public void Dispose()
-        {
-            EngineStandIn.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
         [Fact]
         public void StorePurchaseThroughTheShopEndsUnpaid()
         {

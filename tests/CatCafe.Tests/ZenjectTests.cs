@@ -13,23 +13,8 @@ using Zenject;
 namespace CatCafe.Tests
 {
     [Collection("Engine")]
-    public class ZenjectTests : IDisposable
+    public class ZenjectTests : EngineTest
     {
-        private readonly string _dataPath = Path.Combine(Path.GetTempPath(), "catcafe-zenject-" + Guid.NewGuid().ToString("N"));
-
-        public ZenjectTests()
-        {
-            Directory.CreateDirectory(_dataPath);
-            Environment.SetEnvironmentVariable("CATCAFE_PERSISTENT_DATA_PATH", _dataPath);
-            EngineStandIn.Reset();
-        }
-
-        public void Dispose()
-        {
-            EngineStandIn.Reset();
-            Directory.Delete(_dataPath, true);
-        }
-
         private static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);

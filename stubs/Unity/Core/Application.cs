@@ -55,8 +55,16 @@ namespace UnityEngine
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            // As in Unity, an exception in a log handler is printed and the program goes on.
+            try
+            {
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Exception in a log handler: " + e);
+            }
         }
 
         internal static void ResetCallbacks()

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
@@ -13,17 +12,6 @@ namespace CatCafe.Data
 	/// </summary>
 	public class PlayerLevelUpRewardDisplayable
 	{
-		private static readonly Dictionary<string, Currency> _currencyPrefixLookup = new Dictionary<string, Currency>
-		{
-			{ "HC", Currency.HC },
-			{ "SC", Currency.SC },
-			{ "FC", Currency.Tokens },
-			{ "Tokens", Currency.Tokens },
-			{ "Hearts", Currency.Hearts },
-			{ "XP", Currency.XP },
-			{ "EC", Currency.EventCurrency }
-		};
-
 		public Sprite itemSprite;
 		public string itemDescription = string.Empty;
 		public int itemQuantity;
@@ -50,7 +38,7 @@ namespace CatCafe.Data
 			string itemID = rewardParts[0];
 			itemQuantity = (rewardParts.Length > 1) ? int.Parse(rewardParts[1]) : 1;
 
-			CurrencyReward = _currencyPrefixLookup.TryGetValue(itemID, out Currency);
+			CurrencyReward = ItemManager._currencyPrefixLookup.TryGetValue(itemID, out Currency);
 			if (CurrencyReward)
 			{
 				itemSprite = _resourceManager.GetSpriteFromCurrency(Currency);

@@ -46,7 +46,7 @@ namespace CatCafe.Managers
             { "EVBOOST", ItemType.EventBooster },
         };
 
-        private static Dictionary<string, Currency> _currencyPrefixLookup = new Dictionary<string, Currency>
+        internal static Dictionary<string, Currency> _currencyPrefixLookup = new Dictionary<string, Currency>
         {
             { "HC", Currency.HC },
             { "SC", Currency.SC },

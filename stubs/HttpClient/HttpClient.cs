@@ -72,7 +72,15 @@ namespace CI.HttpClient
             Action callback;
             while (Arrived.TryDequeue(out callback))
             {
-                callback();
+                // An exception in a callback is logged and the frame loop goes on, as in Unity.
+                try
+                {
+                    callback();
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
             }
         }
     }

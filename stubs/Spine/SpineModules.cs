@@ -58,10 +58,12 @@ namespace Spine.Unity.Modules.AttachmentTools
         }
 
         /// <summary>A new skin with the same attachments, as if packed into one atlas page; the stand-in packs
-        /// nothing, so the output material and texture are left as given.</summary>
+        /// nothing and hands back a blank atlas texture (and the given material) when none was given.</summary>
         public static Skin GetRepackedSkin(this Skin o, string newName, Material materialPropertySource,
             ref Material outputMaterial, ref Texture2D outputTexture, int maximumPreferredAtlasSize)
         {
+            outputMaterial = outputMaterial ?? materialPropertySource;
+            outputTexture = outputTexture ?? new Texture2D(1, 1);
             var skin = new Skin(newName);
             skin.Append(o);
             return skin;
@@ -70,8 +72,8 @@ namespace Spine.Unity.Modules.AttachmentTools
         public static Skin GetRepackedSkin(this Skin o, string newName, Material materialPropertySource,
             out Material outputMaterial, out Texture2D outputTexture)
         {
-            outputMaterial = null;
-            outputTexture = null;
+            outputMaterial = materialPropertySource;
+            outputTexture = new Texture2D(1, 1);
             var skin = new Skin(newName);
             skin.Append(o);
             return skin;

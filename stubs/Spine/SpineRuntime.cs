@@ -1,7 +1,7 @@
 // Stand-in for the Spine runtime (namespace Spine): skeletons, skins, bones, slots, attachments and the
 // animation state with its tracks. A plain stand-in for a renderer: there is no skeleton art here, so a
 // skeleton keeps the skins, slots and animations it is asked for by name (an animation lasts
-// Animation.DefaultDuration), has only its root bone, and draws nothing. Tracks advance as the owning
+// Animation.DefaultDuration), has placeholder bones at its origin (root and the ones the game follows), and draws nothing. Tracks advance as the owning
 // component updates: a queued animation takes over when the one before it ends, as in Spine.
 using System;
 using System.Collections.Generic;
@@ -43,12 +43,16 @@ namespace Spine
         public Skeleton(SkeletonData data)
         {
             Data = data;
-            Bones = new List<Bone> { new Bone(new BoneData("root")) };
+            Bones = new List<Bone>();
+            foreach (var name in PlaceholderBones) Bones.Add(new Bone(new BoneData(name)));
         }
+
+        /// <summary>The placeholder skeleton's bones, all at its origin: the root and the ones the game follows.</summary>
+        static readonly string[] PlaceholderBones = { "root", "Head", "Body" };
 
         public SkeletonData Data { get; }
 
-        /// <summary>Every Spine skeleton has its root bone; the others would come from the skeleton art.</summary>
+        /// <summary>The placeholder's bones; real ones would come from the skeleton art.</summary>
         public List<Bone> Bones { get; }
 
         public Skin Skin { get; set; }

@@ -177,18 +177,27 @@ namespace UnityEngine
 
         internal static object Send(MonoBehaviour b, string message)
         {
-            var m = FindMessage(b.GetType(), message);
+            var m = FindMessage(b.GetType(), message, 0);
             if (m == null) return null;
             try { return m.Invoke(b, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, b); return null; }
         }
 
-        static MethodInfo FindMessage(Type type, string name)
+        /// <summary>A message with one argument (OnTriggerEnter2D(Collider2D), ...).</summary>
+        internal static void Send(MonoBehaviour b, string message, object arg)
+        {
+            var m = FindMessage(b.GetType(), message, 1);
+            if (m == null) return;
+            try { m.Invoke(b, new[] { arg }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, b); }
+        }
+
+        static MethodInfo FindMessage(Type type, string name, int parameters)
         {
             if (s_Methods.TryGetValue((type, name), out var m)) return m;
             for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                m = t.GetMethods(AllInstance).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == 0 && !x.IsGenericMethodDefinition);
+                m = t.GetMethods(AllInstance).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == parameters && !x.IsGenericMethodDefinition);
                 if (m != null) break;
             }
             s_Methods[(type, name)] = m;

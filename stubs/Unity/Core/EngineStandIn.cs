@@ -46,6 +46,7 @@ namespace UnityEngine
                 Engine.QueueTimedDestroys();
                 Engine.RunStarts();
                 Engine.RunMessage("FixedUpdate");
+                Physics2D.SendTriggerMessages();
                 Engine.RunMessage("Update");
                 Coroutines.Step(false);
                 FrameTick?.Invoke();
@@ -80,6 +81,7 @@ namespace UnityEngine
             PlayerPrefs.ClearCache();
             SystemInfo.Reset();
             Resources.ClearCache();
+            Physics2D.Reset();
             QuitRequested = false;
         }
 

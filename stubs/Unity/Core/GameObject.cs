@@ -69,6 +69,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
+            Events.UnityEventBase.CreateEmptyEvents(c);
             Engine.OnComponentAdded(c);
             return c;
         }
@@ -87,13 +88,14 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        /// <summary>This object is always searched, active or not (Unity's rule); children only when active unless includeInactive.</summary>
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return null;
             var c = GetComponent(type);
             if (c != null) return c;
             foreach (var child in m_Transform.m_Children)
             {
+                if (!includeInactive && !child.m_GameObject.m_ActiveSelf) continue;
                 var r = child.m_GameObject.GetComponentInChildren(type, includeInactive);
                 if (r != null) return r;
             }
@@ -103,9 +105,9 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); CollectInChildren(l, includeInactive); return l.ToArray(); }
         void CollectInChildren<T>(List<T> into, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return;
             CollectComponents(into);
-            foreach (var child in m_Transform.m_Children) child.m_GameObject.CollectInChildren(into, includeInactive);
+            foreach (var child in m_Transform.m_Children)
+                if (includeInactive || child.m_GameObject.m_ActiveSelf) child.m_GameObject.CollectInChildren(into, includeInactive);
         }
 
         public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));

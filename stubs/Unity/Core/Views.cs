@@ -6,6 +6,8 @@
 //     "children": [ node, ... ] }
 // A field value is plain JSON, {"ref": "child/path"} or {"ref": "child/path:TypeName"} for an object or component in the
 // same tree ("" is the root), {"prefab": "Name"} for another view (Prefabs/Name), or {"asset": "path"} for Resources.Load.
+// A UnityEvent field takes its saved calls: [{"target": "child/path" | "scene": "Root/path", "component": "TypeName",
+// "method": "Name", "arg": bool | int | float | string | {"ref": ..}}] (no component: the GameObject itself).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,6 +110,12 @@ namespace UnityEngine
                     return obj;
                 }
             }
+            if (value is JArray calls && typeof(Events.UnityEventBase).IsAssignableFrom(type))
+            {
+                var e = (Events.UnityEventBase)Activator.CreateInstance(type, true);
+                foreach (JObject call in calls) e.m_PersistentCalls.Add(SavedCall(call, root));
+                return e;
+            }
             if (value is JArray a)
             {
                 var elem = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
@@ -128,14 +136,34 @@ namespace UnityEngine
             return value.ToObject(type, JsonUtility.Serializer);
         }
 
-        static object Ref(string spec, Type type, GameObject root)
+        /// <summary>A saved call: {"target": "path" | "scene": "Root/path", "component": "Type", "method": "Name", "arg": value}.</summary>
+        static Events.PersistentCall SavedCall(JObject o, GameObject root)
         {
-            string path = spec, typeName = null;
+            var call = new Events.PersistentCall { m_Method = (string)o["method"], m_Component = (string)o["component"] };
+            if (o["scene"] != null) call.m_ScenePath = (string)o["scene"];
+            else call.m_Target = (Object)Ref((string)o["target"] ?? "", typeof(GameObject), root, call.m_Component);
+            var arg = o["arg"];
+            if (arg == null) return call;
+            switch (arg.Type)
+            {
+                case JTokenType.Boolean: call.m_Argument = Events.PersistentCall.Argument.Bool; call.m_Bool = (bool)arg; break;
+                case JTokenType.Integer: call.m_Argument = Events.PersistentCall.Argument.Int; call.m_Int = (int)arg; break;
+                case JTokenType.Float: call.m_Argument = Events.PersistentCall.Argument.Float; call.m_Float = (float)arg; break;
+                case JTokenType.String: call.m_Argument = Events.PersistentCall.Argument.String; call.m_String = (string)arg; break;
+                default: call.m_Argument = Events.PersistentCall.Argument.Object; call.m_Object = (Object)Convert(arg, typeof(Object), root); break;
+            }
+            return call;
+        }
+
+        static object Ref(string spec, Type type, GameObject root, string typeName = null)
+        {
+            string path = spec;
             int colon = spec.LastIndexOf(':');
             if (colon >= 0) { path = spec.Substring(0, colon); typeName = spec.Substring(colon + 1); }
             var t = path.Length == 0 || path == "." ? root.m_Transform : root.m_Transform.Find(path);
             if (t == null) throw new InvalidDataException("View ref not found: " + spec + " in " + root.name);
             var want = typeName != null ? FindType(typeName) : type;
+            if (want == null) throw new InvalidDataException("View ref type not found: " + typeName);
             if (want == typeof(GameObject) || want == typeof(Object)) return t.m_GameObject;
             var c = t.m_GameObject.GetComponent(want);
             if (c == null) throw new InvalidDataException("View ref " + spec + " has no " + want.Name + " in " + root.name);

@@ -2,14 +2,20 @@
 // ContactFilter2D, Physics2D). Overlap queries are computed for real from the world shapes of the
 // enabled colliders on active objects (boxes axis-aligned, placed and scaled by their transforms;
 // circles scaled by the larger axis), leaving out the Ignore Raycast layer as Unity's default mask
-// does. No simulation: a Rigidbody2D keeps what the code sets, and no contact messages are sent.
+// does. No simulation: a Rigidbody2D keeps what the code sets. Trigger messages are sent as Unity does:
+// once a frame, a pair with a trigger collider and a Rigidbody2D on one side whose shapes begin, keep or
+// stop overlapping gets OnTriggerEnter2D/OnTriggerStay2D/OnTriggerExit2D on both objects.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
     public abstract class Collider2D : Behaviour
     {
         internal Vector2 WorldCentre => transform.position;
+
+        /// <summary>Set on the view; a trigger sends trigger messages instead of colliding.</summary>
+        public bool isTrigger { get; set; }
 
         /// <summary>World axis-aligned box of the shape.</summary>
         public abstract Bounds bounds { get; }
@@ -120,6 +126,42 @@ namespace UnityEngine
     public static class Physics2D
     {
         private const int IgnoreRaycastLayer = 2;
+
+        static List<KeyValuePair<Collider2D, Collider2D>> s_Touching = new List<KeyValuePair<Collider2D, Collider2D>>();
+
+        /// <summary>Once a frame: trigger enter, stay and exit messages for the pairs that overlap (a trigger on one
+        /// side, a Rigidbody2D on one side), as Unity's physics step sends them.</summary>
+        internal static void SendTriggerMessages()
+        {
+            var all = Object.FindObjectsOfType<Collider2D>().Where(c => c.isActiveAndEnabled).ToArray();
+            var bodies = all.ToDictionary(c => c, c => c.GetComponentInParent<Rigidbody2D>());
+            var now = new List<KeyValuePair<Collider2D, Collider2D>>();
+            for (int i = 0; i < all.Length; i++)
+                for (int j = i + 1; j < all.Length; j++)
+                {
+                    Collider2D a = all[i], b = all[j];
+                    if (!(a.isTrigger || b.isTrigger) || (bodies[a] == null && bodies[b] == null)) continue;
+                    if (bodies[a] != null && bodies[a] == bodies[b]) continue;
+                    if (a.Overlaps(b)) now.Add(new KeyValuePair<Collider2D, Collider2D>(a, b));
+                }
+            var before = s_Touching;
+            s_Touching = now;
+            foreach (var pair in now)
+                Send(pair, before.Any(p => Same(p, pair)) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
+            foreach (var pair in before)
+                if (!now.Any(p => Same(p, pair)) && pair.Key != null && pair.Value != null) Send(pair, "OnTriggerExit2D");
+        }
+
+        internal static void Reset() { s_Touching.Clear(); }
+
+        static bool Same(KeyValuePair<Collider2D, Collider2D> x, KeyValuePair<Collider2D, Collider2D> y) =>
+            (ReferenceEquals(x.Key, y.Key) && ReferenceEquals(x.Value, y.Value)) || (ReferenceEquals(x.Key, y.Value) && ReferenceEquals(x.Value, y.Key));
+
+        static void Send(KeyValuePair<Collider2D, Collider2D> pair, string message)
+        {
+            foreach (var b in pair.Key.GetComponents<MonoBehaviour>()) if (b.isActiveAndEnabled) Engine.Send(b, message, pair.Value);
+            foreach (var b in pair.Value.GetComponents<MonoBehaviour>()) if (b.isActiveAndEnabled) Engine.Send(b, message, pair.Key);
+        }
 
         /// <summary>Enabled colliders on active objects that the default layer mask reaches.</summary>
         internal static IEnumerable<Collider2D> Colliders()

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.TextMesh and its enums (TextAnchor, TextAlignment, FontStyle): a world text
-// that keeps what the code sets; nothing is drawn headless.
+// that keeps what the code sets (it comes with its MeshRenderer, as in Unity); nothing is drawn headless.
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -8,6 +8,7 @@ namespace UnityEngine
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text { get; set; } = "";

@@ -55,7 +55,12 @@ namespace UnityEngine
             var go = HandlerObject<T>(target);
             if (go == null) return false;
             foreach (var handler in go.GetComponents<T>())
-                if (!(handler is Behaviour b) || b.isActiveAndEnabled) send(handler);
+                if (!(handler is Behaviour b) || b.isActiveAndEnabled)
+                {
+                    // As Unity's event system: an exception in a handler is logged and the frame goes on.
+                    try { send(handler); }
+                    catch (Exception e) { Debug.LogException(e, handler as Object); }
+                }
             return true;
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle, Slider, InputField) and
 // ScrollRect: they keep what the code sets; Button and Toggle answer a pointer click as Unity's do
-// (onClick when interactable; Toggle flips isOn), and value changes invoke their listeners.
+// (onClick when interactable; Toggle flips isOn), and value changes invoke their events (saved calls, then listeners).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -58,23 +58,61 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
         private float _value;
         private float _maxValue = 1f;
 
+        public SliderEvent onValueChanged = new SliderEvent();
+
         public float maxValue { get { return _maxValue; } set { _maxValue = value; this.value = _value; } }
 
-        /// <summary>Clamped to 0..maxValue, as Unity's.</summary>
-        public float value { get { return _value; } set { _value = Mathf.Clamp(value, 0f, _maxValue); } }
+        /// <summary>Clamped to 0..maxValue, as Unity's; a change invokes onValueChanged.</summary>
+        public float value
+        {
+            get { return _value; }
+            set
+            {
+                float clamped = Mathf.Clamp(value, 0f, _maxValue);
+                if (clamped == _value) return;
+                _value = clamped;
+                onValueChanged.Invoke(clamped);
+            }
+        }
     }
 
     public class InputField : Selectable
     {
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
+        public SubmitEvent onEndEdit = new SubmitEvent();
+
         public string text { get; set; } = "";
     }
 
     public class ScrollRect : MonoBehaviour
     {
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        private float _verticalNormalizedPosition;
+
+        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+
         public RectTransform content { get; set; }
-        public float verticalNormalizedPosition { get; set; }
+
+        /// <summary>A change invokes onValueChanged with the normalized position.</summary>
+        public float verticalNormalizedPosition
+        {
+            get { return _verticalNormalizedPosition; }
+            set
+            {
+                if (value == _verticalNormalizedPosition) return;
+                _verticalNormalizedPosition = value;
+                onValueChanged.Invoke(new Vector2(0f, value));
+            }
+        }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the Spine Unity runtime (namespace Spine.Unity): the skeleton components and data asset,
 // and the inspector attributes. A plain stand-in for a renderer: the components build their skeleton
 // and animation state (see SpineRuntime.cs), advance the state in their Update as Spine does, and draw
-// nothing. Without skeleton art, a component with no data asset gets a blank one.
+// nothing. Without skeleton art, a component with no data asset gets a blank one. A skeleton renderer comes with its
+// MeshRenderer, as Spine's does.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -27,6 +28,7 @@ namespace Spine.Unity
         }
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class SkeletonRenderer : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using CatCafe.Instances;
 using CatCafe.Enums;
+using CatCafe.Data;
 
 
 namespace CatCafe.Managers
@@ -18,6 +19,7 @@ namespace CatCafe.Managers
         CatManager _catManager;
         DataManager _dataManager;
         InventoryManager _inventoryManager;
+        UPlatform.PlatformServer<WorldInstance, CatCafePublicData> _platformServer;
 
         [Zenject.Inject]
         public void Initialise(DeliveryManager deliveryManager,
@@ -27,7 +29,8 @@ namespace CatCafe.Managers
             PushNotificationManager pushNotificationManager,
             CatManager catManager,
             DataManager dataManager,
-            InventoryManager inventoryManager)
+            InventoryManager inventoryManager,
+            UPlatform.PlatformServer<WorldInstance, CatCafePublicData> platformServer)
         {
             _deliveryManager = deliveryManager;
             _customerManager = customerManager;
@@ -37,6 +40,7 @@ namespace CatCafe.Managers
             _catManager = catManager;
             _dataManager = dataManager;
             _inventoryManager = inventoryManager;
+            _platformServer = platformServer;
         }
 
         public bool ShouldPerformFirstTimeDelivery()
@@ -63,6 +67,10 @@ namespace CatCafe.Managers
                 _customerManager.CheckForCustomerArrival = false;
 
                 _inventoryManager.ModifyCurrency(Currency.SC, 5);
+
+                // The server's hard-currency balance starts at the new inventory's.
+                var inventory = _worldManager.GetInventory();
+                _platformServer.InitialiseHCBalance("NewGame", (int)inventory.HC, data => inventory.LastHCTransaction = (int)data.hc_transaction_id);
 
                 // Cleared before the cat is added, so a second start of this routine will skip the
                 // whole grant block.

@@ -1,5 +1,8 @@
 using CatCafe.Enums;
 using CatCafe.Managers;
+using CatCafe.UI;
+using CatCafe.UI.UIButton;
+using System.Linq;
 using CatCafe.UI.Delivery;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -19,6 +22,8 @@ namespace CatCafe.Tests
         const string Card = "MainUI/WindowsCanvas/ShopUI/Viewport/Content/Rows/ShopRow(Clone)/LayoutChild/ShopCard(Clone)/Card/";
         const string Buy = "MainUI/WindowsCanvas/ShopCardInformationUI/ShopCardInformationCard/SizeAndScale/BuyButton";
         const string Modal = "MainUI/ModalCanvas/ModalDialogueContainer/";
+        const string LevelUp = Modal + "ModalLevelUpDialoguePanel/Container/";
+        const string Slot = "MainUI/WindowsCanvas/DeliveryContainer/DeliverySlots/SlotHolder/DeliverySlot(Clone)/DeliveryAvailable/";
 
         static void Tap(string path)
         {
@@ -59,6 +64,110 @@ namespace CatCafe.Tests
                 // The pack's price is paid and its basket's 20 fish given as it opens.
                 Assert.Equal(sc - 100 + 20, inventory.GetCurrency(Currency.SC));
                 OpenBasket();
+            }
+        }
+    
+        [Fact]
+        public void EarnedDeliveryIsStartedHurriedWithHardCurrencyAndCollected()
+        {
+            using (var scene = new MainScene())
+            {
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                DeliveryManager deliveries = scene.Resolve<DeliveryManager>();
+                // Experience to level 3, where deliveries can be hurried; each level shows its dialogue.
+                inventory.ModifyCurrency(Currency.XP, 400);
+                Assert.Equal(3, inventory.GetPlayerLevel());
+                Tap(LevelUp + "Confirm");
+                Tap(LevelUp + "Confirm");
+                Assert.Null(GameObject.Find(LevelUp + "Confirm"));
+
+                inventory.ModifyCurrency(Currency.Hearts, 40);
+                Assert.Single(deliveries.EarnedDeliveries);
+                Tap("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/DeliveryButton");
+                Tap(Slot + "DeliveryRoot/DeliveryImage");
+                Tap(Slot + "DeliveryRoot/MoreInfo/StartDeliveryButton/Button");
+                Assert.True(deliveries.EarnedDeliveries[0].TimerIsCountingDown);
+
+                // The first tap on hurry asks to confirm; the second pays, and the server takes it too.
+                long hc = inventory.GetCurrency(Currency.HC);
+                int transaction = scene.Resolve<WorldManager>().GetInventory().LastHCTransaction;
+                Tap(Slot + "DeliveryRoot/DeliveryInfo/HurryButton/Button");
+                Tap(Slot + "DeliveryRoot/DeliveryInfo/HurryButton/Button");
+                Assert.True(inventory.GetCurrency(Currency.HC) < hc);
+                Assert.True(scene.Resolve<WorldManager>().GetInventory().LastHCTransaction > transaction);
+
+                Tap(Slot + "BasketArrived");
+                OpenBasket();
+                Assert.Empty(deliveries.EarnedDeliveries);
+            }
+        }
+    
+        [Fact]
+        public void StorePackAnswersUnpaidAndAPackBeyondTheBalanceAsksForMoreCurrency()
+        {
+            using (var scene = new MainScene())
+            {
+                Tap(Shop);
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                inventory.ModifyCurrency(Currency.SC, 50 - inventory.GetCurrency(Currency.SC));
+                Tap(Card + "SpecialBackground");
+                Tap(Buy);
+                Assert.Equal(50, inventory.GetCurrency(Currency.SC));
+                Tap(Modal + "PurchaseMoreCurrencyPrompt/Confirm");
+                Assert.True(scene.Resolve<ShopUI>().gameObject.activeSelf);
+                // The store's basket (its path is shared with the cards before it, so it is tapped where it
+                // is): a second tap on buy confirms, and the store refuses it unpaid.
+                ShopCard basket = Object.FindObjectsOfType<ShopCard>().Single(c => c.ShopPackID == "PACK_BASKET_STORE");
+                basket.Card.transform.Find("NormalBackground").GetComponent<CustomButton>().OnPointerClick(new PointerEventData(null));
+                EngineStandIn.RunSeconds(1f);
+                Tap(Buy);
+                Tap(Buy);
+                Tap(Modal + "ModalErrorDialoguePanel/Confirm");
+            }
+        }
+
+        [Fact]
+        public void ClubIsRefusedUnpaidAndAPaidOneGivesItsDailyBonusOnce()
+        {
+            using (var scene = new MainScene())
+            {
+                const string Area = "MainUI/WindowsCanvas/ShopUI/Viewport/Content/FCMShopArea/";
+                FCMManager club = scene.Resolve<FCMManager>();
+                Tap(Shop);
+                Tap(Area + "MemberNOPE/Backing");
+                Tap("MainUI/WindowsCanvas/ObdevikClubMembershipPanel/Container/Buttons/BuySubscription");
+                Tap(Modal + "ModalErrorDialoguePanel/Confirm");
+                Assert.False(club.IsPlayerFCM());
+                Tap("MainUI/WindowsCanvas/ObdevikClubMembershipPanel/Container/Close");
+
+                // Paid, as only a test can make it: the store completes the subscription.
+                scene.Resolve<IAPManager>()._debugGiveFreePurchase("catcafe.subscription.fcm");
+                EngineStandIn.RunSeconds(1f);
+                Assert.True(club.IsPlayerFCM());
+                Assert.Equal(30, club.GetPortionalDaysOfMembershipRemaining());
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                long hc = inventory.GetCurrency(Currency.HC);
+                Tap(Area + "MemberYES/ClaimButton");
+                Assert.True(inventory.GetCurrency(Currency.HC) > hc);
+                hc = inventory.GetCurrency(Currency.HC);
+                Tap(Area + "MemberYES/ClaimButton");
+                Assert.Equal(hc, inventory.GetCurrency(Currency.HC));
+            }
+        }
+    
+        [Fact]
+        public void FreeVideoBasketIsWatchedForARareBasket()
+        {
+            using (var scene = new MainScene())
+            {
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                inventory.ModifyCurrency(Currency.XP, 400);
+                Tap(LevelUp + "Confirm");
+                Tap(LevelUp + "Confirm");
+                Tap("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/DeliveryButton");
+                Tap("MainUI/WindowsCanvas/DeliveryContainer/DeliverySlots/SlotHolder/DeliverySlotPlaceHolder(Clone)/DeliveryVideoBonus/WatchButton");
+                // The video watched, a basket of rarity 2 is put on the empty rack.
+                Assert.Equal(2, scene.Resolve<DeliveryManager>().EarnedDeliveries.Single().DeliveryItemData.Rarity);
             }
         }
     }

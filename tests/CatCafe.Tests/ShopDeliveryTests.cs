@@ -6,6 +6,7 @@ using System.Linq;
 using CatCafe.UI.Delivery;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace CatCafe.Tests
@@ -122,6 +123,7 @@ namespace CatCafe.Tests
                 EngineStandIn.RunSeconds(1f);
                 Tap(Buy);
                 Tap(Buy);
+                Assert.Equal("The purchase failed.", GameObject.Find(Modal + "ModalErrorDialoguePanel/Description").GetComponent<Text>().text);
                 Tap(Modal + "ModalErrorDialoguePanel/Confirm");
             }
         }
@@ -168,6 +170,30 @@ namespace CatCafe.Tests
                 Tap("MainUI/WindowsCanvas/DeliveryContainer/DeliverySlots/SlotHolder/DeliverySlotPlaceHolder(Clone)/DeliveryVideoBonus/WatchButton");
                 // The video watched, a basket of rarity 2 is put on the empty rack.
                 Assert.Equal(2, scene.Resolve<DeliveryManager>().EarnedDeliveries.Single().DeliveryItemData.Rarity);
+            }
+        }
+    
+        [Fact]
+        public void TutorialRunsFromItsFirstStepToTheFinishDialogue()
+        {
+            using (var scene = new MainScene())
+            {
+                const string Tutorial = "MainUI/WindowsCanvas/TutorialUIContainer/Card/";
+                StatisticsManager stats = scene.Resolve<StatisticsManager>();
+                GoalManager goals = scene.Resolve<GoalManager>();
+                Tap(Tutorial + "HelpIcon");
+                Tap(Modal + "ModalGoalHelperDialoguePanel/Container/Confirm");
+
+                // As the café reports them: the starting cat adopted, then assigned to a customer.
+                long sc = scene.Resolve<InventoryManager>().GetCurrency(Currency.SC);
+                scene.Resolve<WorldManager>().GetAllCats().Single().Level = 1;
+                stats.SendEvent(TrackedEvent.AdoptCat);
+                MainScene.RunUntil(() => goals._goalInstances[0].Type == GoalType.Assign, "the second step");
+                stats.SendEvent(TrackedEvent.CustomerInteraction, new System.Collections.Generic.Dictionary<string, string>());
+                MainScene.RunUntil(() => !goals._goalInstances[0].SoloGoal, "the end of the tutorial's steps");
+                Tap(Modal + "ModalNotificationDialoguePanel/Confirm");
+                Assert.True(scene.Resolve<InventoryManager>().GetCurrency(Currency.SC) >= sc + 20);
+                Assert.False(GameObject.Find("MainUI/WindowsCanvas/TutorialUIContainer"));
             }
         }
     }

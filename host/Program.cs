@@ -1,10 +1,12 @@
 // The start (not part of the game):
-//   dotnet run --project host -- --server http://127.0.0.1:PORT [--seconds N] [--dlc]
+//   dotnet run --project host -- --server http://127.0.0.1:PORT [--seconds N] [--dlc] [--dev]
 // registers the scene builders (Start.cs), loads the login scene and runs frames, paced to real time, until the game
-// calls Application.Quit or N seconds have passed. Standing in for the touch screen, each line typed on standard input
-// names an object by path ("ModalDialogueGDPR/Submit") and taps it; whenever the buttons on screen change, their paths
-// are printed. --dlc lets the game download the server's DLC.
+// calls Application.Quit or N seconds have passed (then it quits as the player would). Standing in for the touch screen
+// and the device, each line typed on standard input is carried out inside the frame loop, as Unity delivers input (see
+// Command); whenever the buttons on screen change, their paths are printed. --dlc lets the game download the server's
+// DLC; --dev turns on the developer features of the project's settings.
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -18,7 +20,7 @@ namespace Host
 {
     public static class Program
     {
-        static readonly ConcurrentQueue<string> s_Taps = new ConcurrentQueue<string>();
+        static readonly ConcurrentQueue<string> s_Lines = new ConcurrentQueue<string>();
 
         public static int Main(string[] args)
         {
@@ -26,13 +28,13 @@ namespace Host
             int seconds = Array.IndexOf(args, "--seconds");
             if (server < 0 || server + 1 >= args.Length)
             {
-                Console.Error.WriteLine("usage: Host --server http://127.0.0.1:PORT [--seconds N] [--dlc]");
+                Console.Error.WriteLine("usage: Host --server http://127.0.0.1:PORT [--seconds N] [--dlc] [--dev]");
                 return 1;
             }
             double limit = seconds >= 0 && seconds + 1 < args.Length ? double.Parse(args[seconds + 1]) : double.PositiveInfinity;
 
-            Start.Register(args[server + 1], args.Contains("--dlc"));
-            new Thread(ReadTaps) { IsBackground = true }.Start();
+            Start.Register(args[server + 1], args.Contains("--dlc"), args.Contains("--dev"));
+            new Thread(ReadLines) { IsBackground = true }.Start();
             SceneManager.LoadScene(Start.LoginScene);
 
             var clock = Stopwatch.StartNew();
@@ -41,10 +43,10 @@ namespace Host
             double nextReport = 10;
             while (!EngineStandIn.QuitRequested && Time.unscaledTime < limit)
             {
-                string tap;
-                while (s_Taps.TryDequeue(out tap))
+                string line;
+                while (s_Lines.TryDequeue(out line))
                 {
-                    Console.WriteLine(EngineStandIn.Click(tap) ? "[host] tapped " + tap : "[host] nothing to tap at " + tap);
+                    EngineStandIn.Deliver(Command(line));
                 }
                 EngineStandIn.RunFrame();
 
@@ -55,7 +57,7 @@ namespace Host
                     Console.WriteLine("[host] {0:0.0}s scene: {1}", Time.unscaledTime, scenes);
                 }
                 string nowButtons = string.Join("\n", UnityEngine.Object.FindObjectsOfType<Selectable>()
-                    .Where(s => s.IsInteractable()).Select(s => "  " + PathOf(s.transform)).OrderBy(p => p));
+                    .Where(s => s.IsInteractable()).Select(s => "  " + EngineStandIn.PathOf(s.transform)).OrderBy(p => p));
                 if (nowButtons != buttons)
                 {
                     buttons = nowButtons;
@@ -77,36 +79,92 @@ namespace Host
                     Thread.Sleep(TimeSpan.FromSeconds(wait));
                 }
             }
-            Console.WriteLine("[host] stopped at {0:0.0}s{1}", Time.unscaledTime, EngineStandIn.QuitRequested ? " (Application.Quit)" : "");
+            bool quit = EngineStandIn.QuitRequested;
+            if (!quit)
+            {
+                // Time is up: the player leaves the game as they would with quit.
+                Application.Quit();
+            }
+            // As a device gives a quitting app a moment, the replies to what it sent on quit (the save) come in.
+            for (var end = clock.Elapsed + TimeSpan.FromSeconds(2); clock.Elapsed < end; Thread.Sleep(TimeSpan.FromSeconds(EngineStandIn.FrameStep)))
+            {
+                EngineStandIn.RunFrame();
+            }
+            Console.WriteLine("[host] stopped at {0:0.0}s{1}", Time.unscaledTime, quit ? " (Application.Quit)" : "");
             return 0;
         }
 
-        static void ReadTaps()
+        /// <summary>
+        /// A console line as the device's input, one step a frame (give it to EngineStandIn.Deliver):
+        /// PATH taps the object; "drag PATH TO" drags it to another path or by a screen offset "dx,dy"; "type PATH TEXT"
+        /// fills an input field; "back" is the back key; "pause"/"resume" send the app to the background and back;
+        /// "offline"/"online" switch the network; "quit" quits.
+        /// </summary>
+        public static IEnumerator Command(string line)
+        {
+            string word = line.Split(' ')[0];
+            string rest = line.Substring(word.Length).Trim();
+            switch (word)
+            {
+                case "back":
+                    EngineStandIn.Press(KeyCode.Escape);
+                    break;
+                case "pause":
+                case "resume":
+                    EngineStandIn.Pause(word == "pause");
+                    break;
+                case "offline":
+                case "online":
+                    Application.internetReachability = word == "offline" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+                    break;
+                case "quit":
+                    Application.Quit();
+                    break;
+                case "drag":
+                    // Paths may hold spaces: the first split that names something to drag and where to.
+                    IEnumerator drag = Splits(rest).Select(s => EngineStandIn.Drag(s[0], s[1])).FirstOrDefault(d => d != null);
+                    Console.WriteLine(drag != null ? "[host] dragging " + rest : "[host] nothing to drag: " + rest);
+                    while (drag != null && drag.MoveNext())
+                    {
+                        yield return null;
+                    }
+                    yield break;
+                case "type":
+                    Console.WriteLine(Splits(rest).Any(s => EngineStandIn.Type(s[0], s[1])) ? "[host] typed " + rest : "[host] no input field: " + rest);
+                    yield break;
+                default:
+                    Console.WriteLine(EngineStandIn.Click(line) ? "[host] tapped " + line : "[host] nothing to tap at " + line);
+                    yield break;
+            }
+            Console.WriteLine("[host] " + word);
+        }
+
+        /// <summary>"a b c" as ["a", "b c"], ["a b", "c"].</summary>
+        static IEnumerable<string[]> Splits(string text)
+        {
+            for (int i = text.IndexOf(' '); i > 0; i = text.IndexOf(' ', i + 1))
+            {
+                yield return new[] { text.Substring(0, i), text.Substring(i + 1) };
+            }
+        }
+
+        static void ReadLines()
         {
             string line;
             while ((line = Console.ReadLine()) != null)
             {
                 if (line.Trim().Length > 0)
                 {
-                    s_Taps.Enqueue(line.Trim());
+                    s_Lines.Enqueue(line.Trim());
                 }
             }
         }
 
         static IEnumerable<string> LoadedScenes()
         {
-            foreach (string name in new[] { Start.LoginScene, Start.MainScene, Start.CatLoungeScene, Start.CustomerViewerScene })
-            {
-                if (SceneManager.GetSceneByName(name).isLoaded)
-                {
-                    yield return name;
-                }
-            }
-        }
-
-        static string PathOf(Transform transform)
-        {
-            return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
+            var names = new[] { Start.LoginScene, Start.MainScene, Start.CatLoungeScene, Start.CustomerViewerScene }
+                .Concat(Enum.GetNames(typeof(CatCafe.UIScene)));
+            return names.Where(name => SceneManager.GetSceneByName(name).isLoaded);
         }
     }
 }

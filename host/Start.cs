@@ -3,12 +3,16 @@
 // its installer, the root behaviours whose code begins the scene and the views (src/Resources/Prefabs) the scene holds,
 // and fills their serialized references as the scene file did: a field named XPrefab gets the view Prefabs/X, any other
 // field of a component type gets that component of the scene. The project context comes from
-// Resources/ProjectContext.json; the builders point its platform server at the server given on the command line. Every
-// scene has a camera tagged MainCamera (the main scene's with its camera controller and panner) and an event system.
+// Resources/ProjectContext.json; the builders point its platform server, and the "ServerURL" binding, at the server
+// given on the command line. Every scene has a camera tagged MainCamera (the main scene's with its camera controller
+// and panner) and an event system, but the four UI scenes: loaded over the main scene, each holds its view
+// (Prefabs/<SceneName>, its UIBehaviour first) and a context whose parent is the main scene's, as Zenject's scene
+// parenting by contract names gives it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using CatCafe;
 using CatCafe.CameraControl;
 using CatCafe.Data;
 using CatCafe.Injection;
@@ -32,19 +36,48 @@ namespace Host
 
         static readonly string[] LoginSceneViews = { "LoadingScreen", "DeviceAccounts", "ModalDialogueLoginScreen", "ModalDialogueGDPR" };
         static readonly string[] MainSceneViews = { "World", "MainUI" };
+        const string MainSceneContract = "MainScene";
 
         static string s_ServerUrl;
         static bool s_DownloadDLC;
 
-        /// <summary>Registers the scene builders; the login scene first, so it is build index 0.</summary>
-        public static void Register(string serverUrl, bool downloadDLC)
+        /// <summary>
+        /// Registers the scene builders, the login scene first, so it is build index 0; developer puts the project
+        /// context's settings as a developer build holds them (developer features and the dev menu on).
+        /// </summary>
+        public static void Register(string serverUrl, bool downloadDLC, bool developer = false)
         {
             s_ServerUrl = serverUrl;
             s_DownloadDLC = downloadDLC;
+            GameObject projectContext = Resources.Load<GameObject>("ProjectContext");
+            if (projectContext.GetComponent<ServerUrlInstaller>() == null)
+            {
+                projectContext.AddComponent<ServerUrlInstaller>();
+            }
+            if (developer)
+            {
+                GlobalSettings settings = projectContext.GetComponent<GlobalSettings>();
+                settings.EnableDeveloperFeatures = true;
+                typeof(GlobalSettings).GetField("_devMenuEnabled", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, true);
+            }
             EngineStandIn.RegisterScene(LoginScene, BuildLoginScene);
             EngineStandIn.RegisterScene(MainScene, BuildMainScene);
             EngineStandIn.RegisterScene(CatLoungeScene, BuildCatLoungeScene);
             EngineStandIn.RegisterScene(CustomerViewerScene, BuildCustomerViewerScene);
+            foreach (UIScene scene in Enum.GetValues(typeof(UIScene)))
+            {
+                string name = scene.ToString();
+                EngineStandIn.RegisterScene(name, () => BuildUIScene(name));
+            }
+        }
+
+        /// <summary>The project context's last installer: GlobalInstaller's "ServerURL" is the server.</summary>
+        public class ServerUrlInstaller : MonoInstaller
+        {
+            public override void InstallBindings()
+            {
+                Container.Rebind<string>("ServerURL").FromInstance(s_ServerUrl).AsSingle();
+            }
         }
 
         /// <summary>
@@ -78,12 +111,25 @@ namespace Host
             camera.AddComponent<CameraController>().transform.position = new Vector3(0f, 0f, -10f);
             GameObject panner = Root("CameraPanner", typeof(CameraPanner), typeof(EventTrigger));
             panner.transform.SetParent(camera.transform, false);
+            GameObject context = Root("SceneContext", typeof(SceneContext), typeof(MainInstaller));
+            context.GetComponent<SceneContext>().ContractNames = new[] { MainSceneContract };
+            // LoginSceneManager reads the device's back key (the only reader) for the back button actions.
             BuildScene(MainScene, MainSceneViews,
                 camera,
                 Root("GameManager", typeof(GameManager), typeof(StartableManager)),
                 Root("ErrorHandlerManager", typeof(ErrorHandlerManager)),
+                Root("SupportManager", typeof(SupportManager)),
+                Root("DebugCommands", typeof(DebugCommands)),
+                Root("LoginSceneManager", typeof(LoginSceneManager)),
                 Root("StartOfGameContainer", typeof(StartOfGameContainer)),
-                Root("SceneContext", typeof(SceneContext), typeof(MainInstaller)));
+                context);
+        }
+
+        /// <summary>An interface scene over the main scene: its view first, then its context, a child of the main scene's.</summary>
+        static void BuildUIScene(string sceneName)
+        {
+            InstantiateViews(sceneName, new[] { sceneName });
+            Root("SceneContext", typeof(SceneContext)).GetComponent<SceneContext>().ParentContractNames = new[] { MainSceneContract };
         }
 
         static void BuildCatLoungeScene()
@@ -112,6 +158,20 @@ namespace Host
         static void BuildScene(string sceneName, string[] views, params GameObject[] roots)
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
+            InstantiateViews(sceneName, views);
+            Component[] components = SceneManager.GetSceneByName(sceneName).GetRootGameObjects()
+                .SelectMany(root => root.GetComponentsInChildren<Component>(true)).ToArray();
+            foreach (GameObject root in roots)
+            {
+                foreach (Component component in root.GetComponents<MonoBehaviour>())
+                {
+                    FillReferences(component, components);
+                }
+            }
+        }
+
+        static void InstantiateViews(string sceneName, string[] views)
+        {
             foreach (string view in views)
             {
                 GameObject prefab = Resources.Load<GameObject>("Prefabs/" + view);
@@ -121,15 +181,6 @@ namespace Host
                     continue;
                 }
                 UnityEngine.Object.Instantiate(prefab).name = view;
-            }
-            Component[] components = SceneManager.GetSceneByName(sceneName).GetRootGameObjects()
-                .SelectMany(root => root.GetComponentsInChildren<Component>(true)).ToArray();
-            foreach (GameObject root in roots)
-            {
-                foreach (Component component in root.GetComponents<MonoBehaviour>())
-                {
-                    FillReferences(component, components);
-                }
             }
         }
 

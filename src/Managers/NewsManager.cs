@@ -24,8 +24,8 @@ namespace CatCafe.Managers {
 			_dataManager = dataManager;
 			_worldManager = worldManager;
 
-			_startableManager.RegisterForStartup(this);
 			OnNewNewsStoryFound += HandleNewNewsStoryFound;
+			_startableManager.RegisterForStartup(this);
 		}
 
 		public void GameStarted () {

@@ -1,10 +1,12 @@
 // Replacement for Zenject's ProjectContext and SceneContext (not the Zenject library). The project
 // context lives for the whole app (DontDestroyOnLoad) and installs the MonoInstallers on its own
-// object once; each scene's context is a child container of it that installs the MonoInstallers
+// object once; each scene's context is a child container of it (or, as Zenject's scene parenting, of the loaded
+// scene context whose ContractNames meet its ParentContractNames) that installs the MonoInstallers
 // on its object and injects every MonoBehaviour of its scene before their Awake and Start (both
 // contexts wake first). Each context ticks its ITickables once a frame and disposes its
 // IDisposables when destroyed.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Zenject
@@ -116,12 +118,18 @@ namespace Zenject
     public class SceneContext : MonoBehaviour
     {
         private ContextKernel _kernel;
+        private List<string> _contractNames = new List<string>();
+        private List<string> _parentContractNames = new List<string>();
 
         public DiContainer Container { get; private set; }
 
+        public IEnumerable<string> ContractNames { get { return _contractNames; } set { _contractNames = value.ToList(); } }
+
+        public IEnumerable<string> ParentContractNames { get { return _parentContractNames; } set { _parentContractNames = value.ToList(); } }
+
         private void Awake()
         {
-            Container = new DiContainer(ProjectContext.Instance.Container);
+            Container = new DiContainer(ParentContainer());
             var behaviours = new List<MonoBehaviour>();
             foreach (GameObject root in gameObject.scene.GetRootGameObjects())
             {
@@ -130,9 +138,28 @@ namespace Zenject
             _kernel = ContextSetup.Install(Container, GetComponents<MonoInstaller>(), behaviours);
         }
 
+        private DiContainer ParentContainer()
+        {
+            if (_parentContractNames.Count == 0)
+            {
+                return ProjectContext.Instance.Container;
+            }
+            SceneContext parent = FindObjectsOfType<SceneContext>()
+                .FirstOrDefault(c => c != this && c.Container != null && c._contractNames.Intersect(_parentContractNames).Any());
+            if (parent == null)
+            {
+                throw new ZenjectException(string.Format("SceneContext on object {0} could not find any parent contexts that match {1}",
+                    name, string.Join(", ", _parentContractNames)));
+            }
+            return parent.Container;
+        }
+
         private void Update()
         {
-            _kernel.Tick();
+            if (_kernel != null)
+            {
+                _kernel.Tick();
+            }
         }
 
         private void OnDestroy()

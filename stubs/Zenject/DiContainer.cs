@@ -115,6 +115,19 @@ namespace Zenject
             return new ConcreteIdBinderGeneric<TContract>(AddBinding(typeof(TContract), new[] { typeof(TContract) }));
         }
 
+        /// <summary>Drops the bindings of the contract with this id made so far in this container and binds it anew.</summary>
+        public ConcreteIdBinderGeneric<TContract> Rebind<TContract>(object identifier)
+        {
+            Flush();
+            List<BindInfo> list;
+            if (_bindings.TryGetValue(new BindingKey { Type = typeof(TContract), Id = identifier }, out list))
+            {
+                _bindings.Remove(new BindingKey { Type = typeof(TContract), Id = identifier });
+                _allBindings.RemoveAll(list.Contains);
+            }
+            return Bind<TContract>().WithId(identifier);
+        }
+
         public ConcreteIdBinderGeneric<TContract> BindInterfacesAndSelfTo<TContract>()
         {
             return new ConcreteIdBinderGeneric<TContract>(

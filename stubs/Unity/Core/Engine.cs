@@ -172,6 +172,21 @@ namespace UnityEngine
                 if (!b.m_Destroyed && b.isActiveAndEnabled) Send(b, message);
         }
 
+        /// <summary>A message with one argument (OnApplicationPause(bool)) to every live behaviour that has it.</summary>
+        internal static void Broadcast(string message, object arg)
+        {
+            foreach (var b in s_Live.ToArray())
+            {
+                if (b.m_Destroyed || !b.isActiveAndEnabled) continue;
+                MethodInfo m = null;
+                for (var t = b.GetType(); m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    m = t.GetMethods(AllInstance).FirstOrDefault(x => x.Name == message && x.GetParameters().Length == 1);
+                if (m == null) continue;
+                try { m.Invoke(b, new[] { arg }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, b); }
+            }
+        }
+
         // ---------------- messages ----------------
         static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
 

@@ -1,6 +1,7 @@
-// The engine stand-in's own entry (not a Unity API): runs frames on the simulated clock, registers scene builders
-// (scene files do not exist headless) and resets the whole engine state between tests.
+// The engine stand-in's own entry (not a Unity API): runs frames on the simulated clock, delivers input inside them,
+// registers scene builders (scene files do not exist headless) and resets the whole engine state between tests.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
@@ -18,6 +19,20 @@ namespace UnityEngine
         public static event Action FrameTick;
 
         static readonly List<KeyValuePair<AsyncOperation, Action>> s_NextFrame = new List<KeyValuePair<AsyncOperation, Action>>();
+        static readonly Queue<IEnumerator> s_Input = new Queue<IEnumerator>();
+
+        /// <summary>
+        /// Queues input (a tap, a drag, a key): one step of it runs in each frame before Update, as Unity reads the
+        /// device, so what it starts (scene loads, destruction) follows the frame's order. The next input starts when
+        /// this one ends.
+        /// </summary>
+        public static void Deliver(IEnumerator steps) => s_Input.Enqueue(steps);
+
+        /// <summary>The key goes down in this frame (call it from delivered input): Input.GetKeyDown sees it for this frame.</summary>
+        public static void Press(KeyCode key) => Input.PressKey(key);
+
+        /// <summary>The app goes to the background (true) or comes back: OnApplicationPause to every behaviour.</summary>
+        public static void Pause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);
 
         /// <summary>Registers the builder of a scene; registration order is the build index.</summary>
         public static void RegisterScene(string name, Action builder)
@@ -45,6 +60,8 @@ namespace UnityEngine
                 }
                 Engine.QueueTimedDestroys();
                 Engine.RunStarts();
+                Input.NextFrame();
+                StepInput();
                 Engine.RunMessage("FixedUpdate");
                 Engine.RunMessage("Update");
                 Coroutines.Step(false);
@@ -55,6 +72,15 @@ namespace UnityEngine
             }
             finally { Engine.s_InFrame = false; }
             SceneManager.RunPending();
+        }
+
+        static void StepInput()
+        {
+            if (s_Input.Count == 0) return;
+            bool more;
+            try { more = s_Input.Peek().MoveNext(); }
+            catch (Exception e) { Debug.LogException(e); more = false; }
+            if (!more) s_Input.Dequeue();
         }
 
         public static void RunFrames(int n) { for (int i = 0; i < n && !QuitRequested; i++) RunFrame(); }
@@ -74,6 +100,8 @@ namespace UnityEngine
             Coroutines.Clear();
             DG.Tweening.TweenManager.Clear();
             s_NextFrame.Clear();
+            s_Input.Clear();
+            Input.Reset();
             SceneManager.ResetState();
             Application.ResetCallbacks();
             Time.Reset();

@@ -1,7 +1,9 @@
 // The engine stand-in's own entry (not a Unity API): clicks an object as a finger would, sending the
 // pointer down, up and click events the way Unity's event system does (each to the nearest object,
-// from the target up its parents, with an enabled handler). Button and Toggle answer the click.
+// from the target up its parents, with an enabled handler). Button and Toggle answer the click. A path names one of
+// several siblings of the same name by its place among them: "Parent/Name[2]" is the second.
 using System;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -12,24 +14,9 @@ namespace UnityEngine
         /// false if there is no such object or nothing on it or above it handles a pointer.</summary>
         public static bool Click(string path)
         {
-            var target = GameObject.Find(path);
+            var target = Find(path);
             if (target == null) return false;
-
-            // A world object is seen through the main camera; a UI object through its canvas' camera
-            // (none: an overlay canvas, whose positions are screen pixels).
-            Camera camera;
-            if (target.transform is RectTransform)
-            {
-                var canvas = target.GetComponentInParent<Canvas>();
-                camera = canvas != null ? canvas.worldCamera : null;
-            }
-            else camera = Camera.main;
-            var position = target.transform.position;
-            var data = new PointerEventData(EventSystem.current)
-            {
-                position = camera != null ? (Vector2)camera.WorldToScreenPoint(position) : (Vector2)position,
-                pressEventCamera = camera
-            };
+            var data = PointerAt(target);
 
             // Pressing elsewhere than the selected object clears the selection, as Unity does.
             var system = EventSystem.current;
@@ -41,6 +28,55 @@ namespace UnityEngine
             handled |= Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));
             return handled;
         }
+
+        /// <summary>The active object at the path (a "[n]" after a name picks the n-th sibling of that name), or with the bare name.</summary>
+        public static GameObject Find(string path)
+        {
+            if (!path.Contains("[")) return GameObject.Find(path);
+            Transform found = null;
+            foreach (var part in path.Trim('/').Split('/'))
+            {
+                int open = part.LastIndexOf('[');
+                string name = open > 0 && part.EndsWith("]") ? part.Substring(0, open) : part;
+                int index = name != part && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out var n) ? n : 1;
+                var siblings = found == null
+                    ? Engine.SceneObjects().Where(g => g.transform.parent == null).Select(g => g.transform)
+                    : found.Cast<Transform>();
+                found = siblings.Where(t => t.name == name).Skip(index - 1).FirstOrDefault();
+                if (found == null) return null;
+            }
+            return found.gameObject.activeInHierarchy ? found.gameObject : null;
+        }
+
+        /// <summary>The path that Find takes back to this object, with "[n]" where siblings share its name.</summary>
+        public static string PathOf(Transform transform)
+        {
+            var siblings = transform.parent != null
+                ? transform.parent.Cast<Transform>()
+                : Engine.SceneObjects().Where(g => g.transform.parent == null).Select(g => g.transform);
+            var same = siblings.Where(t => t.name == transform.name).ToList();
+            string name = same.Count > 1 ? transform.name + "[" + (same.IndexOf(transform) + 1) + "]" : transform.name;
+            return transform.parent == null ? name : PathOf(transform.parent) + "/" + name;
+        }
+
+        /// <summary>
+        /// A pointer on the object: a world object is seen through the main camera; a UI object through its canvas'
+        /// camera (none: an overlay canvas, whose positions are screen pixels).
+        /// </summary>
+        private static PointerEventData PointerAt(GameObject target)
+        {
+            var camera = CameraOf(target);
+            return new PointerEventData(EventSystem.current) { position = ScreenPoint(camera, target.transform.position), pressEventCamera = camera };
+        }
+
+        private static Camera CameraOf(GameObject target)
+        {
+            if (!(target.transform is RectTransform)) return Camera.main;
+            var canvas = target.GetComponentInParent<Canvas>();
+            return canvas != null ? canvas.worldCamera : null;
+        }
+
+        private static Vector2 ScreenPoint(Camera camera, Vector3 position) => camera != null ? (Vector2)camera.WorldToScreenPoint(position) : (Vector2)position;
 
         private static GameObject HandlerObject<T>(GameObject target) where T : class
         {

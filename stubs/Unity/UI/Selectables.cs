@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle, Slider, InputField) and
 // ScrollRect: they keep what the code sets; Button and Toggle answer a pointer click as Unity's do
-// (onClick when interactable; Toggle flips isOn), and value changes invoke their listeners.
+// (onClick when interactable; Toggle flips isOn), a Slider follows a drag along its rectangle, and value changes invoke
+// their listeners.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -56,20 +57,52 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
         private float _value;
         private float _maxValue = 1f;
 
+        public SliderEvent onValueChanged = new SliderEvent();
+
         public float maxValue { get { return _maxValue; } set { _maxValue = value; this.value = _value; } }
 
-        /// <summary>Clamped to 0..maxValue, as Unity's.</summary>
-        public float value { get { return _value; } set { _value = Mathf.Clamp(value, 0f, _maxValue); } }
+        /// <summary>Clamped to 0..maxValue, as Unity's; a change invokes onValueChanged.</summary>
+        public float value
+        {
+            get { return _value; }
+            set
+            {
+                float clamped = Mathf.Clamp(value, 0f, _maxValue);
+                if (clamped == _value) return;
+                _value = clamped;
+                onValueChanged.Invoke(clamped);
+            }
+        }
+
+        /// <summary>The value follows the pointer from the rectangle's left edge (0) to its right edge (maxValue).</summary>
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (!IsInteractable()) return;
+            var corners = new Vector3[4];
+            ((RectTransform)transform).GetWorldCorners(corners);
+            var camera = eventData.pressEventCamera;
+            float left = camera != null ? camera.WorldToScreenPoint(corners[0]).x : corners[0].x;
+            float right = camera != null ? camera.WorldToScreenPoint(corners[2]).x : corners[2].x;
+            value = Mathf.InverseLerp(left, right, eventData.position.x) * _maxValue;
+        }
     }
 
     public class InputField : Selectable
     {
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
         public string text { get; set; } = "";
+
+        public SubmitEvent onEndEdit = new SubmitEvent();
     }
 
     public class ScrollRect : MonoBehaviour

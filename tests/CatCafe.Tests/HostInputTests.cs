@@ -42,7 +42,6 @@ namespace CatCafe.Tests
             using (var scene = new MainScene())
             {
                 HubUIController hub = scene.Resolve<HubUIController>();
-                GameObject.Find(ToDoButton).GetComponent<UnityEngine.UI.Button>().onClick.AddListener(UnityEngine.Object.FindObjectOfType<ToDoButtonDisplay>().OnToDoMenuButtonClickedHandler); // TEMP
 
                 Func<bool> shown = () => SceneManager.GetSceneByName("HubUI").isLoaded && !hub.IsAnimating;
                 Func<bool> hidden = () => !SceneManager.GetSceneByName("HubUI").isLoaded && !hub.IsAnimating;

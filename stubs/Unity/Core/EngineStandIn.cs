@@ -63,6 +63,7 @@ namespace UnityEngine
                 Input.NextFrame();
                 StepInput();
                 Engine.RunMessage("FixedUpdate");
+                Physics2D.SendTriggerMessages();
                 Engine.RunMessage("Update");
                 Coroutines.Step(false);
                 FrameTick?.Invoke();
@@ -108,6 +109,7 @@ namespace UnityEngine
             PlayerPrefs.ClearCache();
             SystemInfo.Reset();
             Resources.ClearCache();
+            Physics2D.Reset();
             QuitRequested = false;
         }
 

@@ -90,9 +90,20 @@ namespace UnityEngine
         {
             var go = HandlerObject<T>(target);
             if (go == null) return false;
-            foreach (var handler in go.GetComponents<T>())
-                if (!(handler is Behaviour b) || b.isActiveAndEnabled) send(handler);
+            Execute(go, send);
             return true;
+        }
+
+        /// <summary>The event to the enabled handlers on this very object, as Unity's ExecuteEvents.Execute.</summary>
+        private static void Execute<T>(GameObject go, Action<T> send) where T : class
+        {
+            foreach (var handler in go.GetComponents<T>())
+                if (!(handler is Behaviour b) || b.isActiveAndEnabled)
+                {
+                    // As Unity's event system: an exception in a handler is logged and the frame goes on.
+                    try { send(handler); }
+                    catch (Exception e) { Debug.LogException(e, handler as Object); }
+                }
         }
     }
 }

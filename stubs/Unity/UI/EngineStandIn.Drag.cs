@@ -93,13 +93,6 @@ namespace UnityEngine
                 && point.y >= Mathf.Min(min.y, max.y) && point.y <= Mathf.Max(min.y, max.y);
         }
 
-        /// <summary>The event to the enabled handlers on this very object, as Unity's ExecuteEvents.Execute.</summary>
-        private static void Execute<T>(GameObject go, Action<T> send) where T : class
-        {
-            foreach (var handler in go.GetComponents<T>())
-                if (!(handler is Behaviour b) || b.isActiveAndEnabled) send(handler);
-        }
-
         /// <summary>Fills the input field at the path with the text and ends its edit; false if there is none.</summary>
         public static bool Type(string path, string text)
         {

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle, Slider, InputField) and
 // ScrollRect: they keep what the code sets; Button and Toggle answer a pointer click as Unity's do
 // (onClick when interactable; Toggle flips isOn), a Slider follows a drag along its rectangle, and value changes invoke
-// their listeners.
+// their events (saved calls, then listeners).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -100,14 +100,32 @@ namespace UnityEngine.UI
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
 
-        public string text { get; set; } = "";
-
         public SubmitEvent onEndEdit = new SubmitEvent();
+
+        public string text { get; set; } = "";
     }
 
     public class ScrollRect : MonoBehaviour
     {
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        private float _verticalNormalizedPosition;
+
+        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+
         public RectTransform content { get; set; }
-        public float verticalNormalizedPosition { get; set; }
+
+        /// <summary>A change invokes onValueChanged with the normalized position.</summary>
+        public float verticalNormalizedPosition
+        {
+            get { return _verticalNormalizedPosition; }
+            set
+            {
+                if (value == _verticalNormalizedPosition) return;
+                _verticalNormalizedPosition = value;
+                onValueChanged.Invoke(new Vector2(0f, value));
+            }
+        }
     }
 }

@@ -268,6 +268,8 @@ namespace CatCafe.Injection
             Container.Bind<HubUIController>().FromNew().AsSingle();
             Container.Bind<SettingsUIController>().FromNew().AsSingle();
             Container.Bind<SnapshotModeUIController>().FromNew().AsSingle();
+            // Nothing asks for the mailbox's dialogue; it hears the mailbox from the start.
+            Container.Bind<MailboxUI>().FromNew().AsSingle().NonLazy();
         }
 
         private void InstallFactories()

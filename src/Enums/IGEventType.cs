@@ -11,9 +11,11 @@ namespace CatCafe.Enums
 		DoubleCurrencyEvent,
 		CurrencyCollecting,
 		Challenge,
-		RewardBasket,
-		RewardDoubleBasket,
-		RewardAllInOneBasket,
-		UnlockReward
+		UnlockReward,
+		// The event scene shows its double-reward panel for these; that panel shows the double fish,
+		// tokens and currency events.
+		RewardBasket = DoubleFishEvent,
+		RewardDoubleBasket = DoubleTokensEvent,
+		RewardAllInOneBasket = DoubleCurrencyEvent
 	}
 }

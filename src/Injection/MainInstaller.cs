@@ -321,8 +321,8 @@ namespace CatCafe.Injection
             Container.BindFactory<PackContentItemUI, PackContentItemUI.Factory>().FromComponentInNewPrefab(PackContentItemUIPrefab);
             Container.BindFactory<PurchaseItem, PurchaseItem.Factory>().FromComponentInNewPrefab(PurchaseItemPrefab);
             Container.BindFactory<PurchasedShopPack, PurchasedShopPack.Factory>().FromComponentInNewPrefab(PurchasedShopPackPrefab);
-            Container.BindFactory<HighlightedReward, HighlightedReward.Factory>().FromComponentInNewPrefab(HighlightedRewardPrefab);
-            Container.BindFactory<RewardItem, RewardItem.Factory>().FromComponentInNewPrefab(RewardItemPrefab);
+            Container.BindFactory<HighlightedReward, HighlightedReward.Factory>().WithId(CatCafe.Enums.PrefabTypeEnum.HighlightedReward).FromComponentInNewPrefab(HighlightedRewardPrefab);
+            Container.BindFactory<RewardItem, RewardItem.Factory>().WithId(CatCafe.Enums.PrefabTypeEnum.EventRewardItem).FromComponentInNewPrefab(RewardItemPrefab);
             Container.BindFactory<NewsItem, NewsItem.Factory>().FromComponentInNewPrefab(NewsItemPrefab);
             Container.BindFactory<ShelfGame, ShelfGame.Factory>().FromComponentInNewPrefab(ShelfGamePrefab);
 

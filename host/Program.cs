@@ -124,10 +124,16 @@ namespace Host
                     // Paths may hold spaces: the first split that names something to drag and where to.
                     IEnumerator drag = Splits(rest).Select(s => EngineStandIn.Drag(s[0], s[1])).FirstOrDefault(d => d != null);
                     Console.WriteLine(drag != null ? "[host] dragging " + rest : "[host] nothing to drag: " + rest);
-                    while (drag != null && drag.MoveNext())
+                    if (drag == null)
+                    {
+                        yield break;
+                    }
+                    while (drag.MoveNext())
                     {
                         yield return null;
                     }
+                    // What the screen shows: where the camera looks after the drag.
+                    Console.WriteLine("[host] dropped; the camera is at " + (Camera.main != null ? Camera.main.transform.position.ToString() : "none"));
                     yield break;
                 case "type":
                     Console.WriteLine(Splits(rest).Any(s => EngineStandIn.Type(s[0], s[1])) ? "[host] typed " + rest : "[host] no input field: " + rest);

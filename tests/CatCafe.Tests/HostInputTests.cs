@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using CatCafe.Data;
 using CatCafe.Hub;
+using CatCafe.Instances;
 using CatCafe.Managers;
+using CatCafe.UI;
+using PlatformServerStandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UPlatform;
 using Xunit;
 using Zenject;
 
@@ -57,6 +62,32 @@ namespace CatCafe.Tests
                 MainScene.RunUntil(shown, "the hub shown again");
                 Run("back");
                 MainScene.RunUntil(hidden, "the hub closed by back");
+            }
+        }
+
+        [Fact]
+        public void TheSecondOfTheDevicesAccountsIsTappedByItsPlaceAmongItsSiblings()
+        {
+            using (StandInServer server = StandInServer.StartOnFreePort())
+            {
+                // Two games played on this device before a reinstall.
+                string device = SystemInfo.deviceUniqueIdentifier;
+                var client = new PlatformServer<WorldInstance, CatCafePublicData>(server.Url);
+                int logins = 0;
+                client.Login(device, "guest-first", device, (int)Constants.AccountTypes.GUEST, null, d => logins++);
+                client.Login(device, "guest-second", device, (int)Constants.AccountTypes.GUEST, null, d => logins++);
+                MainScene.RunUntil(() => logins == 2, "the earlier logins");
+
+                Host.Start.Register(server.Url, false);
+                SceneManager.LoadScene(Host.Start.LoginScene);
+                const string second = "DeviceAccounts/Cards/DeviceAccountCard[2]";
+                MainScene.RunUntil(() => EngineStandIn.Find(second) != null, "the device's accounts");
+                string account = EngineStandIn.Find(second).GetComponent<DeviceAccountCard>().AccountID;
+                Assert.NotEqual(account, EngineStandIn.Find("DeviceAccounts/Cards/DeviceAccountCard").GetComponent<DeviceAccountCard>().AccountID);
+
+                Run(second);
+                PlayerAccountManager player = ProjectContext.Instance.Container.Resolve<PlayerAccountManager>();
+                MainScene.RunUntil(() => player.AccountInformation != null && player.AccountInformation.AccountID == account, "the second account's login");
             }
         }
 

@@ -82,7 +82,7 @@ namespace UnityEngine
         }
 
         /// <summary>Whether the screen point lies on the object's rectangle.</summary>
-        internal static bool Contains(GameObject go, Vector2 point)
+        private static bool Contains(GameObject go, Vector2 point)
         {
             if (!(go.transform is RectTransform rect)) return false;
             var corners = new Vector3[4];

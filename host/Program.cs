@@ -13,6 +13,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -40,6 +41,7 @@ namespace Host
             var clock = Stopwatch.StartNew();
             string scenes = "";
             string buttons = "";
+            string draggables = "";
             double nextReport = 10;
             while (!EngineStandIn.QuitRequested && Time.unscaledTime < limit)
             {
@@ -64,6 +66,18 @@ namespace Host
                     if (buttons.Length > 0)
                     {
                         Console.WriteLine("[host] to tap, type a path:\n" + buttons);
+                    }
+                }
+                // What a finger can pick up on screen (cards, minigame pieces; world objects are dragged by their path).
+                string nowDraggables = string.Join("\n", UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                    .Where(b => b is IDragHandler && !(b is Selectable) && b.transform is RectTransform)
+                    .Select(b => "  " + EngineStandIn.PathOf(b.transform)).Distinct().OrderBy(p => p));
+                if (nowDraggables != draggables)
+                {
+                    draggables = nowDraggables;
+                    if (draggables.Length > 0)
+                    {
+                        Console.WriteLine("[host] to drag, type drag PATH TO (a path or dx,dy):\n" + draggables);
                     }
                 }
                 if (Time.unscaledTime >= nextReport)

@@ -92,7 +92,7 @@ namespace CatCafe.Tests
         }
 
         [Fact]
-        public void PauseSavesAndResumeGoesOn()
+        public void PauseSavesResumeGoesOnAndQuitSaves()
         {
             using (var scene = new MainScene())
             {
@@ -114,6 +114,11 @@ namespace CatCafe.Tests
                 scene.Resolve<GamePauseManager>().OnGameResumed += () => resumed = true;
                 Run("resume");
                 Assert.True(resumed);
+
+                saves.Clear();
+                Run("quit");
+                Assert.True(EngineStandIn.QuitRequested);
+                MainScene.RunUntil(() => saves.Count > 0, "the quit save");
             }
         }
     }

@@ -328,7 +328,7 @@ namespace CatCafe.Goal{
             goalData.Description = string.Format(loc, (_worldManager.GetCatForItemID(goalData.CatID).Data as CatItemData).Name);
             goalData.RewardType = rewardType;
             goalData.GoalIcon = IconSpriteType.Tokens;
-            goalData.EventType = TrackedEvent.CustomerInteraction;
+            goalData.EventType = TrackedEvent.CatLevelUp;
             return goalData;
         }
 

@@ -230,7 +230,7 @@ namespace CatCafe.Injection
             Container.Bind<MinigameInitiatorManager>().FromNew().AsSingle();
             Container.Bind<ModalDialogueManager>().FromNew().AsSingle();
             Container.Bind<NavigationManager>().FromNew().AsSingle();
-            Container.Bind<NewsManager>().FromNew().AsSingle();
+            Container.Bind<NewsManager>().FromNew().AsSingle().NonLazy();
             Container.Bind<PartLookupManager>().FromNew().AsSingle();
             Container.Bind<PushNotificationManager>().FromNew().AsSingle();
             Container.Bind<RatePromptManager>().FromNew().AsSingle();

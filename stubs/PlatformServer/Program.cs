@@ -1,7 +1,8 @@
 // Console start of the platform server stand-in (see StandInServer.cs):
 //   dotnet run --project stubs/PlatformServer -- PORT [--dlc FOLDER]
 // While it runs, a line "mail USER_ID ITEM AMOUNT [MESSAGE]" on standard input puts an admin mail item in
-// that user's mailbox (USER_ID is the user's game id).
+// that user's mailbox (USER_ID is the user's game id), and "calendar GAME TYPE HOURS" puts a calendar item of that
+// type ("event", "weekendBonus") for that game (Splash, Starlight, Flutter, CatCafe) in the settings from now on.
 using System;
 using System.Threading;
 
@@ -38,9 +39,21 @@ namespace PlatformServerStandIn
                         Console.WriteLine("mail not put: " + e.Message);
                     }
                 }
+                else if (words.Length >= 4 && words[0] == "calendar")
+                {
+                    try
+                    {
+                        string id = server.PutCalendarItem(words[1], words[2], double.Parse(words[3]));
+                        Console.WriteLine("calendar item " + id + " (" + words[2] + ") put for " + words[1]);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("calendar item not put: " + e.Message);
+                    }
+                }
                 else if (words.Length > 0)
                 {
-                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE]");
+                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE] | calendar GAME TYPE HOURS");
                 }
             }
             // Standard input closed (for instance when started in the background): keep serving.

@@ -146,6 +146,24 @@ namespace PlatformServerStandIn
             }
         }
 
+        /// <summary>
+        /// Puts a calendar item of a type ("event", "weekendBonus") for a game (Splash, Starlight, Flutter, CatCafe) in
+        /// the settings, running from now for the given hours, and returns its id.
+        /// </summary>
+        public string PutCalendarItem(string game, string type, double hours)
+        {
+            lock (_lock)
+            {
+                string id = (_nextId++).ToString();
+                Calendars[game].Add(new JObject
+                {
+                    ["id"] = id, ["name"] = type, ["type"] = type, ["desc"] = "", ["gameDesc"] = "",
+                    ["startTime"] = Now(), ["endTime"] = Now() + (long)(hours * 3600), ["buffIcon"] = "",
+                });
+                return id;
+            }
+        }
+
         void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
@@ -221,6 +239,7 @@ namespace PlatformServerStandIn
                 case "GET session": return Ok();
                 case "POST subscribe":
                     Subscribers.Add((string)JObject.Parse(body)["email"]);
+                    Console.WriteLine("subscribed " + Subscribers[Subscribers.Count - 1]);
                     return new JObject { ["success"] = true, ["message"] = "Subscribed", ["errors"] = new JArray() };
                 case "POST log":
                     Logs.Add(JObject.Parse(body));

@@ -163,7 +163,7 @@ namespace CatCafe.UI.Shelf {
                     if (!isIncentivisedGame) {
                         CalendarEventType calendarEvent = _platformSettingsManager.GetActiveEventTypeForGame(runawayGame);
                         switch (calendarEvent) {
-                            case CalendarEventType.New:
+                            case CalendarEventType.Event:
                                 string newEvent = _localizationManager.GetString(EVENT_LOCALIZATION_KEY);
                                 shelfGame.SetTagText(newEvent);
                                 break;

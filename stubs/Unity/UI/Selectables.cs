@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle, Slider, InputField) and
 // ScrollRect: they keep what the code sets; Button and Toggle answer a pointer click as Unity's do
-// (onClick when interactable; Toggle flips isOn), and value changes invoke their events (saved calls, then listeners).
+// (onClick when interactable; Toggle flips isOn), a Slider follows a drag along its rectangle, and value changes invoke
+// their events (saved calls, then listeners).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -56,7 +57,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
@@ -79,6 +80,18 @@ namespace UnityEngine.UI
                 _value = clamped;
                 onValueChanged.Invoke(clamped);
             }
+        }
+
+        /// <summary>The value follows the pointer from the rectangle's left edge (0) to its right edge (maxValue).</summary>
+        public void OnDrag(PointerEventData eventData)
+        {
+            if (!IsInteractable()) return;
+            var corners = new Vector3[4];
+            ((RectTransform)transform).GetWorldCorners(corners);
+            var camera = eventData.pressEventCamera;
+            float left = camera != null ? camera.WorldToScreenPoint(corners[0]).x : corners[0].x;
+            float right = camera != null ? camera.WorldToScreenPoint(corners[2]).x : corners[2].x;
+            value = Mathf.InverseLerp(left, right, eventData.position.x) * _maxValue;
         }
     }
 

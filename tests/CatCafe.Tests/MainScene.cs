@@ -22,8 +22,12 @@ namespace CatCafe.Tests
 
         public DiContainer Container { get; private set; }
 
-        public MainScene()
+        public StandInServer Server { get { return _server; } }
+
+        /// <param name="setUpServer">What the server holds before the game asks it (its settings come at login).</param>
+        public MainScene(Action<StandInServer> setUpServer = null)
         {
+            setUpServer?.Invoke(_server);
             Host.Start.Register(_server.Url, false);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");

@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.Linq;
+using CatCafe.Enums;
+using CatCafe.Hub;
+using CatCafe.Instances;
+using CatCafe.Managers;
+using CatCafe.UI.Shelf;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace CatCafe.Tests
+{
+    /// <summary>
+    /// The hub scene over the main scene, opened with the menu bar's to-do button: goals, news,
+    /// the game shelf and email subscribe.
+    /// </summary>
+    [Collection("Engine")]
+    public class HubTests : EngineTest
+    {
+        const string ToDoButton = "MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/ToDoButton";
+        const string GameInfo = "HubUI/HubModalCanvas/RunawayGameInfo";
+        const string Confirm = "MainUI/ModalCanvas/ModalDialogueContainer/ModalNotificationDialoguePanel/Confirm";
+
+        static void OpenHub(MainScene scene)
+        {
+            Assert.True(EngineStandIn.Click(ToDoButton));
+            HubUIController hub = scene.Resolve<HubUIController>();
+            MainScene.RunUntil(() => hub.UIBehaviour != null && !hub.IsAnimating, "the hub");
+        }
+
+        /// <summary>Taps an object of several of the same name by its path; false if it is not on screen.</summary>
+        static bool Tap(Transform target)
+        {
+            return EngineStandIn.Click(EngineStandIn.PathOf(target));
+        }
+
+        [Fact]
+        public void AFinishedGoalIsCollectedFromItsCardAndTheSecondTapClosesTheHub()
+        {
+            using (var scene = new MainScene())
+            {
+                GoalManager goals = scene.Resolve<GoalManager>();
+                StatisticsManager stats = scene.Resolve<StatisticsManager>();
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                WorldManager world = scene.Resolve<WorldManager>();
+                // The tutorial's goals (adopt the starting cat, then give it a customer) lead to the day's goals.
+                MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+                world.GetCatForItemID("CAT_003").Level = 1;
+                var cat = new Dictionary<string, string> { { "CatID", "CAT_003" } };
+                stats.SendEvent(TrackedEvent.AdoptCat, cat);
+                stats.SendEvent(TrackedEvent.CustomerInteraction, cat);
+                for (int i = 0; i < 100 && !goals._goalInstances.Any(g => g.Type == GoalType.LevelUpCats); i++)
+                {
+                    goals.GetNewGoals(true);
+                }
+                GoalInstance levelUp = goals._goalInstances.Single(g => g.Type == GoalType.LevelUpCats);
+
+                // The cat's level-up, as its info panel sends it, completes the level-up goal.
+                stats.SendEvent(TrackedEvent.CatLevelUp, new Dictionary<string, string> { { "Cat", "CAT_003" }, { "NewLevel", "2" } });
+                Assert.Equal(1, levelUp.currentAmount);
+
+                OpenHub(scene);
+                Transform cards = GameObject.Find("HubUI/HubPanel/GoalView/CardHolder").transform;
+                Assert.Equal(3, cards.childCount);
+                int slot = System.Array.IndexOf(goals._goalInstances, levelUp);
+                long hc = inventory.GetCurrency(Currency.HC);
+                // An unfinished goal's card has no collect button to tap; the finished one pays its reward.
+                Assert.False(Tap(cards.GetChild((slot + 1) % 3).Find("GoalCollectButtonHolder/CollectButton")));
+                Assert.True(Tap(cards.GetChild(slot).Find("GoalCollectButtonHolder/CollectButton")));
+                Assert.True(levelUp.RewardGiven);
+                long reward = long.Parse(levelUp.RewardType.Split(':')[1]);
+                MainScene.RunUntil(() => inventory.GetCurrency(Currency.HC) == hc + reward, "the reward counted");
+
+                Assert.True(EngineStandIn.Click(ToDoButton));
+                MainScene.RunUntil(() => !SceneManager.GetSceneByName("HubUI").isLoaded, "the hub closed");
+            }
+        }
+
+        [Fact]
+        public void TheNewsTabListsTheStoriesFoundAtTheGameStart()
+        {
+            using (var scene = new MainScene())
+            {
+                // The game start looked at the stories and keeps the newest one's date.
+                DataManager data = scene.Resolve<DataManager>();
+                Assert.Equal(data.NewsDB.Items.Max(n => n.Date), scene.Resolve<WorldManager>().GetLastRegisteredNewsStoryDate());
+
+                OpenHub(scene);
+                Assert.True(EngineStandIn.Click("HubUI/HubPanel/NewsTab"));
+                NewsItem story = Assert.Single(GameObject.Find("HubUI/HubPanel/NewsView").GetComponentsInChildren<NewsItem>());
+                Assert.Equal("Welcome to the cafe!", story.transform.Find("StoryTitle").GetComponent<Text>().text);
+                Assert.Null(GameObject.Find("HubUI/HubPanel/NewsTab/NewsTabAttentionBadge"));
+                Assert.Null(GameObject.Find("HubUI/HubPanel/GoalView"));
+            }
+        }
+
+        [Fact]
+        public void AShelfGameShowsItsCalendarTagAndPaysItsFirstVisitOnce()
+        {
+            using (var scene = new MainScene(server =>
+            {
+                server.PutCalendarItem("Flutter", "event", 1);
+                server.PutCalendarItem("Starlight", "weekendBonus", 1);
+            }))
+            {
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                // With the other two games visited, Splash is the one that offers a reward.
+                inventory.SetShelfItemVisited(ShelfItemType.Flutter);
+                inventory.SetShelfItemVisited(ShelfItemType.Starlight);
+                OpenHub(scene);
+                Dictionary<ShelfItemType, ShelfGame> games = Object.FindObjectsOfType<ShelfGame>().ToDictionary(g => g.ShelfItemType);
+                Assert.Equal("New event", games[ShelfItemType.Flutter].transform.Find("Tag/TextOnly/Text").GetComponent<Text>().text);
+                Assert.Equal("Sale!", games[ShelfItemType.Starlight].transform.Find("Tag/TextOnly/Text").GetComponent<Text>().text);
+
+                long hc = inventory.GetCurrency(Currency.HC);
+                for (int visit = 0; visit < 2; visit++)
+                {
+                    Assert.True(Tap(games[ShelfItemType.Splash].transform));
+                    MainScene.RunUntil(() => GameObject.Find(GameInfo) != null, "the game's panel");
+                    Assert.True(EngineStandIn.Click(GameInfo + "/PlayButton/Button"));
+                    Assert.Equal(hc + 5, inventory.GetCurrency(Currency.HC));
+                    EngineStandIn.Click(Confirm);
+                    MainScene.RunUntil(() => GameObject.Find(GameInfo) == null, "the panel closed");
+                }
+                Assert.Contains(ShelfItemType.Splash, inventory.GetVisitedShelfItems());
+            }
+        }
+
+        [Fact]
+        public void TheEmailDialogueSubscribesTheTypedAddress()
+        {
+            using (var scene = new MainScene())
+            {
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                OpenHub(scene);
+                ShelfGame email = Object.FindObjectsOfType<ShelfGame>().Single(g => g.ShelfItemType == ShelfItemType.Email);
+                Assert.True(Tap(email.transform));
+                MainScene.RunUntil(() => GameObject.Find(GameInfo) != null, "the panel");
+                Assert.True(EngineStandIn.Click(GameInfo + "/PlayButton/Button"));
+                MainScene.RunUntil(() => GameObject.Find("HubUI/HubModalCanvas/EmailInputDialogue") != null, "the email dialogue");
+
+                Assert.True(EngineStandIn.Type("HubUI/HubModalCanvas/EmailInputDialogue/Container/InputField", "cat@example.com"));
+                Assert.True(EngineStandIn.Click("HubUI/HubModalCanvas/EmailInputDialogue/Container/SubmitButton"));
+                MainScene.RunUntil(() => GameObject.Find(Confirm) != null, "the thanks");
+                Assert.Equal(new[] { "cat@example.com" }, scene.Server.Subscribers);
+                long hc = inventory.GetCurrency(Currency.HC);
+                Assert.True(EngineStandIn.Click(Confirm));
+                Assert.Equal(hc + 10, inventory.GetCurrency(Currency.HC));
+                Assert.Contains(ShelfItemType.Email, inventory.GetVisitedShelfItems());
+            }
+        }
+    }
+}

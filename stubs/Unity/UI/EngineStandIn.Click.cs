@@ -90,6 +90,13 @@ namespace UnityEngine
         {
             var go = HandlerObject<T>(target);
             if (go == null) return false;
+            Execute(go, send);
+            return true;
+        }
+
+        /// <summary>The event to the enabled handlers on this very object, as Unity's ExecuteEvents.Execute.</summary>
+        private static void Execute<T>(GameObject go, Action<T> send) where T : class
+        {
             foreach (var handler in go.GetComponents<T>())
                 if (!(handler is Behaviour b) || b.isActiveAndEnabled)
                 {
@@ -97,7 +104,6 @@ namespace UnityEngine
                     try { send(handler); }
                     catch (Exception e) { Debug.LogException(e, handler as Object); }
                 }
-            return true;
         }
     }
 }

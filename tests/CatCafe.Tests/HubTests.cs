@@ -121,7 +121,8 @@ namespace CatCafe.Tests
                     MainScene.RunUntil(() => GameObject.Find(GameInfo) != null, "the game's panel");
                     Assert.True(EngineStandIn.Click(GameInfo + "/PlayButton/Button"));
                     Assert.Equal(hc + 5, inventory.GetCurrency(Currency.HC));
-                    EngineStandIn.Click(Confirm);
+                    // Only the first visit thanks the player.
+                    Assert.Equal(visit == 0, EngineStandIn.Click(Confirm));
                     MainScene.RunUntil(() => GameObject.Find(GameInfo) == null, "the panel closed");
                 }
                 Assert.Contains(ShelfItemType.Splash, inventory.GetVisitedShelfItems());

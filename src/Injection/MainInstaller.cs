@@ -233,7 +233,7 @@ namespace CatCafe.Injection
             Container.Bind<NewsManager>().FromNew().AsSingle();
             Container.Bind<PartLookupManager>().FromNew().AsSingle();
             Container.Bind<PushNotificationManager>().FromNew().AsSingle();
-            Container.Bind<RatePromptManager>().FromNew().AsSingle();
+            Container.Bind<RatePromptManager>().FromNew().AsSingle().NonLazy();
             Container.Bind<ResourceManager>().FromNew().AsSingle();
             Container.Bind<ShareIncentiveManager>().FromNew().AsSingle();
             Container.Bind<ShopManager>().FromNew().AsSingle();

@@ -153,7 +153,6 @@ namespace CatCafe.UI.CatInfo
             // the cat in the world.
             if (instance.Level == 0)
             {
-                _catManager.OnNewCatAdoptedHandler();
                 _statsManager.SendEvent(TrackedEvent.AdoptCat, eventProps);
                 _audioManager.PlaySFX(AudioEvent.NewCat);
                 _catManager.CreateCatInWorldFromInstance(instance);
@@ -168,7 +167,12 @@ namespace CatCafe.UI.CatInfo
             instance.UpdateHeartsForLevel(0);
 
             // Post-increment: a cat going from 2 to 3 returns 2.
-            return instance.Level++;
+            int previousLevel = instance.Level++;
+            if (previousLevel == 0)
+            {
+                _catManager.OnNewCatAdoptedHandler();
+            }
+            return previousLevel;
         }
 
         private IEnumerator RunCatUpgradeFeedback(long xpReward, CatInstance instance, CatItemData catItemData)

@@ -217,12 +217,12 @@ namespace CatCafe.UI.CatInventory
         }
 
         /// <summary>
-        /// Card IDs must parse as integers; if one does not, int.Parse throws while sorting.
+        /// Cards are ordered by the number after the underscore of their IDs ("CAT_003" gives 3).
         /// </summary>
         static int SortCatsByNumber(CatInventoryCards cardA, CatInventoryCards cardB)
         {
-            var cardNumberA = int.Parse(cardA.CatItemData.ID);
-            var cardNumberB = int.Parse(cardB.CatItemData.ID);
+            var cardNumberA = int.Parse(cardA.CatItemData.ID.Split('_')[1]);
+            var cardNumberB = int.Parse(cardB.CatItemData.ID.Split('_')[1]);
 
             return cardNumberA.CompareTo(cardNumberB);
         }
@@ -235,8 +235,8 @@ namespace CatCafe.UI.CatInventory
         {
             if (cardB.ItemInstance == null && cardA.ItemInstance == null)
             {
-                var cardNumberA = int.Parse(cardA.CatItemData.ID);
-                var cardNumberB = int.Parse(cardB.CatItemData.ID);
+                var cardNumberA = int.Parse(cardA.CatItemData.ID.Split('_')[1]);
+                var cardNumberB = int.Parse(cardB.CatItemData.ID.Split('_')[1]);
 
                 return cardNumberA.CompareTo(cardNumberB);
             }
@@ -263,8 +263,8 @@ namespace CatCafe.UI.CatInventory
         {
             if (cardB.ItemInstance == null && cardA.ItemInstance == null)
             {
-                var cardNumberA = int.Parse(cardA.CatItemData.ID);
-                var cardNumberB = int.Parse(cardB.CatItemData.ID);
+                var cardNumberA = int.Parse(cardA.CatItemData.ID.Split('_')[1]);
+                var cardNumberB = int.Parse(cardB.CatItemData.ID.Split('_')[1]);
 
                 return cardNumberA.CompareTo(cardNumberB);
             }
@@ -279,8 +279,8 @@ namespace CatCafe.UI.CatInventory
                 return 1.CompareTo(0);
             }
 
-            var cardNumA = int.Parse(cardA.CatItemData.ID);
-            var cardNumB = int.Parse(cardB.CatItemData.ID);
+            var cardNumA = int.Parse(cardA.CatItemData.ID.Split('_')[1]);
+            var cardNumB = int.Parse(cardB.CatItemData.ID.Split('_')[1]);
 
             return cardNumA.CompareTo(cardNumB);
         }
@@ -290,8 +290,8 @@ namespace CatCafe.UI.CatInventory
 
             if (cardB.ItemInstance == null && cardA.ItemInstance == null)
             {
-                var cardNumberA = int.Parse(cardA.CatItemData.ID);
-                var cardNumberB = int.Parse(cardB.CatItemData.ID);
+                var cardNumberA = int.Parse(cardA.CatItemData.ID.Split('_')[1]);
+                var cardNumberB = int.Parse(cardB.CatItemData.ID.Split('_')[1]);
 
                 return cardNumberA.CompareTo(cardNumberB);
             }

@@ -1,7 +1,6 @@
 using System.Linq;
 using CatCafe.Instances;
 using CatCafe.Managers;
-using CatCafe.UI.CatInfo;
 using CatCafe.UI.CatInventory;
 using UnityEngine;
 using Xunit;
@@ -9,11 +8,20 @@ using Xunit;
 namespace CatCafe.Tests
 {
     /// <summary>
-    /// The cats from the start, in the main scene as the host builds it.
+    /// The cats from the start, in the main scene as the host builds it, tapped as a player taps.
     /// </summary>
     [Collection("Engine")]
     public class CatTests : EngineTest
     {
+        const string Inventory = "MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/CatInventoryButton";
+        const string Info = "MainUI/WindowsCanvas/CatInfoContainer/Window/";
+        const string LevelUp = Info + "InfoBG/Mask/Container/Content/LevelUpSection/LevelUpButton";
+
+        static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++) EngineStandIn.RunFrame();
+        }
+
         [Fact]
         public void TheStartingCatIsAdoptedFromTheInventory()
         {
@@ -24,20 +32,23 @@ namespace CatCafe.Tests
                 CatInstance cat = world.GetCatForItemID("CAT_003");
                 long sc = world.GetInventory().SC;
 
-                Object.FindObjectOfType<CatInventoryButtonDisplay>().OnCatInventoryMenuButtonClikckedHandler();
-                for (int i = 0; i < 5; i++) EngineStandIn.RunFrame();
+                Assert.True(EngineStandIn.Click(Inventory));
+                Frames(5);
                 var container = scene.Resolve<CatInventoryContainer>();
-                System.Console.WriteLine("active " + container.gameObject.activeInHierarchy + " cards " + container.cardInventory.Count + " " + string.Join(",", container.cardInventory.Select(c => c.CatItemData.ID + ":" + c.transform.position + ":" + c.gameObject.activeSelf)));
-                CatInventoryCards card = container.cardInventory.Single(c => c.CatItemData.ID == "CAT_003");
-                card.GetComponent<CatInfoOpenButton>().OpenCatInfo();
-                EngineStandIn.RunFrame();
-                Object.FindObjectOfType<CatInfoUpgradeCatButton>().UpgradeCat();
-                EngineStandIn.RunFrame();
+                System.Console.WriteLine("cards " + string.Join(",", container.cardInventory.Select(c => c.name + ":" + c.CatItemData.ID + ":" + c.transform.position + ":" + c.gameObject.activeSelf)));
+                Assert.True(EngineStandIn.Click("MainUI/WindowsCanvas/CatInventoryContainer/BG/Viewport/Content/" + container.cardInventory[0].name));
+                Frames(5);
+                Assert.True(EngineStandIn.Click(LevelUp));
+                Frames(5);
 
                 Assert.Equal(1, cat.Level);
                 Assert.Equal(sc - 50, world.GetInventory().SC);
                 Assert.NotNull(cat.Behaviour);
-                for (int i = 0; i < 300; i++) EngineStandIn.RunFrame();
+                for (int i = 0; i < 20; i++)
+                {
+                    Frames(30);
+                    System.Console.WriteLine("cat at " + cat.Behaviour.transform.position + " " + (cat.Behaviour.AI as CatCafe.AI.CatAI).CurrentAction);
+                }
             }
         }
     }

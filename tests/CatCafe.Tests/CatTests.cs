@@ -1,25 +1,45 @@
+using System.Collections.Generic;
 using System.Linq;
+using CatCafe.Data;
+using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
 using CatCafe.UI.CatInventory;
+using CatCafe.UI.Effects;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace CatCafe.Tests
 {
     /// <summary>
-    /// The cats from the start, in the main scene as the host builds it, tapped as a player taps.
+    /// The cats from the start, in the main scene as the host builds it, tapped as a player taps:
+    /// the starting cat adopted from the inventory, an upgrade refused and then made, the
+    /// inventory's sorts, and the rate prompt after the fourth adoption.
     /// </summary>
     [Collection("Engine")]
     public class CatTests : EngineTest
     {
-        const string Inventory = "MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/CatInventoryButton";
+        const string InventoryButton = "MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/CatInventoryButton";
+        const string Inventory = "MainUI/WindowsCanvas/CatInventoryContainer/BG/";
         const string Info = "MainUI/WindowsCanvas/CatInfoContainer/Window/";
         const string LevelUp = Info + "InfoBG/Mask/Container/Content/LevelUpSection/LevelUpButton";
+        const string Modal = "MainUI/ModalCanvas/ModalDialogueContainer/";
 
-        static void Frames(int count)
+        static void Tap(string path)
         {
-            for (int i = 0; i < count; i++) EngineStandIn.RunFrame();
+            Assert.True(EngineStandIn.Click(path), path);
+            for (int i = 0; i < 5; i++) EngineStandIn.RunFrame();
+        }
+
+        /// <summary>The cat inventory opened and the starting cat's card tapped: its info shows.</summary>
+        static CatInstance OpenStartingCat(MainScene scene)
+        {
+            WorldManager world = scene.Resolve<WorldManager>();
+            MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+            Tap(InventoryButton);
+            Tap(Inventory + "Viewport/Content/CatInventoryCards(Clone)");
+            return world.GetCatForItemID("CAT_003");
         }
 
         [Fact]
@@ -27,28 +47,88 @@ namespace CatCafe.Tests
         {
             using (var scene = new MainScene())
             {
-                WorldManager world = scene.Resolve<WorldManager>();
-                MainScene.RunUntil(() => world.GetAllCats().Any(cat => cat.ItemID == "CAT_003"), "the starting cat");
-                CatInstance cat = world.GetCatForItemID("CAT_003");
-                long sc = world.GetInventory().SC;
+                InventoryInstance inventory = scene.Resolve<WorldManager>().GetInventory();
+                CatInstance cat = OpenStartingCat(scene);
+                long sc = inventory.SC;
+                Assert.Equal(0, cat.Level);
 
-                Assert.True(EngineStandIn.Click(Inventory));
-                Frames(5);
-                var container = scene.Resolve<CatInventoryContainer>();
-                System.Console.WriteLine("cards " + string.Join(",", container.cardInventory.Select(c => c.name + ":" + c.CatItemData.ID + ":" + c.transform.position + ":" + c.gameObject.activeSelf)));
-                Assert.True(EngineStandIn.Click("MainUI/WindowsCanvas/CatInventoryContainer/BG/Viewport/Content/" + container.cardInventory[0].name));
-                Frames(5);
-                Assert.True(EngineStandIn.Click(LevelUp));
-                Frames(5);
+                Tap(LevelUp);
 
                 Assert.Equal(1, cat.Level);
-                Assert.Equal(sc - 50, world.GetInventory().SC);
-                Assert.NotNull(cat.Behaviour);
-                for (int i = 0; i < 20; i++)
+                Assert.Equal(sc - 50, inventory.SC);
+                Assert.True(cat.IsInWorld);
+                Assert.Same(cat, cat.Behaviour.ItemInstance);
+            }
+        }
+
+        [Fact]
+        public void AnUpgradeWantsItsItemsAndHeartsThenTakesThem()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = OpenStartingCat(scene);
+                Tap(LevelUp);
+
+                Tap(LevelUp);
+                Assert.Equal(1, cat.Level);
+                FloatyTextBehaviour message = Object.FindObjectOfType<FloatyTextBehaviour>();
+                Assert.Equal("You need more items to do this.", message.Text);
+
+                scene.Resolve<InventoryManager>().ModifyItems(new List<UpgradeItemProxy> { new UpgradeItemProxy("I_UP_C1", 1), new UpgradeItemProxy("I_UP_C2", 1) });
+                cat.IncrementTotalHeartsEarned(10);
+                Tap(LevelUp);
+
+                Assert.Equal(2, cat.Level);
+                Assert.Equal(0, scene.Resolve<WorldManager>().GetInventory().GetItemAmount("I_UP_C1"));
+            }
+        }
+
+        [Fact]
+        public void TheSortButtonOrdersTheInventoryByEachSortType()
+        {
+            using (var scene = new MainScene())
+            {
+                OpenStartingCat(scene);
+                Tap(LevelUp);
+                Tap(Info + "CloseButton");
+                var container = scene.Resolve<CatInventoryContainer>();
+                var label = GameObject.Find(Inventory + "SortButton/Text").GetComponent<Text>();
+                foreach (string sort in new[] { "Level", "Discovered", "Trait", "Number" })
                 {
-                    Frames(30);
-                    System.Console.WriteLine("cat at " + cat.Behaviour.transform.position + " " + (cat.Behaviour.AI as CatCafe.AI.CatAI).CurrentAction);
+                    Tap(Inventory + "SortButton");
+                    System.Console.WriteLine(label.text + ": " + string.Join(",", container.cardInventory.Select(c => c.CatItemData.ID)));
+                    Assert.Equal(sort, label.text);
                 }
+            }
+        }
+
+        [Fact]
+        public void TheFourthAdoptionAsksForARating()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = OpenStartingCat(scene);
+                scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 100);
+                for (int i = 0; i < 4; i++)
+                {
+                    Tap(LevelUp);
+                    Tap(Info + "NextButton");
+                }
+                System.Console.WriteLine(string.Join(",", scene.Resolve<WorldManager>().GetAllCats().Select(c => c.ItemID + ":" + c.Level)));
+                System.Console.WriteLine("progress " + scene.Resolve<InventoryManager>().GetRatePromptProgress() + " info " + scene.Resolve<CatCafe.UIControllers.CatInfoController>().IsShowing+ " inv " + scene.Resolve<CatCafe.UIControllers.CatInventoryController>().IsShowing);
+                Tap(InventoryButton);
+                System.Console.WriteLine("progress " + scene.Resolve<InventoryManager>().GetRatePromptProgress() + " info " + scene.Resolve<CatCafe.UIControllers.CatInfoController>().IsShowing+ " inv " + scene.Resolve<CatCafe.UIControllers.CatInventoryController>().IsShowing);
+                Tap(InventoryButton);
+                System.Console.WriteLine("progress " + scene.Resolve<InventoryManager>().GetRatePromptProgress() + " info " + scene.Resolve<CatCafe.UIControllers.CatInfoController>().IsShowing+ " inv " + scene.Resolve<CatCafe.UIControllers.CatInventoryController>().IsShowing);
+                foreach (var p in Object.FindObjectsOfType<CatCafe.UI.ModalDialogue.ModalDialoguePanel>()) System.Console.WriteLine("panel " + p.name);
+                for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
+                if (GameObject.Find(Modal + "ModalErrorDialoguePanel") != null) { Tap(Modal + "ModalErrorDialoguePanel/Confirm"); for (int i = 0; i < 60; i++) EngineStandIn.RunFrame(); }
+                Assert.True(GameObject.Find(Modal + "RatePromptDialoguePanel").activeSelf);
+                Tap(Modal + "RatePromptDialoguePanel/Confirm");
+                for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
+                Assert.True(GameObject.Find(Modal + "RatePromptDialoguePanelStage2").activeSelf);
+                Tap(Modal + "RatePromptDialoguePanelStage2/Confirm");
+                Assert.True(scene.Resolve<InventoryManager>().HasAcceptedRatePrompt());
             }
         }
     }

@@ -29,7 +29,7 @@ namespace CatCafe.Tests
         static void Tap(string path)
         {
             Assert.True(EngineStandIn.Click(path), path);
-            for (int i = 0; i < 5; i++) EngineStandIn.RunFrame();
+            for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
         }
 
         /// <summary>The cat inventory opened and the starting cat's card tapped: its info shows.</summary>
@@ -68,6 +68,8 @@ namespace CatCafe.Tests
             {
                 CatInstance cat = OpenStartingCat(scene);
                 Tap(LevelUp);
+                Tap(Info + "CloseButton");
+                Tap(Inventory + "Viewport/Content/CatInventoryCards(Clone)");
 
                 Tap(LevelUp);
                 Assert.Equal(1, cat.Level);
@@ -88,16 +90,24 @@ namespace CatCafe.Tests
         {
             using (var scene = new MainScene())
             {
+                // Level 2 brings four more cats to adopt; the starting cat is adopted.
+                scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 100);
                 OpenStartingCat(scene);
                 Tap(LevelUp);
                 Tap(Info + "CloseButton");
-                var container = scene.Resolve<CatInventoryContainer>();
-                var label = GameObject.Find(Inventory + "SortButton/Text").GetComponent<Text>();
-                foreach (string sort in new[] { "Level", "Discovered", "Trait", "Number" })
+                Transform cards = GameObject.Find(Inventory + "Viewport/Content").transform;
+                var sorts = new Dictionary<string, string>
+                {
+                    { "Level", "CAT_005 CAT_007 CAT_010 CAT_014 CAT_003" },
+                    { "Discovered", "CAT_003 CAT_005 CAT_007 CAT_010 CAT_014" },
+                    { "Trait", "CAT_003 CAT_010 CAT_005 CAT_007 CAT_014" },
+                    { "Number", "CAT_003 CAT_005 CAT_007 CAT_010 CAT_014" },
+                };
+                foreach (var sort in sorts)
                 {
                     Tap(Inventory + "SortButton");
-                    System.Console.WriteLine(label.text + ": " + string.Join(",", container.cardInventory.Select(c => c.CatItemData.ID)));
-                    Assert.Equal(sort, label.text);
+                    Assert.Equal(sort.Key, GameObject.Find(Inventory + "SortButton/Text").GetComponent<Text>().text);
+                    Assert.Equal(sort.Value, string.Join(" ", Enumerable.Range(0, cards.childCount).Select(i => cards.GetChild(i).GetComponent<CatInventoryCards>().CatItemData.ID)));
                 }
             }
         }
@@ -114,15 +124,9 @@ namespace CatCafe.Tests
                     Tap(LevelUp);
                     Tap(Info + "NextButton");
                 }
-                System.Console.WriteLine(string.Join(",", scene.Resolve<WorldManager>().GetAllCats().Select(c => c.ItemID + ":" + c.Level)));
-                System.Console.WriteLine("progress " + scene.Resolve<InventoryManager>().GetRatePromptProgress() + " info " + scene.Resolve<CatCafe.UIControllers.CatInfoController>().IsShowing+ " inv " + scene.Resolve<CatCafe.UIControllers.CatInventoryController>().IsShowing);
                 Tap(InventoryButton);
-                System.Console.WriteLine("progress " + scene.Resolve<InventoryManager>().GetRatePromptProgress() + " info " + scene.Resolve<CatCafe.UIControllers.CatInfoController>().IsShowing+ " inv " + scene.Resolve<CatCafe.UIControllers.CatInventoryController>().IsShowing);
                 Tap(InventoryButton);
-                System.Console.WriteLine("progress " + scene.Resolve<InventoryManager>().GetRatePromptProgress() + " info " + scene.Resolve<CatCafe.UIControllers.CatInfoController>().IsShowing+ " inv " + scene.Resolve<CatCafe.UIControllers.CatInventoryController>().IsShowing);
-                foreach (var p in Object.FindObjectsOfType<CatCafe.UI.ModalDialogue.ModalDialoguePanel>()) System.Console.WriteLine("panel " + p.name);
                 for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
-                if (GameObject.Find(Modal + "ModalErrorDialoguePanel") != null) { Tap(Modal + "ModalErrorDialoguePanel/Confirm"); for (int i = 0; i < 60; i++) EngineStandIn.RunFrame(); }
                 Assert.True(GameObject.Find(Modal + "RatePromptDialoguePanel").activeSelf);
                 Tap(Modal + "RatePromptDialoguePanel/Confirm");
                 for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();

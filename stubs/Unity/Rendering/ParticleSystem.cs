@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.ParticleSystem and ParticleSystemRenderer: no particles are simulated
-// headless, so Play and Stop show nothing; the system keeps the settings the code sets.
+// headless, so Play and Stop show nothing; the system keeps the settings the code sets (it comes with
+// its ParticleSystemRenderer, as in Unity).
 namespace UnityEngine
 {
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
         private Color _startColor = Color.white;

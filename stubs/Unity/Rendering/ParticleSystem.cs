@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.ParticleSystem and ParticleSystemRenderer: no particles are simulated
-// headless, so Play and Stop show nothing; the system keeps the settings the code sets (it comes with
-// its ParticleSystemRenderer, as in Unity).
+// headless, so Play and Stop show nothing; the system keeps the settings the code sets.
 namespace UnityEngine
 {
     [RequireComponent(typeof(ParticleSystemRenderer))]

@@ -92,6 +92,8 @@ namespace CatCafe.Tests
             {
                 // Level 2 brings four more cats to adopt; the starting cat is adopted.
                 scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 100);
+                MainScene.RunUntil(() => GameObject.Find(Modal + "ModalLevelUpDialoguePanel") != null, "the level-up dialogue");
+                Tap(Modal + "ModalLevelUpDialoguePanel/Container/Confirm");
                 OpenStartingCat(scene);
                 Tap(LevelUp);
                 Tap(Info + "CloseButton");
@@ -117,8 +119,10 @@ namespace CatCafe.Tests
         {
             using (var scene = new MainScene())
             {
-                CatInstance cat = OpenStartingCat(scene);
                 scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 100);
+                MainScene.RunUntil(() => GameObject.Find(Modal + "ModalLevelUpDialoguePanel") != null, "the level-up dialogue");
+                Tap(Modal + "ModalLevelUpDialoguePanel/Container/Confirm");
+                CatInstance cat = OpenStartingCat(scene);
                 for (int i = 0; i < 4; i++)
                 {
                     Tap(LevelUp);

@@ -88,6 +88,7 @@ namespace CatCafe.Tests
             if (id.StartsWith("CAT_")) Assert.NotNull(data.CatsDB.GetByID(id));
             else if (id.StartsWith("FURN_")) Assert.NotNull(data.FurnitureDB.GetByID(id));
             else if (id.StartsWith("I_UP_")) Assert.NotNull(data.CatUpgradeItemDB.GetByID(id));
+            else if (id.StartsWith("EVBOOST_")) Assert.Equal(ItemType.EventBooster, ItemManager.GetItemTypeForID(id));
             else if (id.StartsWith("BASK_")) Assert.Equal(id.Substring(5), data.DeliveryItemsDB.GetByID(id.Substring(5))?.PackID);
             else Assert.Contains(id, new[] { "SC", "HC", "FC", "Tokens", "Hearts", "XP", "EC", "FCM", "C", "U", "R", "E", "L" });
         }

@@ -20,16 +20,11 @@ namespace CatCafe.Tests
     [Collection("Engine")]
     public class EventTests : EngineTest
     {
+        static void Tap(string path) => ShopDeliveryTests.Tap(path);
+
         const string EventButton = "MainUI/MenuPanelCanvas/EventButtonRoot/EventButton";
         const string Regular = "EventUI/RegularEventUIBehaviour/";
         const string Notification = "MainUI/ModalCanvas/ModalDialogueContainer/ModalNotificationDialoguePanel/";
-
-        static void Tap(string path)
-        {
-            MainScene.RunUntil(() => GameObject.Find(path) != null, path);
-            Assert.True(EngineStandIn.Click(path));
-            EngineStandIn.RunSeconds(1f);
-        }
 
         /// <summary>Experience past level 5, each level's dialogue closed.</summary>
         static void ReachLevel6(MainScene scene)

@@ -26,7 +26,8 @@ namespace CatCafe.Tests
         const string LevelUp = Modal + "ModalLevelUpDialoguePanel/Container/";
         const string Slot = "MainUI/WindowsCanvas/DeliveryContainer/DeliverySlots/SlotHolder/DeliverySlot(Clone)/DeliveryAvailable/";
 
-        static void Tap(string path)
+        /// <summary>Taps the object at the path once it shows, then lets a second pass.</summary>
+        internal static void Tap(string path)
         {
             MainScene.RunUntil(() => GameObject.Find(path) != null, path);
             Assert.True(EngineStandIn.Click(path));

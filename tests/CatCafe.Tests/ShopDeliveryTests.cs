@@ -3,7 +3,6 @@ using CatCafe.Managers;
 using CatCafe.UI;
 using CatCafe.UI.UIButton;
 using System.Linq;
-using CatCafe.UI.Delivery;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -38,11 +37,8 @@ namespace CatCafe.Tests
         static void OpenBasket()
         {
             MainScene.RunUntil(() => GameObject.Find(Rewards + "TapArea") != null, "the reward basket");
-            var swipe = GameObject.Find(Rewards + "TapArea").GetComponent<DeliveryRewardFastForwardButtron>();
             EngineStandIn.RunSeconds(2f);
-            swipe.OnPointerDown(new PointerEventData(null) { position = new Vector2(0, 0) });
-            swipe.OnDrag(new PointerEventData(null) { position = new Vector2(0, 300) });
-            swipe.OnDrag(new PointerEventData(null) { position = new Vector2(0, 300) });
+            EngineStandIn.Deliver(EngineStandIn.Drag(Rewards + "TapArea", "0,300"));
             MainScene.RunUntil(() =>
             {
                 EngineStandIn.Click(Rewards + "TapArea");

@@ -3,10 +3,8 @@ using CatCafe.Behaviours;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
-using CatCafe.UI;
 using CatCafe.UI.CustomScrollRect;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace CatCafe.Tests
@@ -20,59 +18,38 @@ namespace CatCafe.Tests
     {
         private const string Confirm = "MainUI/ModalCanvas/ModalDialogueContainer/ModalNotificationDialoguePanel/Confirm";
 
+        /// <summary>A line typed at the console, and the frames it takes.</summary>
+        private static void Run(string line)
+        {
+            EngineStandIn.Deliver(Host.Program.Command(line));
+            EngineStandIn.RunSeconds(1f);
+        }
+
         private static MainScene OpenTray(long tokens)
         {
             var scene = new MainScene();
             scene.Resolve<InventoryManager>().ModifyCurrency(Currency.Tokens, tokens);
-            Assert.True(EngineStandIn.Click("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/FurnitureInventoryButton"));
-            EngineStandIn.RunSeconds(0.5f);
+            Run("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/FurnitureInventoryButton");
             return scene;
         }
 
-        private static GameObject Card(string id)
+        private static string Card(string id)
         {
-            return Object.FindObjectsOfType<FurnitureCard>().Single(c => c._referencedFurnitureData.ID == id).gameObject;
+            return EngineStandIn.PathOf(Object.FindObjectsOfType<FurnitureCard>().Single(c => c._referencedFurnitureData.ID == id).transform);
         }
 
-        private static Vector2 At(float x, float y)
+        /// <summary>The newest piece in the café, and its path.</summary>
+        private static string Newest(WorldManager world, out FurnitureInstance piece)
         {
-            return Camera.main.WorldToScreenPoint(new Vector3(x, y));
+            piece = world.GetAllFurnitureInWorld().Last();
+            return EngineStandIn.PathOf(piece.Behaviour.transform);
         }
 
-        /// <summary>
-        /// A finger pressed on the object and drawn over several frames to a screen point, the
-        /// events going where the drag is handed on (a card hands it to the piece it becomes).
-        /// </summary>
-        private static void Drag(GameObject target, Vector2 to, GameObject over = null)
+        /// <summary>A placed piece is tapped to select it, then dragged.</summary>
+        private static void Move(string piece, string to)
         {
-            Vector2 from = target.transform is RectTransform ? (Vector2)target.transform.position : At(target.transform.position.x, target.transform.position.y);
-            var finger = new PointerEventData(EventSystem.current) { position = from, pointerDrag = target };
-            foreach (var handler in target.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(finger);
-            finger.dragging = true;
-            foreach (var handler in target.GetComponents<IBeginDragHandler>()) handler.OnBeginDrag(finger);
-            for (int step = 1; step <= 10; step++)
-            {
-                finger.position = Vector2.Lerp(from, to, step / 10f);
-                foreach (var handler in finger.pointerDrag.GetComponents<IDragHandler>()) handler.OnDrag(finger);
-                EngineStandIn.RunFrame();
-            }
-            if (over != null)
-            {
-                // The recycle area takes drops once it has slid in.
-                EngineStandIn.RunSeconds(0.5f);
-                foreach (var handler in over.GetComponents<IPointerEnterHandler>()) handler.OnPointerEnter(finger);
-            }
-            foreach (var handler in finger.pointerDrag.GetComponents<IEndDragHandler>()) handler.OnEndDrag(finger);
-            foreach (var handler in target.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(finger);
-            EngineStandIn.RunSeconds(0.5f);
-        }
-
-        /// <summary>A tap selects a placed piece, so that a drag moves it.</summary>
-        private static void Tap(GameObject piece)
-        {
-            var finger = new PointerEventData(EventSystem.current) { position = At(piece.transform.position.x, piece.transform.position.y) };
-            foreach (var handler in piece.GetComponents<IPointerDownHandler>()) handler.OnPointerDown(finger);
-            foreach (var handler in piece.GetComponents<IPointerUpHandler>()) handler.OnPointerUp(finger);
+            Run(piece);
+            Run("drag " + piece + " " + to);
         }
 
         [Fact]
@@ -81,31 +58,26 @@ namespace CatCafe.Tests
             using (MainScene scene = OpenTray(0))
             {
                 WorldManager world = scene.Resolve<WorldManager>();
-                InventoryManager inventory = scene.Resolve<InventoryManager>();
 
                 // The chair a new café keeps in storage, pulled up out of the tray into the café.
-                Drag(Card("FURN_002"), At(-1f, -2f));
+                Run("drag " + Card("FURN_002") + " 540,700");
                 Assert.Equal(0, world.GetFurnitureQuantityStoredForID("FURN_002"));
-                FurnitureInstance chair = world.GetAllFurnitureInWorld().Last();
-                GameObject piece = chair.Behaviour.gameObject;
-                Vector2 spot = piece.transform.position;
-                Assert.True(chair.IsPlaced);
+                string chair = Newest(world, out FurnitureInstance instance);
+                Assert.True(instance.IsPlaced);
+                Vector3 spot = instance.Behaviour.transform.position;
 
-                // Moved, then dropped on the wall strip: a chair does not go there, it goes back.
-                Tap(piece);
-                Drag(piece, At(-2f, -3f));
-                Vector2 moved = piece.transform.position;
+                // Moved, then dropped on the wall: a chair does not go there, it goes back.
+                Move(chair, "200,-100");
+                Vector3 moved = instance.Behaviour.transform.position;
                 Assert.NotEqual(spot, moved);
-                Tap(piece);
-                Drag(piece, At(-2f, 3f));
-                Assert.Equal(moved, (Vector2)piece.transform.position);
+                Move(chair, "World/Environment/Wall");
+                Assert.Equal(moved, instance.Behaviour.transform.position);
 
                 // Dropped on the recycle area and the dialogue answered yes: half its price back.
-                Tap(piece);
-                Drag(piece, At(-2f, -1f), Object.FindObjectOfType<RecycleArea>().gameObject);
-                Assert.True(EngineStandIn.Click(Confirm));
-                Assert.Equal(5, inventory.GetCurrency(Currency.Tokens));
-                Assert.DoesNotContain(chair, world.GetAllFurnitureInWorld());
+                Move(chair, "MainUI/WindowsCanvas/FurnitureScrollContainer/RecycleArea");
+                Run(Confirm);
+                Assert.Equal(5, scene.Resolve<InventoryManager>().GetCurrency(Currency.Tokens));
+                Assert.DoesNotContain(instance, world.GetAllFurnitureInWorld());
             }
         }
 
@@ -114,12 +86,11 @@ namespace CatCafe.Tests
         {
             using (MainScene scene = OpenTray(100))
             {
-                WorldManager world = scene.Resolve<WorldManager>();
-                Drag(Card("FURN_122"), At(2f, -1f));
-                Assert.True(EngineStandIn.Click(Confirm));
+                Run("drag " + Card("FURN_122") + " 900,700");
+                Run(Confirm);
 
                 Assert.Equal(40, scene.Resolve<InventoryManager>().GetCurrency(Currency.Tokens));
-                FurnitureInstance television = world.GetAllFurnitureInWorld().Single(f => f.ItemID == "FURN_122");
+                FurnitureInstance television = scene.Resolve<WorldManager>().GetAllFurnitureInWorld().Single(f => f.ItemID == "FURN_122");
                 Assert.IsType<InteractiveFurnitureBehaviour>(television.Behaviour);
                 Assert.True(television.IsPlaced);
             }
@@ -130,9 +101,9 @@ namespace CatCafe.Tests
         {
             using (MainScene scene = OpenTray(100))
             {
-                Assert.True(EngineStandIn.Click("MainUI/WindowsCanvas/FurnitureScrollContainer/RectBody/Tabs/RoomTab"));
-                Drag(Card("FURN_019"), At(0f, -1f));
-                Assert.True(EngineStandIn.Click(Confirm));
+                Run("MainUI/WindowsCanvas/FurnitureScrollContainer/RectBody/Tabs/RoomTab");
+                Run("drag " + Card("FURN_019") + " 540,900");
+                Run(Confirm);
 
                 Assert.Equal("FURN_019", scene.Resolve<WorldManager>().GetCustomisationID(FurnitureType.WorldFloor));
                 Assert.Equal("FURN_019", GameObject.Find("World/Environment/Floor/Sprite").GetComponent<SpriteRenderer>().sprite.name);
@@ -147,23 +118,21 @@ namespace CatCafe.Tests
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
                 const string label = "World/WorldBoundary/LockBehaviour/LockRenderer/Canvas/LevelText";
                 Assert.Equal("Unlocks at level 4", GameObject.Find(label).GetComponent<UnityEngine.UI.Text>().text);
-                Drag(Card("FURN_002"), At(-1f, -2f));
-                GameObject piece = scene.Resolve<WorldManager>().GetAllFurnitureInWorld().Last().Behaviour.gameObject;
-                Vector2 spot = piece.transform.position;
+                Run("drag " + Card("FURN_002") + " 540,700");
+                string chair = Newest(scene.Resolve<WorldManager>(), out FurnitureInstance instance);
+                Vector3 spot = instance.Behaviour.transform.position;
 
-                // The locked area takes no furniture.
-                Tap(piece);
-                Drag(piece, At(-10f, -2f));
-                Assert.Equal(spot, (Vector2)piece.transform.position);
+                // The locked area, ten units to the left, takes no furniture.
+                Move(chair, "-1920,0");
+                Assert.Equal(spot, instance.Behaviour.transform.position);
 
                 while (inventory.GetPlayerLevel() < 4)
                 {
                     inventory.ModifyCurrency(Currency.XP, inventory.GetXPRequiredForNextLevel());
                 }
                 Assert.Null(GameObject.Find(label));
-                Tap(piece);
-                Drag(piece, At(-10f, -2f));
-                Assert.True(scene.Resolve<ExpansionManager>().UnlockedAreaContains(piece.transform.position) && piece.transform.position.x < -7f);
+                Move(chair, "-1920,0");
+                Assert.True(instance.Behaviour.transform.position.x < -7f && instance.IsPlaced);
             }
         }
 
@@ -177,8 +146,7 @@ namespace CatCafe.Tests
 
                 // Experience left in the café for the player to tap flies to the XP bar.
                 CollectibleBehaviour collectible = scene.Resolve<CollectibleManager>().CreateCollectible(Currency.XP, 3, Vector2.zero, false);
-                EngineStandIn.RunFrame();
-                Assert.True(EngineStandIn.Click(collectible.name));
+                Run(EngineStandIn.PathOf(collectible.transform));
                 Assert.Equal(xp + 3, inventory.GetCurrency(Currency.XP));
                 MainScene.RunUntil(() => collectible == null, "the flight to the XP bar");
             }

@@ -3,6 +3,7 @@ using CatCafe.Behaviours;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
+using CatCafe.Navigation;
 using CatCafe.UI.CustomScrollRect;
 using UnityEngine;
 using Xunit;
@@ -131,6 +132,7 @@ namespace CatCafe.Tests
                     inventory.ModifyCurrency(Currency.XP, inventory.GetXPRequiredForNextLevel());
                 }
                 Assert.Null(GameObject.Find(label));
+                Assert.False(scene.Resolve<NavigationGrid>().IsBlocked(new Vector2(-10f, -2f)));
                 Move(chair, "-1920,0");
                 Assert.True(instance.Behaviour.transform.position.x < -7f && instance.IsPlaced);
             }

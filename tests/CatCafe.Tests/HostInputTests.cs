@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using CatCafe.Data;
 using CatCafe.Hub;
+using CatCafe.Instances;
 using CatCafe.Managers;
+using CatCafe.UI;
+using PlatformServerStandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UPlatform;
 using Xunit;
 using Zenject;
 
@@ -61,7 +66,33 @@ namespace CatCafe.Tests
         }
 
         [Fact]
-        public void PauseSavesAndResumeGoesOn()
+        public void TheSecondOfTheDevicesAccountsIsTappedByItsPlaceAmongItsSiblings()
+        {
+            using (StandInServer server = StandInServer.StartOnFreePort())
+            {
+                // Two games played on this device before a reinstall.
+                string device = SystemInfo.deviceUniqueIdentifier;
+                var client = new PlatformServer<WorldInstance, CatCafePublicData>(server.Url);
+                int logins = 0;
+                client.Login(device, "guest-first", device, (int)Constants.AccountTypes.GUEST, null, d => logins++);
+                client.Login(device, "guest-second", device, (int)Constants.AccountTypes.GUEST, null, d => logins++);
+                MainScene.RunUntil(() => logins == 2, "the earlier logins");
+
+                Host.Start.Register(server.Url, false);
+                SceneManager.LoadScene(Host.Start.LoginScene);
+                const string second = "DeviceAccounts/Cards/DeviceAccountCard[2]";
+                MainScene.RunUntil(() => EngineStandIn.Find(second) != null, "the device's accounts");
+                string account = EngineStandIn.Find(second).GetComponent<DeviceAccountCard>().AccountID;
+                Assert.NotEqual(account, EngineStandIn.Find("DeviceAccounts/Cards/DeviceAccountCard").GetComponent<DeviceAccountCard>().AccountID);
+
+                Run(second);
+                PlayerAccountManager player = ProjectContext.Instance.Container.Resolve<PlayerAccountManager>();
+                MainScene.RunUntil(() => player.AccountInformation != null && player.AccountInformation.AccountID == account, "the second account's login");
+            }
+        }
+
+        [Fact]
+        public void PauseSavesResumeGoesOnAndQuitSaves()
         {
             using (var scene = new MainScene())
             {
@@ -83,6 +114,11 @@ namespace CatCafe.Tests
                 scene.Resolve<GamePauseManager>().OnGameResumed += () => resumed = true;
                 Run("resume");
                 Assert.True(resumed);
+
+                saves.Clear();
+                Run("quit");
+                Assert.True(EngineStandIn.QuitRequested);
+                MainScene.RunUntil(() => saves.Count > 0, "the quit save");
             }
         }
     }

@@ -1,6 +1,10 @@
 using System.Collections;
+using CatCafe.Data;
+using CatCafe.Enums;
 using CatCafe.Injection;
+using CatCafe.Instances;
 using UnityEngine;
+using UPlatform;
 using Zenject;
 
 namespace CatCafe.Managers
@@ -11,9 +15,10 @@ namespace CatCafe.Managers
     /// sprite atlases are cached, this puts the saved furniture, cats, customers, their
     /// interactions and collectibles back in the café, prepares statistics, goals, deliveries,
     /// minigames and the environment, and then starts the game through
-    /// StartableManager.GameStarted. From then on the mailbox is checked every
-    /// CheckMailFrequency seconds, and the game is saved on the save loop, when the app goes to
-    /// the background, when it quits and when the player logs out.
+    /// StartableManager.GameStarted. From then on the mailbox and the server's connection are
+    /// checked every CheckMailFrequency seconds, the back key triggers the back actions the
+    /// managers register, and the game is saved on the save loop, when the app goes to the
+    /// background, when it quits and when the player logs out.
     /// </summary>
     public class GameManager : MonoBehaviour
     {
@@ -21,7 +26,6 @@ namespace CatCafe.Managers
         private StartableManager _startableManager;
         private PersistenceManager _persistenceManager;
         private GamePauseManager _gamePauseManager;
-        private WorldManager _worldManager;
         private NavigationManager _navigationManager;
         private DeliveryManager _deliveryManager;
         private FurnitureManager _furnitureManager;
@@ -35,21 +39,23 @@ namespace CatCafe.Managers
         private GoalManager _goalManager;
         private MailboxManager _mailboxManager;
         private ResourceManager _resourceManager;
+        private BackButtonManager _backButtonManager;
+        private PlatformServer<WorldInstance, CatCafePublicData> _platformServer;
 
         private bool _gameStarted;
 
         [Inject]
         private void Initialise(GlobalSettings globalSettings, StartableManager startableManager, PersistenceManager persistenceManager, GamePauseManager gamePauseManager,
-            WorldManager worldManager, NavigationManager navigationManager, DeliveryManager deliveryManager, FurnitureManager furnitureManager,
+            NavigationManager navigationManager, DeliveryManager deliveryManager, FurnitureManager furnitureManager,
             CatManager catManager, CustomerManager customerManager, InteractionManager interactionManager, CollectibleManager collectibleManager,
             MinigameManager minigameManager, EnvironmentCustomisationManager environmentCustomisationManager, StatisticsManager statisticsManager,
-            GoalManager goalManager, MailboxManager mailboxManager, ResourceManager resourceManager)
+            GoalManager goalManager, MailboxManager mailboxManager, ResourceManager resourceManager, BackButtonManager backButtonManager,
+            PlatformServer<WorldInstance, CatCafePublicData> platformServer)
         {
             _globalSettings = globalSettings;
             _startableManager = startableManager;
             _persistenceManager = persistenceManager;
             _gamePauseManager = gamePauseManager;
-            _worldManager = worldManager;
             _navigationManager = navigationManager;
             _deliveryManager = deliveryManager;
             _furnitureManager = furnitureManager;
@@ -63,11 +69,22 @@ namespace CatCafe.Managers
             _goalManager = goalManager;
             _mailboxManager = mailboxManager;
             _resourceManager = resourceManager;
+            _backButtonManager = backButtonManager;
+            _platformServer = platformServer;
         }
 
         private void Start()
         {
             StartCoroutine(StartGame());
+        }
+
+        private void Update()
+        {
+            // On Android the back key arrives as Escape.
+            if (Input.GetKeyDown(KeyCode.Escape))
+            {
+                _backButtonManager.TriggerBackButton();
+            }
         }
 
         private IEnumerator StartGame()
@@ -79,6 +96,7 @@ namespace CatCafe.Managers
             yield return _resourceManager.CacheSpriteAtlases();
 
             _statisticsManager.SetupEventLists();
+            _statisticsManager.SendEvent(TrackedEvent.PostLoadGameScene);
             _navigationManager.RebuildNavigationGrid();
             _deliveryManager.DeliveryInitialization();
             _minigameManager.InitializeMinigameStates();
@@ -92,7 +110,7 @@ namespace CatCafe.Managers
             _collectibleManager.InitializeLoadedCollectibleInstances();
 
             _goalManager.Setup();
-            _worldManager.IncrementSessionCount();
+            _statisticsManager.SendEvent(TrackedEvent.SessionStarted);
             _startableManager.GameStarted();
             _gameStarted = true;
 
@@ -107,6 +125,9 @@ namespace CatCafe.Managers
             while (true)
             {
                 _mailboxManager.CheckForMail();
+                // A server that stopped answering sends the game offline; one that answers again
+                // brings it back.
+                _platformServer.CheckConnectionStatus();
                 yield return waiter;
             }
         }

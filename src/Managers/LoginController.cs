@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CatCafe.Data;
+using CatCafe.Enums;
 using CatCafe.Events;
 using CatCafe.Instances;
 using CatCafe.UI;
@@ -36,6 +37,7 @@ namespace CatCafe.Managers
         private DataManager _dataManager;
         private PlatformSettingsManager _platformSettingsManager;
         private RemoteErrorHandler _remoteErrorHandler;
+        private AnalyticsManager _analyticsManager;
         private DeviceAccountCard.Factory _deviceAccountCardFactory;
         private InputBlocker.Factory _inputBlockerFactory;
 
@@ -50,7 +52,7 @@ namespace CatCafe.Managers
         [Inject]
         private void Initialise(GameLoadManager gameLoadManager, PlayerAccountManager playerAccountManager, DLCManager dlcManager,
             DataManager dataManager, PlatformSettingsManager platformSettingsManager, RemoteErrorHandler remoteErrorHandler,
-            DeviceAccountCard.Factory deviceAccountCardFactory, InputBlocker.Factory inputBlockerFactory)
+            DeviceAccountCard.Factory deviceAccountCardFactory, InputBlocker.Factory inputBlockerFactory, AnalyticsManager analyticsManager)
         {
             _gameLoadManager = gameLoadManager;
             _playerAccountManager = playerAccountManager;
@@ -60,6 +62,7 @@ namespace CatCafe.Managers
             _remoteErrorHandler = remoteErrorHandler;
             _deviceAccountCardFactory = deviceAccountCardFactory;
             _inputBlockerFactory = inputBlockerFactory;
+            _analyticsManager = analyticsManager;
         }
 
         #endregion - - - - - - - - - - - - - - - - - - - - - - - - - - - - - - -
@@ -154,6 +157,7 @@ namespace CatCafe.Managers
 
         private void HandleGameSceneLoading(object sender, EventArgs e)
         {
+            _analyticsManager.LogAnalytic(TrackedEvent.LoadGameScene);
             LoadingScreen.Show(false, true);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CatCafe.Injection;
 using CatCafe.Instances;
+using Unity.Notifications.Android;
 using UnityEngine;
 using Zenject;
 
@@ -26,6 +27,8 @@ namespace CatCafe.Managers
         private const string CUSTOMERS_DONE_MESSAGE = "NOTIFICATION_CUSTOMERS_DONE";
         private const string BASKET_READY_MESSAGE = "NOTIFICATION_BASKET_READY";
         private const string FREE_BASKET_READY_MESSAGE = "NOTIFICATION_FREE_BASKET_READY";
+
+        private const string CHANNEL_ID = "catcafe";
 
         public enum NotificationType
         {
@@ -93,6 +96,7 @@ namespace CatCafe.Managers
 
             PlayerPrefs.SetInt(REGISTERED_KEY, 1);
             PlayerPrefs.Save();
+            AndroidNotificationCenter.RegisterNotificationChannel(new AndroidNotificationChannel(CHANNEL_ID, "Notifications", "", Importance.Default));
 
             if (scheduleNow)
             {
@@ -103,6 +107,7 @@ namespace CatCafe.Managers
         public void CancelAllNotifications()
         {
             _scheduled.Clear();
+            AndroidNotificationCenter.CancelAllScheduledNotifications();
         }
 
         public void ToggleCustomerNotifications(bool allow)
@@ -177,12 +182,14 @@ namespace CatCafe.Managers
                 return;
             }
 
-            _scheduled.Add(new LocalNotification
+            var notification = new LocalNotification
             {
                 Type = type,
                 Message = _localizationManager.GetString(messageKey),
                 FireTime = DateTime.Now + wait
-            });
+            };
+            _scheduled.Add(notification);
+            AndroidNotificationCenter.SendNotification(new AndroidNotification { Text = notification.Message, FireTime = notification.FireTime }, CHANNEL_ID);
         }
     }
 }

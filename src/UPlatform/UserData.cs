@@ -66,7 +66,7 @@ namespace UPlatform
                 {
                     //The save file the user has is greater than or equal to the one we just got from the server, so we just let the user
                     //play the game as if nothing is wrong
-                    if (userGame.save_seq <= _localCacheVersion.userGame.save_seq)
+                    if (userGame.id == _localCacheVersion.userGame.id && userGame.save_seq <= _localCacheVersion.userGame.save_seq)
                     {
                         _localCacheVersion.errors = errors;
                         userDelegate(_localCacheVersion);
@@ -88,8 +88,9 @@ namespace UPlatform
         {
             StatusCode = responseMessage.StatusCode;
             IsSuccessStatusCode = responseMessage.IsSuccessStatusCode;
-            // A null body is treated as a deserialisation failure and reported as error 40.
-            _hasSerializationError = responseMessage.Data == null;
+            // A null body of a successful reply is treated as a deserialisation failure and reported
+            // as error 40; a request that got no reply is a failed status.
+            _hasSerializationError = IsSuccessStatusCode && responseMessage.Data == null;
             if (IsSuccessStatusCode && !_hasSerializationError)
             {
                 try

@@ -500,9 +500,10 @@ public class PersistenceManager : IOfflineSubscribable
         if (userData.HasErrors(true) || userData.user.maintenance || userData.userGame.maintenance || userData.userGame.reset ||
         (userData.serverVersion > 0 && _platformSettingsManager.ServerVersionHasValue && userData.serverVersion != _platformSettingsManager.ServerVersion))
         {
-            // Error 40 is added when the reply body cannot be deserialised. The save is treated as
-            // successful then, and the account data is not updated from the reply.
-            if (userData.errors.Contains(40))
+            // Error 40 is added when the reply body cannot be deserialised. A save the server
+            // answered is treated as successful then, and the account data is not updated from the
+            // reply; a request that got no answer is a failed save.
+            if (userData.errors.Contains(40) && userData.IsSuccessStatusCode)
             {
                 Debug.LogWarning("Error deserialising returned JSON encountered");
 

@@ -88,9 +88,8 @@ namespace UPlatform
         {
             StatusCode = responseMessage.StatusCode;
             IsSuccessStatusCode = responseMessage.IsSuccessStatusCode;
-            // A null body of a successful reply is treated as a deserialisation failure and reported
-            // as error 40; a request that got no reply is a failed status.
-            _hasSerializationError = IsSuccessStatusCode && responseMessage.Data == null;
+            // A null body is treated as a deserialisation failure and reported as error 40.
+            _hasSerializationError = responseMessage.Data == null;
             if (IsSuccessStatusCode && !_hasSerializationError)
             {
                 try

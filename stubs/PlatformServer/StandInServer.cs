@@ -111,13 +111,10 @@ namespace PlatformServerStandIn
             });
         }
 
+        /// <summary>Drops the requests in progress unanswered, as a server that goes away does.</summary>
         public void Stop()
         {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-            }
-            _listener.Close();
+            _listener.Abort();
         }
 
         public void Dispose()

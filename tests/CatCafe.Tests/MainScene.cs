@@ -22,9 +22,11 @@ namespace CatCafe.Tests
 
         public DiContainer Container { get; private set; }
 
-        public MainScene()
+        public StandInServer Server { get { return _server; } }
+
+        public MainScene(bool downloadDLC = false)
         {
-            Host.Start.Register(_server.Url, false);
+            Host.Start.Register(_server.Url, downloadDLC);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");
             EngineStandIn.Click("ModalDialogueGDPR/Toggle");

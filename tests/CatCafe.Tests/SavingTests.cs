@@ -1,0 +1,116 @@
+using System.IO;
+using CatCafe.Data;
+using CatCafe.Injection;
+using CatCafe.Instances;
+using CatCafe.Managers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UPlatform;
+using Xunit;
+
+namespace CatCafe.Tests
+{
+    /// <summary>
+    /// The start's DLC, the save's way to the server and back from it, offline mode and the
+    /// start's analytics, through the main scene as the host builds it.
+    /// </summary>
+    [Collection("Engine")]
+    public class SavingTests : EngineTest
+    {
+        const string OfflineIcon = "MainUI/StatusViewCanvas/ResizableCanvas/OfflineModeIcon";
+        const string ErrorDialogue = "MainUI/ModalCanvas/ModalDialogueContainer/ModalErrorDialoguePanel";
+
+        [Fact]
+        public void TheServersManifestIsDownloadedBeforeTheGameStarts()
+        {
+            using (var scene = new MainScene(true))
+            {
+                Assert.True(File.Exists(Path.Combine(_dataPath, "_manifest.json")));
+                Assert.NotNull(scene.Resolve<DataManager>().DLCManifestItems.Items);
+            }
+        }
+
+        [Fact]
+        public void ANewGameFromTheAccountListDoesNotLoadTheCachedSaveOfAnother()
+        {
+            using (var scene = new MainScene())
+            {
+                uint first = scene.Resolve<PlayerAccountManager>().UserGameData.id;
+                bool saved = false;
+                scene.Resolve<PersistenceManager>().SaveGame(() => saved = true);
+                MainScene.RunUntil(() => saved, "the save");
+
+                // The device keeps the cached save but forgets its account: the server lists it.
+                File.Delete(Path.Combine(_dataPath, "PlayerAccountInstance.json"));
+                EngineStandIn.Reset();
+                Host.Start.Register(scene.Server.Url, false);
+                SceneManager.LoadScene(Host.Start.LoginScene);
+                MainScene.RunUntil(() => GameObject.Find("DeviceAccounts/Cards/DeviceAccountCard") != null, "the account list");
+                Assert.True(EngineStandIn.Click("DeviceAccounts/NewGame"));
+
+                MainScene.RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms of the new game");
+                Assert.NotEqual(first, ProjectContext().Resolve<PlayerAccountManager>().UserGameData.id);
+            }
+        }
+
+        [Fact]
+        public void ASaveToAStoppedServerEndsInTheErrorDialogueNotASave()
+        {
+            using (var scene = new MainScene())
+            {
+                LoseTheServer(scene);
+                bool saved = false;
+                scene.Resolve<PersistenceManager>().SaveGame(() => saved = true);
+
+                MainScene.RunUntil(() => GameObject.Find(ErrorDialogue) != null, "the error dialogue");
+                Assert.False(saved);
+            }
+        }
+
+        [Fact]
+        public void WithoutANetworkTheGameSavesOfflineAndShowsTheIcon()
+        {
+            using (var scene = new MainScene())
+            {
+                var platformServer = scene.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>();
+                Assert.False(GameObject.Find(OfflineIcon).GetComponent<Image>().enabled);
+                Application.internetReachability = NetworkReachability.NotReachable;
+                bool saved = false;
+                scene.Resolve<PersistenceManager>().SaveGame(() => saved = true);
+
+                Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+                Assert.True(saved);
+                Assert.False(platformServer.IsOnline());
+                Assert.True(GameObject.Find(OfflineIcon).GetComponent<Image>().enabled);
+            }
+        }
+
+        [Fact]
+        public void ALostServerFoundByTheConnectionCheckSendsTheGameOffline()
+        {
+            using (var scene = new MainScene())
+            {
+                PlatformServer<WorldInstance, CatCafePublicData> platformServer = LoseTheServer(scene);
+                EngineStandIn.RunSeconds(scene.Resolve<GlobalSettings>().CheckMailFrequency);
+
+                MainScene.RunUntil(() => !platformServer.IsOnline(), "offline mode");
+                Assert.True(GameObject.Find(OfflineIcon).GetComponent<Image>().enabled);
+            }
+        }
+
+        /// <summary>The client is pointed at a port where nothing answers, as when the server is gone.</summary>
+        static PlatformServer<WorldInstance, CatCafePublicData> LoseTheServer(MainScene scene)
+        {
+            var platformServer = scene.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>();
+            platformServer.SetUrlBase("http://127.0.0.1:1");
+            return platformServer;
+        }
+
+        static Zenject.DiContainer ProjectContext()
+        {
+            return Zenject.ProjectContext.Instance.Container;
+        }
+    }
+}

@@ -16,9 +16,8 @@ namespace CatCafe.Managers
     /// interactions and collectibles back in the café, prepares statistics, goals, deliveries,
     /// minigames and the environment, and then starts the game through
     /// StartableManager.GameStarted. From then on the mailbox and the server's connection are
-    /// checked every CheckMailFrequency seconds, the back key triggers the back actions the
-    /// managers register, and the game is saved on the save loop, when the app goes to the
-    /// background, when it quits and when the player logs out.
+    /// checked every CheckMailFrequency seconds, and the game is saved on the save loop, when the
+    /// app goes to the background, when it quits and when the player logs out.
     /// </summary>
     public class GameManager : MonoBehaviour
     {
@@ -39,7 +38,6 @@ namespace CatCafe.Managers
         private GoalManager _goalManager;
         private MailboxManager _mailboxManager;
         private ResourceManager _resourceManager;
-        private BackButtonManager _backButtonManager;
         private PlatformServer<WorldInstance, CatCafePublicData> _platformServer;
 
         private bool _gameStarted;
@@ -49,7 +47,7 @@ namespace CatCafe.Managers
             NavigationManager navigationManager, DeliveryManager deliveryManager, FurnitureManager furnitureManager,
             CatManager catManager, CustomerManager customerManager, InteractionManager interactionManager, CollectibleManager collectibleManager,
             MinigameManager minigameManager, EnvironmentCustomisationManager environmentCustomisationManager, StatisticsManager statisticsManager,
-            GoalManager goalManager, MailboxManager mailboxManager, ResourceManager resourceManager, BackButtonManager backButtonManager,
+            GoalManager goalManager, MailboxManager mailboxManager, ResourceManager resourceManager,
             PlatformServer<WorldInstance, CatCafePublicData> platformServer)
         {
             _globalSettings = globalSettings;
@@ -69,22 +67,12 @@ namespace CatCafe.Managers
             _goalManager = goalManager;
             _mailboxManager = mailboxManager;
             _resourceManager = resourceManager;
-            _backButtonManager = backButtonManager;
             _platformServer = platformServer;
         }
 
         private void Start()
         {
             StartCoroutine(StartGame());
-        }
-
-        private void Update()
-        {
-            // On Android the back key arrives as Escape.
-            if (Input.GetKeyDown(KeyCode.Escape))
-            {
-                _backButtonManager.TriggerBackButton();
-            }
         }
 
         private IEnumerator StartGame()

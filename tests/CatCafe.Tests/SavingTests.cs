@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using CatCafe.Data;
 using CatCafe.Injection;
 using CatCafe.Instances;
@@ -20,6 +22,7 @@ namespace CatCafe.Tests
     {
         const string OfflineIcon = "MainUI/StatusViewCanvas/ResizableCanvas/OfflineModeIcon";
         const string ErrorDialogue = "MainUI/ModalCanvas/ModalDialogueContainer/ModalErrorDialoguePanel";
+        const string NotificationDialogue = "MainUI/ModalCanvas/ModalDialogueContainer/ModalNotificationDialoguePanel";
 
         [Fact]
         public void TheServersManifestIsDownloadedBeforeTheGameStarts()
@@ -98,6 +101,68 @@ namespace CatCafe.Tests
                 MainScene.RunUntil(() => !platformServer.IsOnline(), "offline mode");
                 Assert.True(GameObject.Find(OfflineIcon).GetComponent<Image>().enabled);
             }
+        }
+
+        [Fact]
+        public void TheStartSendsItsAnalyticsEvents()
+        {
+            var events = new List<string>();
+            Application.logMessageReceived += (message, trace, type) => events.Add(message);
+            using (new MainScene())
+            {
+                Assert.Contains("Logging analytic event: LoadGameScene", events);
+                Assert.Contains("Logging analytic event: PostLoadGameScene", events);
+                Assert.Contains("Logging analytic event: SessionStarted", events);
+            }
+        }
+
+        [Fact]
+        public void PauseSchedulesTheNotificationsAndResumeCancelsThem()
+        {
+            using (var scene = new MainScene())
+            {
+                var notifications = scene.Resolve<PushNotificationManager>();
+                var deliveries = scene.Resolve<DeliveryManager>();
+                MainScene.RunUntil(() => scene.Resolve<WorldManager>().GetAllCats().Any(), "the first-time delivery");
+                // The second basket started registers the player for notifications.
+                for (int i = 0; i < 2; i++)
+                {
+                    deliveries.GetNewEarnedDelivery();
+                    deliveries.BeginEarnedDeliveryCountdown(deliveries.EarnedDeliveries.First(d => !d.TimerIsCountingDown));
+                }
+
+                Command("pause");
+                Assert.Equal(2, notifications.ScheduledNotifications.Count);
+                Assert.All(notifications.ScheduledNotifications, n => Assert.Equal("A basket is ready to open!", n.Message));
+                Command("resume");
+                Assert.Empty(notifications.ScheduledNotifications);
+            }
+        }
+
+        [Fact]
+        public void BackClosesTheOpenDialogueThenTheOpenMenu()
+        {
+            using (var scene = new MainScene())
+            {
+                EngineStandIn.Click("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/ToDoButton");
+                var hub = scene.Resolve<CatCafe.Hub.HubUIController>();
+                MainScene.RunUntil(() => SceneManager.GetSceneByName("HubUI").isLoaded && !hub.IsAnimating, "the hub");
+                scene.Resolve<ModalDialogueManager>().CreateNotificationDialogue("title", "description");
+                MainScene.RunUntil(() => GameObject.Find(NotificationDialogue) != null, "the dialogue");
+
+                Command("back");
+                MainScene.RunUntil(() => GameObject.Find(NotificationDialogue) == null, "the dialogue closed");
+                Assert.True(SceneManager.GetSceneByName("HubUI").isLoaded);
+                Command("back");
+                MainScene.RunUntil(() => !SceneManager.GetSceneByName("HubUI").isLoaded, "the hub closed");
+            }
+        }
+
+        /// <summary>A console line as the host gives it, inside the frame loop.</summary>
+        static void Command(string line)
+        {
+            EngineStandIn.Deliver(Host.Program.Command(line));
+            EngineStandIn.RunFrames(2);
         }
 
         /// <summary>The client is pointed at a port where nothing answers, as when the server is gone.</summary>

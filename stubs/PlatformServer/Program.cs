@@ -1,7 +1,8 @@
 // Console start of the platform server stand-in (see StandInServer.cs):
 //   dotnet run --project stubs/PlatformServer -- PORT [--dlc FOLDER]
 // While it runs, a line "mail USER_ID ITEM AMOUNT [MESSAGE]" on standard input puts an admin mail item in
-// that user's mailbox (USER_ID is the user's game id).
+// that user's mailbox (USER_ID is the user's game id); "stop" drops off the network as a lost server does, and
+// "start" answers again with the state it kept.
 using System;
 using System.Threading;
 
@@ -38,9 +39,19 @@ namespace PlatformServerStandIn
                         Console.WriteLine("mail not put: " + e.Message);
                     }
                 }
+                else if (line.Trim() == "stop")
+                {
+                    server.Stop();
+                    Console.WriteLine("stopped: off the network");
+                }
+                else if (line.Trim() == "start")
+                {
+                    server.Start();
+                    Console.WriteLine("listening again on " + server.Url);
+                }
                 else if (words.Length > 0)
                 {
-                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE]");
+                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE], stop, start");
                 }
             }
             // Standard input closed (for instance when started in the background): keep serving.

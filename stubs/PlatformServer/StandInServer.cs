@@ -50,7 +50,7 @@ namespace PlatformServerStandIn
             public readonly List<JObject> Mail = new List<JObject>();
         }
 
-        readonly HttpListener _listener = new HttpListener();
+        HttpListener _listener;
         readonly string _dlcFolder;
         readonly object _lock = new object();
         readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
@@ -76,7 +76,6 @@ namespace PlatformServerStandIn
             Logs = new List<JObject>();
             Subscribers = new List<string>();
             Calendars = new[] { "Splash", "Starlight", "Flutter", "CatCafe" }.ToDictionary(g => g, g => new JArray());
-            _listener.Prefixes.Add(Url + "/");
         }
 
         public static StandInServer StartOnFreePort(string dlcFolder = null)
@@ -90,17 +89,20 @@ namespace PlatformServerStandIn
             return server;
         }
 
+        /// <summary>Listens on the port; after Stop, again, with the state kept.</summary>
         public void Start()
         {
-            _listener.Start();
+            var listener = _listener = new HttpListener();
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
             Task.Run(async () =>
             {
-                while (_listener.IsListening)
+                while (listener.IsListening)
                 {
                     HttpListenerContext context;
                     try
                     {
-                        context = await _listener.GetContextAsync();
+                        context = await listener.GetContextAsync();
                     }
                     catch (Exception)
                     {
@@ -114,7 +116,7 @@ namespace PlatformServerStandIn
         /// <summary>Drops the requests in progress unanswered, as a server that goes away does.</summary>
         public void Stop()
         {
-            _listener.Abort();
+            _listener?.Abort();
         }
 
         public void Dispose()

@@ -165,12 +165,10 @@ namespace CatCafe.Tests
             EngineStandIn.RunFrames(2);
         }
 
-        /// <summary>The client is pointed at a port where nothing answers, as when the server is gone.</summary>
         static PlatformServer<WorldInstance, CatCafePublicData> LoseTheServer(MainScene scene)
         {
-            var platformServer = scene.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>();
-            platformServer.SetUrlBase("http://127.0.0.1:1");
-            return platformServer;
+            scene.Server.Stop();
+            return scene.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>();
         }
 
         static Zenject.DiContainer ProjectContext()

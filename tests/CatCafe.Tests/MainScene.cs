@@ -24,8 +24,10 @@ namespace CatCafe.Tests
 
         public StandInServer Server { get { return _server; } }
 
-        public MainScene(bool downloadDLC = false)
+        /// <param name="setUpServer">What the server holds before the game asks it (its settings come at login).</param>
+        public MainScene(Action<StandInServer> setUpServer = null, bool downloadDLC = false)
         {
+            setUpServer?.Invoke(_server);
             Host.Start.Register(_server.Url, downloadDLC);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");

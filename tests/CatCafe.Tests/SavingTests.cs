@@ -27,7 +27,7 @@ namespace CatCafe.Tests
         [Fact]
         public void TheServersManifestIsDownloadedBeforeTheGameStarts()
         {
-            using (var scene = new MainScene(true))
+            using (var scene = new MainScene(downloadDLC: true))
             {
                 Assert.True(File.Exists(Path.Combine(_dataPath, "_manifest.json")));
                 Assert.NotNull(scene.Resolve<DataManager>().DLCManifestItems.Items);

@@ -58,7 +58,7 @@ namespace CatCafe.Tests
         }
 
         [Fact]
-        public void ASaveToAStoppedServerEndsInTheErrorDialogueNotASave()
+        public void ASaveToAStoppedServerEndsInTheErrorDialogueWhoseAnswerSavesOnceItIsBack()
         {
             using (var scene = new MainScene())
             {
@@ -68,6 +68,11 @@ namespace CatCafe.Tests
 
                 MainScene.RunUntil(() => GameObject.Find(ErrorDialogue) != null, "the error dialogue");
                 Assert.False(saved);
+
+                // The server back, the dialogue's answer saves again.
+                scene.Server.Start();
+                Assert.True(EngineStandIn.Click(ErrorDialogue + "/Confirm"));
+                MainScene.RunUntil(() => saved, "the save");
             }
         }
 
@@ -155,6 +160,18 @@ namespace CatCafe.Tests
                 Assert.True(SceneManager.GetSceneByName("HubUI").isLoaded);
                 Command("back");
                 MainScene.RunUntil(() => !SceneManager.GetSceneByName("HubUI").isLoaded, "the hub closed");
+            }
+        }
+
+        [Fact]
+        public void AnErrorDialoguesRestartGoesThroughTheLoginSceneBackIntoTheGame()
+        {
+            using (var scene = new MainScene())
+            {
+                // What the remote error handler's restart dialogue does when answered.
+                scene.Resolve<GameLoadManager>().Restart();
+                MainScene.RunUntil(() => SceneManager.GetSceneByName(Host.Start.LoginScene).isLoaded, "the login scene");
+                MainScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameManager>()?.GetComponent<StartableManager>().IsGameStarted() == true, "the game again");
             }
         }
 

@@ -44,6 +44,13 @@ namespace CatCafe.Tests
             return Container.Resolve<T>();
         }
 
+        /// <summary>A console line as the host gives it, inside the frame loop, and the frames it takes.</summary>
+        public static void Command(string line)
+        {
+            EngineStandIn.Deliver(Host.Program.Command(line));
+            EngineStandIn.RunFrames(20);
+        }
+
         /// <summary>Frames, paced to the server's replies, until the condition holds.</summary>
         public static void RunUntil(Func<bool> condition, string what)
         {

@@ -136,10 +136,10 @@ namespace CatCafe.Tests
                     deliveries.BeginEarnedDeliveryCountdown(deliveries.EarnedDeliveries.First(d => !d.TimerIsCountingDown));
                 }
 
-                Command("pause");
+                MainScene.Command("pause");
                 Assert.Equal(2, notifications.ScheduledNotifications.Count);
                 Assert.All(notifications.ScheduledNotifications, n => Assert.Equal("A basket is ready to open!", n.Message));
-                Command("resume");
+                MainScene.Command("resume");
                 Assert.Empty(notifications.ScheduledNotifications);
             }
         }
@@ -155,10 +155,10 @@ namespace CatCafe.Tests
                 scene.Resolve<ModalDialogueManager>().CreateNotificationDialogue("title", "description");
                 MainScene.RunUntil(() => GameObject.Find(NotificationDialogue) != null, "the dialogue");
 
-                Command("back");
+                MainScene.Command("back");
                 MainScene.RunUntil(() => GameObject.Find(NotificationDialogue) == null, "the dialogue closed");
                 Assert.True(SceneManager.GetSceneByName("HubUI").isLoaded);
-                Command("back");
+                MainScene.Command("back");
                 MainScene.RunUntil(() => !SceneManager.GetSceneByName("HubUI").isLoaded, "the hub closed");
             }
         }
@@ -173,13 +173,6 @@ namespace CatCafe.Tests
                 MainScene.RunUntil(() => SceneManager.GetSceneByName(Host.Start.LoginScene).isLoaded, "the login scene");
                 MainScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameManager>()?.GetComponent<StartableManager>().IsGameStarted() == true, "the game again");
             }
-        }
-
-        /// <summary>A console line as the host gives it, inside the frame loop.</summary>
-        static void Command(string line)
-        {
-            EngineStandIn.Deliver(Host.Program.Command(line));
-            EngineStandIn.RunFrames(2);
         }
 
         static PlatformServer<WorldInstance, CatCafePublicData> LoseTheServer(MainScene scene)

@@ -1,6 +1,7 @@
 using System.IO;
 using CatCafe.Enums;
 using CatCafe.Managers;
+using CatCafe.SnapshotSharing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -15,6 +16,7 @@ namespace CatCafe.Tests
     public class SnapshotTests : EngineTest
     {
         const string SnapshotButton = "MainUI/SideButtonsCanvas/Snapshot/SnapshotButton";
+        const string Widget = "SnapshotModeUI/SnapshotCanvas/ResizableCanvas/SnapshotWidget";
         const string Buttons = "SnapshotModeUI/SnapshotCanvas/ResizableCanvas/SideButtons/";
         const string ShareDialogue = "MainUI/ModalCanvas/ModalDialogueContainer/SnapshotShareDialogue";
         const string Thanks = "MainUI/ModalCanvas/ModalDialogueContainer/ModalNotificationDialoguePanel";
@@ -32,38 +34,37 @@ namespace CatCafe.Tests
                 scene.Resolve<ShareIncentiveManager>().ForceIncentivisedShareRewardActive();
                 MainScene.RunUntil(() => GameObject.Find(SnapshotButton) != null, "the snapshot button");
 
-                Command(SnapshotButton);
+                MainScene.Command(SnapshotButton);
                 MainScene.RunUntil(() => SceneManager.GetSceneByName("SnapshotModeUI").isLoaded && GameObject.Find(Buttons + "ShutterButton") != null, "snapshot mode");
                 Assert.True(scene.Resolve<PermissionManager>().IsStoragePermissionGranted());
 
-                Command("drag SnapshotModeUI/SnapshotCanvas/ResizableCanvas/SnapshotWidget -100,50");
-                Command(Buttons + "SmallCameraButton");
-                Command(Buttons + "ShutterButton");
+                var widget = GameObject.Find(Widget).GetComponent<SnapshotWidget>();
+                Vector3 framed = widget.transform.position;
+                MainScene.Command("drag " + Widget + " -100,50");
+                MainScene.Command(Buttons + "SmallCameraButton");
+                Assert.NotEqual(framed, widget.transform.position);
+                Assert.Equal(SnapshotCameraSize.Small, widget.CurrentSize);
+                MainScene.Command(Buttons + "ShutterButton");
                 MainScene.RunUntil(() => GameObject.Find(ShareDialogue) != null, "the share dialogue");
                 Assert.True(File.Exists(Path.Combine(_dataPath, "MyCatCafe.png")));
 
                 long coins = inventory.GetCurrency(Currency.SC);
-                Command(ShareDialogue + "/Container/ButtonGroup/TwitterButton");
+                MainScene.Command(ShareDialogue + "/Container/ButtonGroup/TwitterButton");
                 MainScene.RunUntil(() => inventory.GetCurrency(Currency.SC) > coins, "the share incentive");
                 long rewarded = inventory.GetCurrency(Currency.SC);
                 MainScene.RunUntil(() => GameObject.Find(Thanks) != null, "the thanks for sharing");
-                Command(Thanks + "/Confirm");
+                MainScene.Command(Thanks + "/Confirm");
 
-                Command(Buttons + "ShutterButton");
+                MainScene.Command(Buttons + "ShutterButton");
                 MainScene.RunUntil(() => GameObject.Find(ShareDialogue) != null, "the share dialogue again");
-                Command(ShareDialogue + "/Container/ButtonGroup/TwitterButton");
+                MainScene.Command(ShareDialogue + "/Container/ButtonGroup/TwitterButton");
                 EngineStandIn.RunFrames(30);
                 Assert.Equal(rewarded, inventory.GetCurrency(Currency.SC));
+                Assert.Equal(2, scene.Resolve<WorldManager>().GetEventCount(TrackedEvent.TakeSnapshot));
 
-                Command(Buttons + "CloseButton");
+                MainScene.Command(Buttons + "CloseButton");
                 MainScene.RunUntil(() => !SceneManager.GetSceneByName("SnapshotModeUI").isLoaded, "snapshot mode closed");
             }
-        }
-
-        static void Command(string line)
-        {
-            EngineStandIn.Deliver(Host.Program.Command(line));
-            EngineStandIn.RunFrames(20);
         }
     }
 }

@@ -32,6 +32,16 @@ namespace CatCafe.Tests
             for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
         }
 
+        /// <summary>Each level-up's dialogue answered, as a player closes them.</summary>
+        static void CloseLevelUps()
+        {
+            const string confirm = Modal + "ModalLevelUpDialoguePanel/Container/Confirm";
+            for (int i = 0; i < 300; i++)
+            {
+                if (GameObject.Find(confirm) != null) Tap(confirm); else EngineStandIn.RunFrame();
+            }
+        }
+
         /// <summary>The cat inventory opened and the starting cat's card tapped: its info shows.</summary>
         static CatInstance OpenStartingCat(MainScene scene)
         {
@@ -92,6 +102,7 @@ namespace CatCafe.Tests
             {
                 // Level 2 brings four more cats to adopt; the starting cat is adopted.
                 scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 100);
+                CloseLevelUps();
                 OpenStartingCat(scene);
                 Tap(LevelUp);
                 Tap(Info + "CloseButton");
@@ -117,11 +128,13 @@ namespace CatCafe.Tests
         {
             using (var scene = new MainScene())
             {
-                CatInstance cat = OpenStartingCat(scene);
                 scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 100);
+                CloseLevelUps();
+                OpenStartingCat(scene);
                 for (int i = 0; i < 4; i++)
                 {
                     Tap(LevelUp);
+                    CloseLevelUps();
                     Tap(Info + "NextButton");
                 }
                 Tap(InventoryButton);

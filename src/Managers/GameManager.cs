@@ -82,12 +82,15 @@ namespace CatCafe.Managers
             _navigationManager.RebuildNavigationGrid();
             _deliveryManager.DeliveryInitialization();
             _minigameManager.InitializeMinigameStates();
+            _minigameManager.CheckIfPlayerEligibleForMinigames();
             _environmentCustomisationManager.LoadCustomisations();
 
             // Furniture first, so the cats and customers that follow find its obstacles and seats.
             _furnitureManager.CreateLoadedFurnitureInWorld();
             _catManager.CreateLoadedCatInstancesInWorld();
             yield return _customerManager.CreateLoadedCustomerInstancesInWorld();
+            // Arrivals run from the start; the first-time grant pauses and resumes them.
+            _customerManager.CheckForCustomerArrival = true;
             _interactionManager.InitializeLoadedCatInteractionInstances();
             _collectibleManager.InitializeLoadedCollectibleInstances();
 

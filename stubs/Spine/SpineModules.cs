@@ -62,6 +62,8 @@ namespace Spine.Unity.Modules.AttachmentTools
         public static Skin GetRepackedSkin(this Skin o, string newName, Material materialPropertySource,
             ref Material outputMaterial, ref Texture2D outputTexture, int maximumPreferredAtlasSize)
         {
+            outputMaterial = outputMaterial ?? new Material();
+            outputTexture = outputTexture ?? new Texture2D(maximumPreferredAtlasSize, maximumPreferredAtlasSize);
             var skin = new Skin(newName);
             skin.Append(o);
             return skin;

@@ -33,6 +33,8 @@ namespace Spine.Unity
         public string initialSkinName;
         public List<Slot> separatorSlots = new List<Slot>();
         public Skeleton skeleton;
+        /// <summary>Stand-in only: the bones besides the root that the skeleton art would give, set by a view.</summary>
+        public string[] boneNames = new string[0];
 
         public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
 
@@ -53,6 +55,7 @@ namespace Spine.Unity
             if (valid && !overwrite) return;
             if (skeletonDataAsset == null) skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
             skeleton = new Skeleton(skeletonDataAsset.GetSkeletonData(false));
+            foreach (string bone in boneNames) skeleton.Bones.Add(new Bone(new BoneData(bone)));
             if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
             valid = true;
         }

@@ -8,6 +8,7 @@ namespace UnityEngine
 
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text { get; set; } = "";

@@ -1,7 +1,8 @@
 // Stand-in for the Spine Unity runtime (namespace Spine.Unity): the skeleton components and data asset,
 // and the inspector attributes. A plain stand-in for a renderer: the components build their skeleton
 // and animation state (see SpineRuntime.cs), advance the state in their Update as Spine does, and draw
-// nothing. Without skeleton art, a component with no data asset gets a blank one.
+// nothing. Without skeleton art, a component with no data asset gets a blank one. A skeleton renderer comes with its
+// MeshRenderer, as Spine's does.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -27,14 +28,13 @@ namespace Spine.Unity
         }
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class SkeletonRenderer : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
         public List<Slot> separatorSlots = new List<Slot>();
         public Skeleton skeleton;
-        /// <summary>Stand-in only: the bones besides the root that the skeleton art would give, set by a view.</summary>
-        public string[] boneNames = new string[0];
 
         public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
 
@@ -55,7 +55,6 @@ namespace Spine.Unity
             if (valid && !overwrite) return;
             if (skeletonDataAsset == null) skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
             skeleton = new Skeleton(skeletonDataAsset.GetSkeletonData(false));
-            foreach (string bone in boneNames) skeleton.Bones.Add(new Bone(new BoneData(bone)));
             if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
             valid = true;
         }

@@ -2,6 +2,7 @@
 // headless, so Play and Stop show nothing; the system keeps the settings the code sets.
 namespace UnityEngine
 {
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
         private Color _startColor = Color.white;

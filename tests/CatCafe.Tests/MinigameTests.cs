@@ -1,0 +1,63 @@
+using System.Linq;
+using CatCafe.Behaviours;
+using CatCafe.Enums;
+using CatCafe.Instances;
+using CatCafe.Managers;
+using CatCafe.UI.Minigame;
+using UnityEngine;
+using Xunit;
+
+namespace CatCafe.Tests
+{
+    /// <summary>
+    /// The minigames in the main scene as the host builds it, played with drags and taps as a player plays them.
+    /// </summary>
+    [Collection("Engine")]
+    public class MinigameTests : EngineTest
+    {
+        static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++) EngineStandIn.RunFrame();
+        }
+
+        static void Drag(Transform from, string to)
+        {
+            EngineStandIn.Deliver(EngineStandIn.Drag(EngineStandIn.PathOf(from), to));
+            Frames(30);
+        }
+
+        [Fact]
+        public void ACoffeeIsMadeWithDragsAndServed()
+        {
+            using (var scene = new MainScene())
+            {
+                var customers = scene.Resolve<CustomerManager>();
+                customers.StartLoadingCustomer();
+                MainScene.RunUntil(() => scene.Resolve<WorldManager>().GetAllCustomersInWorld().Any(), "a customer");
+                var minigames = scene.Resolve<MinigameManager>();
+                minigames.CreateMinigame(scene.Resolve<WorldManager>().GetAllCustomersInWorld().First(), MinigameType.Coffee);
+                Frames(30);
+                var coffee = Object.FindObjectOfType<MinigameMakeCoffee>();
+                Transform table = coffee.transform.Find("Window/Table");
+                string cup = EngineStandIn.PathOf(table.Find("Drink"));
+                var drink = table.GetComponentInChildren<Drink>();
+
+                // An ingredient the order does not ask for is refused.
+                var wrong = new[] { "Coffee", "Milk", "Sugar", "Tea" }.First(i => !coffee.ingredientsNeeded.Any(n => n.ToString() == i));
+                Drag(table.Find(wrong), cup);
+                Assert.Empty(drink.contents);
+
+                foreach (var ingredient in coffee.ingredientsNeeded)
+                {
+                    Drag(table.Find(ingredient.ToString()), cup);
+                }
+                Assert.Equal(coffee.ingredientsNeeded, drink.contents);
+
+                Drag(drink.transform, EngineStandIn.PathOf(coffee.transform.Find("Window/Order")));
+                Frames(150);
+                Assert.False(minigames.IsMinigameActive);
+                Assert.Null(Object.FindObjectOfType<MinigameMakeCoffee>());
+            }
+        }
+    }
+}

@@ -59,5 +59,55 @@ namespace CatCafe.Tests
                 Assert.Null(Object.FindObjectOfType<MinigameMakeCoffee>());
             }
         }
+
+        [Fact]
+        public void ACatIsBrushedWithADrag()
+        {
+            using (var scene = new MainScene())
+            {
+                var world = scene.Resolve<WorldManager>();
+                MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+                CatInstance cat = world.GetCatForItemID("CAT_003");
+                scene.Resolve<CatManager>().CreateCatInWorldFromInstance(cat);
+                cat.Level = 1;
+                var minigames = scene.Resolve<MinigameManager>();
+                minigames.CreateMinigame(cat, MinigameType.Brush);
+                Frames(30);
+                var brushing = Object.FindObjectOfType<MinigameBrushCat>();
+
+                Drag(brushing.transform.Find("Window/Cat"), "200,0");
+                Frames(150);
+                Assert.False(minigames.IsMinigameActive);
+            }
+        }
+
+        [Fact]
+        public void OneCompartmentOpensFreeAndAnotherForAVideo()
+        {
+            using (var scene = new MainScene())
+            {
+                var minigames = scene.Resolve<MinigameManager>();
+                minigames.StartOpenCompartmentsMinigame();
+                Frames(2);
+                Assert.True(EngineStandIn.Click(EngineStandIn.PathOf(Object.FindObjectOfType<MinigameInitiator>().transform)));
+                Frames(90);
+                var chest = Object.FindObjectOfType<MinigameOpenCompartments>();
+                string compartments = EngineStandIn.PathOf(chest.transform.Find("ChestHolder")) + "/Compartment";
+
+                EngineStandIn.Click(compartments + "0");
+                Frames(90);
+                Assert.Equal(0.25f, chest.CurrentProgress);
+                // One opening a game: the second compartment stays shut until a video is watched.
+                EngineStandIn.Click(compartments + "1");
+                Frames(90);
+                Assert.Equal(0.25f, chest.CurrentProgress);
+
+                Assert.True(EngineStandIn.Click("MainUI/WindowsCanvas/MinigameContainer/VideoMinigameExtraUI/VideoButtonHolder"));
+                Frames(90);
+                EngineStandIn.Click(compartments + "1");
+                Frames(90);
+                Assert.Equal(0.5f, chest.CurrentProgress);
+            }
+        }
     }
 }

@@ -1,0 +1,80 @@
+using System.Linq;
+using CatCafe.Behaviours;
+using CatCafe.Instances;
+using CatCafe.Managers;
+using CatCafe.UI.ModalDialogue;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace CatCafe.Tests
+{
+    /// <summary>
+    /// Customers in the main scene as the host builds it: they come once a cat is adopted, for a returning player too,
+    /// and a VIP's bio opens from its name tag.
+    /// </summary>
+    [Collection("Engine")]
+    public class CustomerTests : EngineTest
+    {
+        static CustomerInstance ArrivingCustomer(MainScene scene)
+        {
+            var world = scene.Resolve<WorldManager>();
+            MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+            CatInstance cat = world.GetCatForItemID("CAT_003");
+            scene.Resolve<CatManager>().CreateCatInWorldFromInstance(cat);
+            cat.Level = 1;
+            MainScene.RunUntil(() => world.GetAllCustomersInWorld().Any(c => c.Behaviour.gameObject.activeSelf), "a customer");
+            return world.GetAllCustomersInWorld().First();
+        }
+
+        [Fact]
+        public void CustomersArriveOnceACatIsAdopted()
+        {
+            using (var scene = new MainScene())
+            {
+                var customer = (CustomerBehaviour)ArrivingCustomer(scene).Behaviour;
+                Assert.True(customer.PartsAreSetUp);
+            }
+        }
+
+        [Fact]
+        public void CustomersComeToAReturningPlayer()
+        {
+            using (var scene = new MainScene())
+            {
+                MainScene.RunUntil(() => scene.Resolve<WorldManager>().GetCatForItemID("CAT_003") != null, "the starting cat");
+                SceneManager.LoadScene(Host.Start.MainScene);
+                MainScene.RunUntil(() => Object.FindObjectOfType<StartableManager>()?.IsGameStarted() == true, "the game start");
+                var container = Object.FindObjectOfType<Zenject.SceneContext>().Container;
+                Assert.False(container.Resolve<WorldManager>().GetInventory().firstTimePlaying);
+                Assert.True(container.Resolve<CustomerManager>().CheckForCustomerArrival);
+            }
+        }
+
+        [Fact]
+        public void AVIPsBioOpensFromItsNameTag()
+        {
+            using (var scene = new MainScene())
+            {
+                var vip = scene.Resolve<DataManager>().VIPCustomerDB.GetByID("VIP_001");
+                scene.Resolve<VIPManager>().QueueVIPArrival(vip);
+                var customer = Assert.IsType<VIPCustomerInstance>(ArrivingCustomer(scene));
+                // A VIP shows as one from its second visit, with a trait found on the first.
+                customer.HasDoneFirstSession = true;
+                customer.UnlockedTraits = new[] { CatCafe.Enums.CatTrait.Friendly };
+
+                var behaviour = (CustomerBehaviour)customer.Behaviour;
+                MainScene.RunUntil(() => ((CatCafe.AI.CustomerAI)behaviour.AI).CurrentAction == CatCafe.Enums.CustomerAction.WaitForService, "the VIP waiting");
+                // A tap on the waiting customer shows its name tag, whose icon opens the bio.
+                Assert.True(EngineStandIn.Click(EngineStandIn.PathOf(behaviour.transform)));
+                EngineStandIn.RunFrames(5);
+                Assert.True(EngineStandIn.Click(EngineStandIn.PathOf(behaviour.BioButton.transform)));
+                CustomerBioPanel bio = (CustomerBioPanel)scene.Resolve<ModalDialogueContainer>().VIPCustomerBioPanel;
+                EngineStandIn.RunFrames(30);
+                Assert.True(bio.gameObject.activeSelf);
+                Assert.StartsWith(scene.Resolve<CustomerManager>().GetCustomerName(customer), bio.GetComponentsInChildren<Text>().First(t => t.name == "NameValue").text);
+            }
+        }
+    }
+}

@@ -54,9 +54,9 @@ namespace CatCafe.Managers
 
         private void _remoteErrorHandler_OnErrorWithAction(object sender, RemoteErrorWithActionEventArgs e)
         {
-            // The dialogue result is ignored, and the remote handler's action runs on either
-            // answer.
-            _modalManager.CreateAlertDialogue(e.ErrorTitle, e.ErrorDescription, (accepted) => {e.OnHandledAction(); });
+            // The dialogue result is ignored, and the remote handler's action, when it has one,
+            // runs on either answer.
+            _modalManager.CreateAlertDialogue(e.ErrorTitle, e.ErrorDescription, (accepted) => {e.OnHandledAction?.Invoke(); });
         }
 
         private void OnDestroy()

@@ -56,7 +56,7 @@ namespace CatCafe.Tests
 
         public void GetSampleTieredIAPID()
         {
-            List<IAPPackData> packsData = _shopManager.GetActiveAndAvailableIAPPacks(false);
+            List<string> packsData = new List<string>(_shopManager.GetActiveAndAvailableIAPPacks(false));
             string packIDs = string.Join(",", packsData.ToArray());
         }
 
@@ -82,7 +82,7 @@ namespace CatCafe.Tests
         public void ForceNewShopItems()
         {
             _shopManager.ForceReloadShop();
-            List<IAPPackData> packsData = _shopManager.GetActiveAndAvailableIAPPacks(true);
+            List<string> packsData = new List<string>(_shopManager.GetActiveAndAvailableIAPPacks(true));
             string packIDs = string.Join(",", packsData.ToArray());
         }
 

@@ -22,9 +22,12 @@ namespace CatCafe.Tests
 
         public DiContainer Container { get; private set; }
 
-        public MainScene()
+        public string ServerUrl { get { return _server.Url; } }
+
+        /// <param name="developer">A developer build, as the host's --dev starts it.</param>
+        public MainScene(bool developer = false)
         {
-            Host.Start.Register(_server.Url, false);
+            Host.Start.Register(_server.Url, false, developer);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");
             EngineStandIn.Click("ModalDialogueGDPR/Toggle");

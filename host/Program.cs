@@ -13,6 +13,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -40,6 +41,7 @@ namespace Host
             var clock = Stopwatch.StartNew();
             string scenes = "";
             string buttons = "";
+            string draggables = "";
             double nextReport = 10;
             while (!EngineStandIn.QuitRequested && Time.unscaledTime < limit)
             {
@@ -64,6 +66,18 @@ namespace Host
                     if (buttons.Length > 0)
                     {
                         Console.WriteLine("[host] to tap, type a path:\n" + buttons);
+                    }
+                }
+                // What a finger can pick up on screen (cards, minigame pieces; world objects are dragged by their path).
+                string nowDraggables = string.Join("\n", UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                    .Where(b => b is IDragHandler && !(b is Selectable) && b.transform is RectTransform)
+                    .Select(b => "  " + EngineStandIn.PathOf(b.transform)).Distinct().OrderBy(p => p));
+                if (nowDraggables != draggables)
+                {
+                    draggables = nowDraggables;
+                    if (draggables.Length > 0)
+                    {
+                        Console.WriteLine("[host] to drag, type drag PATH TO (a path or dx,dy):\n" + draggables);
                     }
                 }
                 if (Time.unscaledTime >= nextReport)
@@ -124,10 +138,16 @@ namespace Host
                     // Paths may hold spaces: the first split that names something to drag and where to.
                     IEnumerator drag = Splits(rest).Select(s => EngineStandIn.Drag(s[0], s[1])).FirstOrDefault(d => d != null);
                     Console.WriteLine(drag != null ? "[host] dragging " + rest : "[host] nothing to drag: " + rest);
-                    while (drag != null && drag.MoveNext())
+                    if (drag == null)
+                    {
+                        yield break;
+                    }
+                    while (drag.MoveNext())
                     {
                         yield return null;
                     }
+                    // What the screen shows: where the camera looks after the drag.
+                    Console.WriteLine("[host] dropped; the camera is at " + (Camera.main != null ? Camera.main.transform.position.ToString() : "none"));
                     yield break;
                 case "type":
                     Console.WriteLine(Splits(rest).Any(s => EngineStandIn.Type(s[0], s[1])) ? "[host] typed " + rest : "[host] no input field: " + rest);

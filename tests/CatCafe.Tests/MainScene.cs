@@ -22,11 +22,13 @@ namespace CatCafe.Tests
 
         public DiContainer Container { get; private set; }
 
-        public string ServerUrl { get { return _server.Url; } }
+        public StandInServer Server { get { return _server; } }
 
+        /// <param name="setUpServer">What the server holds before the game asks it (its settings come at login).</param>
         /// <param name="developer">A developer build, as the host's --dev starts it.</param>
-        public MainScene(bool developer = false)
+        public MainScene(Action<StandInServer> setUpServer = null, bool developer = false)
         {
+            setUpServer?.Invoke(_server);
             Host.Start.Register(_server.Url, false, developer);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");

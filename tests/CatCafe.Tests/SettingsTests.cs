@@ -84,7 +84,7 @@ namespace CatCafe.Tests
                 // Another device has made a player of the sign-in's account.
                 var login = new StringContent("{\"fbUpdate\": \"local-facebook-user\", \"socialType\": 2}", Encoding.UTF8, "application/json");
                 login.Headers.Add("device-id", "another-device");
-                new HttpClient().PostAsync(scene.ServerUrl + "/catcafe/api/loginNative", login).Result.EnsureSuccessStatusCode();
+                new HttpClient().PostAsync(scene.Server.Url + "/catcafe/api/loginNative", login).Result.EnsureSuccessStatusCode();
                 OpenSettings(scene.Container);
 
                 Run(Content + "AccountDataSettings/RegisterButton");
@@ -109,7 +109,7 @@ namespace CatCafe.Tests
                 Assert.False(scene.Resolve<PushNotificationManager>().AllowCustomerNotifications);
 
                 EngineStandIn.Reset();
-                Host.Start.Register(scene.ServerUrl, false);
+                Host.Start.Register(scene.Server.Url, false);
                 SceneManager.LoadScene(Host.Start.LoginScene);
                 MainScene.RunUntil(GameStarted, "the game again");
                 OpenSettings(Object.FindObjectOfType<SceneContext>().Container);
@@ -141,7 +141,7 @@ namespace CatCafe.Tests
         [Fact]
         public void HelpOpensTheFAQAndTheBadgesFollowTheUnreadCountOfTheDebugHook()
         {
-            using (var scene = new MainScene(true))
+            using (var scene = new MainScene(developer: true))
             {
                 GameObject badge = GameObject.Find(SettingsButton).transform.Find("HelpshiftAttentionBadge").gameObject;
                 Assert.False(badge.activeSelf);
@@ -162,7 +162,7 @@ namespace CatCafe.Tests
         public void DevMenuGivesSoftCurrencyAndOpensTheCustomerViewerWhoseArrowsChangeParts()
         {
             const string Skins = "CustomerViewer/Controllers/Skins";
-            using (var scene = new MainScene(true))
+            using (var scene = new MainScene(developer: true))
             {
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
                 OpenSettings(scene.Container);

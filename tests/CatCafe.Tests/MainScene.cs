@@ -25,10 +25,11 @@ namespace CatCafe.Tests
         public StandInServer Server { get { return _server; } }
 
         /// <param name="setUpServer">What the server holds before the game asks it (its settings come at login).</param>
-        public MainScene(Action<StandInServer> setUpServer = null)
+        /// <param name="developer">A developer build, as the host's --dev starts it.</param>
+        public MainScene(Action<StandInServer> setUpServer = null, bool developer = false)
         {
             setUpServer?.Invoke(_server);
-            Host.Start.Register(_server.Url, false);
+            Host.Start.Register(_server.Url, false, developer);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");
             EngineStandIn.Click("ModalDialogueGDPR/Toggle");

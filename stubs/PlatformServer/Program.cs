@@ -2,7 +2,8 @@
 //   dotnet run --project stubs/PlatformServer -- PORT [--dlc FOLDER]
 // While it runs, a line "mail USER_ID ITEM AMOUNT [MESSAGE]" on standard input puts an admin mail item in
 // that user's mailbox (USER_ID is the user's game id), and "calendar GAME TYPE HOURS" puts a calendar item of that
-// type ("event", "weekendBonus") for that game (Splash, Starlight, Flutter, CatCafe) in the settings from now on.
+// type ("event", "weekendBonus") for that game (Splash, Starlight, Flutter, CatCafe) in the settings from now on;
+// "stop" drops off the network as a lost server does, and "start" answers again with the state it kept.
 using System;
 using System.Threading;
 
@@ -39,6 +40,16 @@ namespace PlatformServerStandIn
                         Console.WriteLine("mail not put: " + e.Message);
                     }
                 }
+                else if (line.Trim() == "stop")
+                {
+                    server.Stop();
+                    Console.WriteLine("stopped: off the network");
+                }
+                else if (line.Trim() == "start")
+                {
+                    server.Start();
+                    Console.WriteLine("listening again on " + server.Url);
+                }
                 else if (words.Length >= 4 && words[0] == "calendar")
                 {
                     try
@@ -53,7 +64,7 @@ namespace PlatformServerStandIn
                 }
                 else if (words.Length > 0)
                 {
-                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE] | calendar GAME TYPE HOURS");
+                    Console.WriteLine("commands: mail USER_ID ITEM AMOUNT [MESSAGE] | calendar GAME TYPE HOURS | stop | start");
                 }
             }
             // Standard input closed (for instance when started in the background): keep serving.

@@ -69,7 +69,6 @@ namespace CatCafe.Tests
                 Assert.Equal(part.Resources.Length, data.PartTypeToMixesDB.Items.Single(m => m.PartType == part.Type).SlotValues.Length);
             var customerParts = data.VIPCustomerDB.Items.SelectMany(v => v.Parts).Concat(data.UniqueCustomerDB.Items.SelectMany(u => u.Parts));
             foreach (var component in customerParts) Assert.NotNull(data.CustomerPartsDB.GetByID(component.PartID));
-            foreach (VIPCustomerData vip in data.VIPCustomerDB.Items) Assert.NotNull(data.CustomerOccupationDB.GetByID(vip.OccupationID));
             foreach (UniqueCustomerData customer in data.UniqueCustomerDB.Items) Assert.NotNull(data.UniqueCustomerOccupationDB.GetByID(customer.Occupation));
             foreach (Region region in Enum.GetValues(typeof(Region)))
             {

@@ -1,0 +1,70 @@
+using System.IO;
+using CatCafe.Enums;
+using CatCafe.Managers;
+using CatCafe.SnapshotSharing;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace CatCafe.Tests
+{
+    /// <summary>
+    /// Snapshot mode (the SnapshotModeUI scene over the main scene) and sharing, from the side button a level 3
+    /// player sees, through the console's taps and drags.
+    /// </summary>
+    [Collection("Engine")]
+    public class SnapshotTests : EngineTest
+    {
+        const string SnapshotButton = "MainUI/SideButtonsCanvas/Snapshot/SnapshotButton";
+        const string Widget = "SnapshotModeUI/SnapshotCanvas/ResizableCanvas/SnapshotWidget";
+        const string Buttons = "SnapshotModeUI/SnapshotCanvas/ResizableCanvas/SideButtons/";
+        const string ShareDialogue = "MainUI/ModalCanvas/ModalDialogueContainer/SnapshotShareDialogue";
+        const string Thanks = "MainUI/ModalCanvas/ModalDialogueContainer/ModalNotificationDialoguePanel";
+
+        [Fact]
+        public void ASnapshotIsTakenSharedOnceForTheIncentiveAndTheModeCloses()
+        {
+            using (var scene = new MainScene())
+            {
+                var inventory = scene.Resolve<InventoryManager>();
+                Assert.Null(GameObject.Find(SnapshotButton));
+                // Level 3, as a level-up event announces it (the level-up dialogue left out).
+                scene.Resolve<WorldManager>().GetInventory().Level = 3;
+                inventory.OnPlayerLevelUp(3);
+                scene.Resolve<ShareIncentiveManager>().ForceIncentivisedShareRewardActive();
+                MainScene.RunUntil(() => GameObject.Find(SnapshotButton) != null, "the snapshot button");
+
+                MainScene.Command(SnapshotButton);
+                MainScene.RunUntil(() => SceneManager.GetSceneByName("SnapshotModeUI").isLoaded && GameObject.Find(Buttons + "ShutterButton") != null, "snapshot mode");
+                Assert.True(scene.Resolve<PermissionManager>().IsStoragePermissionGranted());
+
+                var widget = GameObject.Find(Widget).GetComponent<SnapshotWidget>();
+                Vector3 framed = widget.transform.position;
+                MainScene.Command("drag " + Widget + " -100,50");
+                MainScene.Command(Buttons + "SmallCameraButton");
+                Assert.NotEqual(framed, widget.transform.position);
+                Assert.Equal(SnapshotCameraSize.Small, widget.CurrentSize);
+                MainScene.Command(Buttons + "ShutterButton");
+                MainScene.RunUntil(() => GameObject.Find(ShareDialogue) != null, "the share dialogue");
+                Assert.True(File.Exists(Path.Combine(_dataPath, "MyCatCafe.png")));
+
+                long coins = inventory.GetCurrency(Currency.SC);
+                MainScene.Command(ShareDialogue + "/Container/ButtonGroup/TwitterButton");
+                MainScene.RunUntil(() => inventory.GetCurrency(Currency.SC) > coins, "the share incentive");
+                long rewarded = inventory.GetCurrency(Currency.SC);
+                MainScene.RunUntil(() => GameObject.Find(Thanks) != null, "the thanks for sharing");
+                MainScene.Command(Thanks + "/Confirm");
+
+                MainScene.Command(Buttons + "ShutterButton");
+                MainScene.RunUntil(() => GameObject.Find(ShareDialogue) != null, "the share dialogue again");
+                MainScene.Command(ShareDialogue + "/Container/ButtonGroup/TwitterButton");
+                EngineStandIn.RunFrames(30);
+                Assert.Equal(rewarded, inventory.GetCurrency(Currency.SC));
+                Assert.Equal(2, scene.Resolve<WorldManager>().GetEventCount(TrackedEvent.TakeSnapshot));
+
+                MainScene.Command(Buttons + "CloseButton");
+                MainScene.RunUntil(() => !SceneManager.GetSceneByName("SnapshotModeUI").isLoaded, "snapshot mode closed");
+            }
+        }
+    }
+}

@@ -113,8 +113,10 @@ namespace Host
             panner.transform.SetParent(camera.transform, false);
             GameObject context = Root("SceneContext", typeof(SceneContext), typeof(MainInstaller));
             context.GetComponent<SceneContext>().ContractNames = new[] { MainSceneContract };
-            // LoginSceneManager reads the device's back key (the only reader) for the back button actions.
-            BuildScene(MainScene, MainSceneViews,
+            // LoginSceneManager reads the device's back key (the only reader) for the back button actions. The debug
+            // hooks of src/Tests (DebugTests) are in a developer build only.
+            bool developer = ProjectContext.Instance.GetComponent<GlobalSettings>().EnableDeveloperFeatures;
+            BuildScene(MainScene, developer ? MainSceneViews.Concat(new[] { "DebugTests" }).ToArray() : MainSceneViews,
                 camera,
                 Root("GameManager", typeof(GameManager), typeof(StartableManager)),
                 Root("ErrorHandlerManager", typeof(ErrorHandlerManager)),

@@ -18,7 +18,7 @@ namespace CatCafe.Tests
     /// the main scene as a player taps them.
     /// </summary>
     [Collection("Engine")]
-    public class EventTests : EngineTest
+    public class InGameEventTests : EngineTest
     {
         static void Tap(string path) => ShopDeliveryTests.Tap(path);
 

@@ -82,7 +82,8 @@ namespace CatCafe.Tests
                 Tap(EventButton);
                 Assert.Equal("Double Fish", GameObject.Find("EventUI/DoubleRewardEventPanel/Container/Title").GetComponent<Text>().text);
                 Assert.Null(GameObject.Find("EventUI/RegularEventUIBehaviour"));
-                Tap("EventUI/DoubleRewardEventPanel/FakeCloseButton");
+                // The device's back key closes it.
+                EngineStandIn.Deliver(Host.Program.Command("back"));
                 MainScene.RunUntil(() => GameObject.Find("EventUI") == null, "the event panel closed");
             }
         }

@@ -1,6 +1,7 @@
 // Replacement for CI.HttpClient's HttpClient (CI.HttpClient is not available here): requests really go
 // out through System.Net.Http, and each response callback is queued and run on the frame loop
-// (UnityEngine.EngineStandIn.FrameTick), as the Unity main thread would receive it.
+// (UnityEngine.EngineStandIn.FrameTick), as the Unity main thread would receive it. With the device's network off
+// (Application.internetReachability), a request gets no connection.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -42,6 +43,13 @@ namespace CI.HttpClient
             foreach (var header in Headers)
             {
                 request.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+            if (UnityEngine.Application.internetReachability == UnityEngine.NetworkReachability.NotReachable)
+            {
+                // The device has no network: no connection, as CI.HttpClient reports it.
+                request.Dispose();
+                Arrived.Enqueue(() => responseCallback(new HttpResponseMessage<T>(default(HttpStatusCode), false, read(null))));
+                return;
             }
             Task.Run(async () =>
             {

@@ -98,7 +98,7 @@ namespace CatCafe.Tests
                 long user = scene.Resolve<PlayerAccountManager>().AccountInformation.GameUserData.id;
                 scene.Server.PutMail(user, "HC", 25, "A gift from the café");
                 scene.Server.PutMail(user, "N", 0, "Just saying hello");
-                scene.Resolve<MailboxManager>().CheckForMail();
+                // The game's own mail check, every CheckMailFrequency seconds, fetches them.
 
                 MainScene.RunUntil(() => GameObject.Find(Notification + "Confirm") != null, "the mail's dialogue");
                 Assert.Equal("A gift from the café", GameObject.Find(Notification + "Description").GetComponent<Text>().text);

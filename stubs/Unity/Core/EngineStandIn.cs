@@ -61,10 +61,15 @@ namespace UnityEngine
                 Engine.QueueTimedDestroys();
                 Engine.RunStarts();
                 Input.NextFrame();
+                s_Dispatch = new List<Action>();
                 StepInput();
+                var dispatch = s_Dispatch;
+                s_Dispatch = null;
                 Engine.RunMessage("FixedUpdate");
                 Physics2D.SendTriggerMessages();
                 Engine.RunMessage("Update");
+                // The event system's Update comes last: the pointer events of this frame's input reach their handlers.
+                foreach (var send in dispatch) send();
                 Coroutines.Step(false);
                 FrameTick?.Invoke();
                 Engine.RunMessage("LateUpdate");

@@ -3,6 +3,7 @@
 // from the target up its parents, with an enabled handler). Button and Toggle answer the click. A path names one of
 // several siblings of the same name by its place among them: "Parent/Name[2]" is the second.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
 
@@ -94,9 +95,17 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>While a frame's input is delivered, pointer events wait for the event system's turn in the frame.</summary>
+        static List<Action> s_Dispatch;
+
         /// <summary>The event to the enabled handlers on this very object, as Unity's ExecuteEvents.Execute.</summary>
         private static void Execute<T>(GameObject go, Action<T> send) where T : class
         {
+            if (s_Dispatch != null)
+            {
+                s_Dispatch.Add(() => Execute(go, send));
+                return;
+            }
             foreach (var handler in go.GetComponents<T>())
                 if (!(handler is Behaviour b) || b.isActiveAndEnabled)
                 {

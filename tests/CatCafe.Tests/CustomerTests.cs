@@ -76,5 +76,27 @@ namespace CatCafe.Tests
                 Assert.StartsWith(scene.Resolve<CustomerManager>().GetCustomerName(customer), bio.GetComponentsInChildren<Text>().First(t => t.name == "NameValue").text);
             }
         }
+
+        [Fact]
+        public void ACustomerPairedWithACatPaysInHeartsAndLeaves()
+        {
+            using (var scene = new MainScene())
+            {
+                var world = scene.Resolve<WorldManager>();
+                CustomerInstance customer = ArrivingCustomer(scene);
+                MainScene.RunUntil(() => ((CatCafe.AI.CustomerAI)customer.Behaviour.AI).CurrentAction == CatCafe.Enums.CustomerAction.WaitForService, "the customer waiting");
+                scene.Resolve<InteractionManager>().CreateNewCatInteraction(customer, world.GetCatForItemID("CAT_003"));
+                EngineStandIn.RunFrames(30);
+                // The session runs on the game's clock; moving it on ends the session.
+                world.GetScheduleInstance().TimeCheated += System.TimeSpan.FromMinutes(5);
+                MainScene.RunUntil(() => world.GetAllCollectables().Any(), "the customer's hearts");
+                EngineStandIn.RunFrames(30);
+                long hearts = world.GetInventory().Hearts;
+
+                Assert.True(EngineStandIn.Click(EngineStandIn.PathOf(world.GetAllCollectables().First().Behaviour.transform)));
+                MainScene.RunUntil(() => world.GetInventory().Hearts > hearts, "the hearts collected");
+                MainScene.RunUntil(() => !world.GetAllCustomersInWorld().Contains(customer), "the customer gone");
+            }
+        }
     }
 }

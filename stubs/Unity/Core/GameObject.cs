@@ -129,10 +129,12 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(name)) return null;
             if (name.Contains("/"))
             {
+                // As Unity: a leading '/' starts at a root object; otherwise the path may start at any object.
+                var rooted = name.StartsWith("/");
                 var path = name.TrimStart('/');
                 var first = path.Split('/')[0];
                 foreach (var go in Engine.SceneObjects())
-                    if (go.m_Transform.m_Parent == null && go.name == first && go.activeInHierarchy)
+                    if ((!rooted || go.m_Transform.m_Parent == null) && go.name == first && go.activeInHierarchy)
                     {
                         var rest = path.Length > first.Length ? path.Substring(first.Length + 1) : "";
                         var t = rest.Length == 0 ? go.m_Transform : go.m_Transform.Find(rest);

@@ -50,7 +50,7 @@ namespace PlatformServerStandIn
             public readonly List<JObject> Mail = new List<JObject>();
         }
 
-        readonly HttpListener _listener = new HttpListener();
+        HttpListener _listener;
         readonly string _dlcFolder;
         readonly object _lock = new object();
         readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
@@ -76,7 +76,6 @@ namespace PlatformServerStandIn
             Logs = new List<JObject>();
             Subscribers = new List<string>();
             Calendars = new[] { "Splash", "Starlight", "Flutter", "CatCafe" }.ToDictionary(g => g, g => new JArray());
-            _listener.Prefixes.Add(Url + "/");
         }
 
         public static StandInServer StartOnFreePort(string dlcFolder = null)
@@ -90,17 +89,20 @@ namespace PlatformServerStandIn
             return server;
         }
 
+        /// <summary>Listens on the port; after Stop, again, with the state kept.</summary>
         public void Start()
         {
-            _listener.Start();
+            var listener = _listener = new HttpListener();
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
             Task.Run(async () =>
             {
-                while (_listener.IsListening)
+                while (listener.IsListening)
                 {
                     HttpListenerContext context;
                     try
                     {
-                        context = await _listener.GetContextAsync();
+                        context = await listener.GetContextAsync();
                     }
                     catch (Exception)
                     {
@@ -111,13 +113,10 @@ namespace PlatformServerStandIn
             });
         }
 
+        /// <summary>Drops the requests in progress unanswered, as a server that goes away does.</summary>
         public void Stop()
         {
-            if (_listener.IsListening)
-            {
-                _listener.Stop();
-            }
-            _listener.Close();
+            _listener?.Abort();
         }
 
         public void Dispose()
@@ -141,6 +140,24 @@ namespace PlatformServerStandIn
                     ["sender"] = sender,
                     ["created_on"] = Now(),
                     ["data"] = new JObject { ["mailType"] = AdminMailType, ["data"] = item, ["message"] = message, ["amount"] = amount },
+                });
+                return id;
+            }
+        }
+
+        /// <summary>
+        /// Puts a calendar item of a type ("event", "weekendBonus") for a game (Splash, Starlight, Flutter, CatCafe) in
+        /// the settings, running from now for the given hours, and returns its id.
+        /// </summary>
+        public string PutCalendarItem(string game, string type, double hours)
+        {
+            lock (_lock)
+            {
+                string id = (_nextId++).ToString();
+                Calendars[game].Add(new JObject
+                {
+                    ["id"] = id, ["name"] = type, ["type"] = type, ["desc"] = "", ["gameDesc"] = "",
+                    ["startTime"] = Now(), ["endTime"] = Now() + (long)(hours * 3600), ["buffIcon"] = "",
                 });
                 return id;
             }
@@ -221,6 +238,7 @@ namespace PlatformServerStandIn
                 case "GET session": return Ok();
                 case "POST subscribe":
                     Subscribers.Add((string)JObject.Parse(body)["email"]);
+                    Console.WriteLine("subscribed " + Subscribers[Subscribers.Count - 1]);
                     return new JObject { ["success"] = true, ["message"] = "Subscribed", ["errors"] = new JArray() };
                 case "POST log":
                     Logs.Add(JObject.Parse(body));

@@ -22,9 +22,14 @@ namespace CatCafe.Tests
 
         public DiContainer Container { get; private set; }
 
-        public MainScene()
+        public StandInServer Server { get { return _server; } }
+
+        /// <param name="setUpServer">What the server holds before the game asks it (its settings come at login).</param>
+        /// <param name="developer">A developer build, as the host's --dev starts it.</param>
+        public MainScene(Action<StandInServer> setUpServer = null, bool developer = false, bool downloadDLC = false)
         {
-            Host.Start.Register(_server.Url, false);
+            setUpServer?.Invoke(_server);
+            Host.Start.Register(_server.Url, downloadDLC, developer);
             SceneManager.LoadScene(Host.Start.LoginScene);
             RunUntil(() => GameObject.Find("ModalDialogueGDPR/Submit") != null, "the privacy terms");
             EngineStandIn.Click("ModalDialogueGDPR/Toggle");
@@ -38,6 +43,13 @@ namespace CatCafe.Tests
         public T Resolve<T>()
         {
             return Container.Resolve<T>();
+        }
+
+        /// <summary>A console line as the host gives it, inside the frame loop, and the frames it takes.</summary>
+        public static void Command(string line)
+        {
+            EngineStandIn.Deliver(Host.Program.Command(line));
+            EngineStandIn.RunFrames(20);
         }
 
         /// <summary>Frames, paced to the server's replies, until the condition holds.</summary>

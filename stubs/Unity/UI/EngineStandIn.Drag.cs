@@ -82,7 +82,7 @@ namespace UnityEngine
         }
 
         /// <summary>Whether the screen point lies on the object's rectangle.</summary>
-        internal static bool Contains(GameObject go, Vector2 point)
+        private static bool Contains(GameObject go, Vector2 point)
         {
             if (!(go.transform is RectTransform rect)) return false;
             var corners = new Vector3[4];
@@ -91,13 +91,6 @@ namespace UnityEngine
             Vector2 min = ScreenPoint(camera, corners[0]), max = ScreenPoint(camera, corners[2]);
             return point.x >= Mathf.Min(min.x, max.x) && point.x <= Mathf.Max(min.x, max.x)
                 && point.y >= Mathf.Min(min.y, max.y) && point.y <= Mathf.Max(min.y, max.y);
-        }
-
-        /// <summary>The event to the enabled handlers on this very object, as Unity's ExecuteEvents.Execute.</summary>
-        private static void Execute<T>(GameObject go, Action<T> send) where T : class
-        {
-            foreach (var handler in go.GetComponents<T>())
-                if (!(handler is Behaviour b) || b.isActiveAndEnabled) send(handler);
         }
 
         /// <summary>Fills the input field at the path with the text and ends its edit; false if there is none.</summary>

@@ -100,9 +100,9 @@ namespace UnityEngine.UI
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
 
-        public string text { get; set; } = "";
-
         public SubmitEvent onEndEdit = new SubmitEvent();
+
+        public string text { get; set; } = "";
     }
 
     public class ScrollRect : MonoBehaviour

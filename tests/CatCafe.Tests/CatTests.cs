@@ -58,6 +58,7 @@ namespace CatCafe.Tests
                 Assert.Equal(sc - 50, inventory.SC);
                 Assert.True(cat.IsInWorld);
                 Assert.Same(cat, cat.Behaviour.ItemInstance);
+                Assert.NotNull(cat.Behaviour.AI.BehaviourThoughtBubble);
             }
         }
 
@@ -133,6 +134,18 @@ namespace CatCafe.Tests
                 Assert.True(GameObject.Find(Modal + "RatePromptDialoguePanelStage2").activeSelf);
                 Tap(Modal + "RatePromptDialoguePanelStage2/Confirm");
                 Assert.True(scene.Resolve<InventoryManager>().HasAcceptedRatePrompt());
+            }
+        }
+
+        [Fact]
+        public void TheDeliveryRackGivesAHotTip()
+        {
+            using (var scene = new MainScene())
+            {
+                Tap("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/DeliveryButton");
+
+                // No delivery has been earned yet, so the tip is the first delivery's.
+                Assert.Equal("Start your first delivery!", GameObject.Find("MainUI/WindowsCanvas/DeliveryContainer/HappyHint/Description").GetComponent<Text>().text);
             }
         }
     }

@@ -77,6 +77,10 @@ namespace CatCafe.Tests
                 FloatyTextBehaviour message = Object.FindObjectOfType<FloatyTextBehaviour>();
                 Assert.Equal("You need more items to do this.", message.Text);
 
+                // A requirement tapped tells what the item is.
+                Tap(Info + "InfoBG/Mask/Container/Content/LevelUpReqs/Content/CatLevelUpRequirement(Clone)/ItemBorder/TooltipTarget");
+                Assert.Equal("Yarn Ball", GameObject.Find("MainUI/WindowsCanvas/CatInfoContainer/RequirementTooltip/Content/Title").GetComponent<Text>().text);
+
                 scene.Resolve<InventoryManager>().ModifyItems(new List<UpgradeItemProxy> { new UpgradeItemProxy("I_UP_C1", 1), new UpgradeItemProxy("I_UP_C2", 1) });
                 cat.IncrementTotalHeartsEarned(10);
                 Tap(LevelUp);

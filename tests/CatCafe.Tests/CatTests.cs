@@ -139,7 +139,6 @@ namespace CatCafe.Tests
                 for (int i = 0; i < 4; i++)
                 {
                     Tap(LevelUp);
-                    CloseLevelUps();
                     Tap(Info + "NextButton");
                 }
                 Tap(InventoryButton);
@@ -162,7 +161,7 @@ namespace CatCafe.Tests
                 Tap("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/DeliveryButton");
 
                 // No delivery has been earned yet, so the tip is the first delivery's.
-                Assert.Equal("Start your first delivery!", GameObject.Find("MainUI/WindowsCanvas/DeliveryContainer/HappyHint/Description").GetComponent<Text>().text);
+                Assert.Equal("Earn hearts from happy customers to get your first basket!", GameObject.Find("MainUI/WindowsCanvas/DeliveryContainer/HappyHint/Description").GetComponent<Text>().text);
             }
         }
     }

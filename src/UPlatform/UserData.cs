@@ -66,7 +66,7 @@ namespace UPlatform
                 {
                     //The save file the user has is greater than or equal to the one we just got from the server, so we just let the user
                     //play the game as if nothing is wrong
-                    if (userGame.save_seq <= _localCacheVersion.userGame.save_seq)
+                    if (userGame.id == _localCacheVersion.userGame.id && userGame.save_seq <= _localCacheVersion.userGame.save_seq)
                     {
                         _localCacheVersion.errors = errors;
                         userDelegate(_localCacheVersion);

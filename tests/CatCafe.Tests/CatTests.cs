@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
+using CatCafe.AI;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Instances;
 using CatCafe.Managers;
 using CatCafe.UI.CatInventory;
+using CatCafe.UI.CustomScrollRect;
 using CatCafe.UI.Effects;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -162,6 +165,51 @@ namespace CatCafe.Tests
 
                 // No delivery has been earned yet, so the tip is the first delivery's.
                 Assert.Equal("Earn hearts from happy customers to get your first basket!", GameObject.Find("MainUI/WindowsCanvas/DeliveryContainer/HappyHint/Description").GetComponent<Text>().text);
+            }
+        }
+
+        /// <summary>A finger on the cat's card in the list, pulled up into the café and back down onto the list.</summary>
+        static void PullOutAndBack(CatCard card)
+        {
+            Vector2 start = Camera.main.WorldToScreenPoint(card.transform.position);
+            var finger = new PointerEventData(EventSystem.current) { position = start, pointerDrag = card.gameObject };
+            card.OnPointerDown(finger);
+            card.OnBeginDrag(finger);
+            foreach (float rise in new[] { 100f, 200f, 300f, 400f, 500f, 400f, 250f, 100f, 0f })
+            {
+                finger.position = start + new Vector2(0f, rise);
+                finger.pointerDrag.GetComponent<IDragHandler>().OnDrag(finger);
+                EngineStandIn.RunFrame();
+            }
+            card.OnPointerUp(finger);
+            finger.pointerDrag.GetComponent<IEndDragHandler>().OnEndDrag(finger);
+            EngineStandIn.RunFrame();
+        }
+
+        [Fact]
+        public void ACatIsTakenBackOnTheListAndPairedWithAWaitingCustomer()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = OpenStartingCat(scene);
+                Tap(LevelUp);
+                Tap(InventoryButton);
+                Tap(InventoryButton);
+                WorldManager world = scene.Resolve<WorldManager>();
+                MainScene.RunUntil(() => world.GetAllCustomersInWorld().Any(c => (c.Behaviour.AI as CustomerAI).CurrentAction == CustomerAction.WaitForService), "a waiting customer");
+                CustomerInstance customer = world.GetAllCustomersInWorld().First();
+
+                // The customer tapped opens the cat list; the cat pulled out and put back on it leaves the café.
+                Tap(EngineStandIn.PathOf(customer.Behaviour.transform));
+                PullOutAndBack(Object.FindObjectOfType<CatCard>());
+                Assert.False(cat.IsInWorld);
+                Assert.True(cat.Behaviour == null);
+
+                // Its card, back in the list, dragged onto the customer brings it back and pairs them.
+                EngineStandIn.Deliver(EngineStandIn.Drag(EngineStandIn.PathOf(Object.FindObjectOfType<CatCard>().transform), EngineStandIn.PathOf(customer.Behaviour.transform)));
+                for (int i = 0; i < 15; i++) EngineStandIn.RunFrame();
+                Assert.Equal(CatAction.InteractWithCustomer, (cat.Behaviour.AI as CatAI).CurrentAction);
+                Assert.Equal(CustomerAction.InteractWithCat, (customer.Behaviour.AI as CustomerAI).CurrentAction);
             }
         }
     }

@@ -3,7 +3,6 @@ using CatCafe.Managers;
 using CatCafe.UI;
 using CatCafe.UI.UIButton;
 using System.Linq;
-using CatCafe.UI.Delivery;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -26,7 +25,8 @@ namespace CatCafe.Tests
         const string LevelUp = Modal + "ModalLevelUpDialoguePanel/Container/";
         const string Slot = "MainUI/WindowsCanvas/DeliveryContainer/DeliverySlots/SlotHolder/DeliverySlot(Clone)/DeliveryAvailable/";
 
-        static void Tap(string path)
+        /// <summary>Taps the object at the path once it shows, then lets a second pass.</summary>
+        internal static void Tap(string path)
         {
             MainScene.RunUntil(() => GameObject.Find(path) != null, path);
             Assert.True(EngineStandIn.Click(path));
@@ -37,11 +37,8 @@ namespace CatCafe.Tests
         static void OpenBasket()
         {
             MainScene.RunUntil(() => GameObject.Find(Rewards + "TapArea") != null, "the reward basket");
-            var swipe = GameObject.Find(Rewards + "TapArea").GetComponent<DeliveryRewardFastForwardButtron>();
             EngineStandIn.RunSeconds(2f);
-            swipe.OnPointerDown(new PointerEventData(null) { position = new Vector2(0, 0) });
-            swipe.OnDrag(new PointerEventData(null) { position = new Vector2(0, 300) });
-            swipe.OnDrag(new PointerEventData(null) { position = new Vector2(0, 300) });
+            EngineStandIn.Deliver(EngineStandIn.Drag(Rewards + "TapArea", "0,300"));
             MainScene.RunUntil(() =>
             {
                 EngineStandIn.Click(Rewards + "TapArea");

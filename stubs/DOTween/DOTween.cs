@@ -76,10 +76,10 @@ namespace DG.Tweening
             {
                 if (!t.active) continue;
                 // As DOTween's safe mode: a tween whose target was destroyed is killed, not run, and
-                // so is one whose target or field turns out missing (null) as it runs.
+                // so is one whose target or field turns out missing (any exception of its getter, setter or callbacks).
                 if (t.TargetGone) { t.DoKill(); continue; }
                 try { t.Step(dt); }
-                catch (NullReferenceException e) { Debug.LogWarning("DOTween safe mode: target or field is missing/null, tween killed: " + e.Message); t.DoKill(); }
+                catch (Exception e) { Debug.LogWarning("DOTween safe mode: target or field is missing/null, tween killed: " + e.Message); t.DoKill(); }
             }
         }
 

@@ -56,7 +56,8 @@ namespace CatCafe.Tests
                 Assert.False(FirstClaimButton().activeInHierarchy);
                 Tap(Regular + "FakeCloseButton");
                 MainScene.RunUntil(() => GameObject.Find("EventUI") == null, "the event panel closed");
-                events.AddEventCurrency(10);
+                // Earned as a currency (as a basket or mail gives it), its status-bar tween finds no counter and is killed.
+                scene.Resolve<InventoryManager>().ModifyCurrency(Currency.EventCurrency, 10);
                 Tap(EventButton);
                 GameObject claim = FirstClaimButton();
                 Assert.True(claim.activeInHierarchy);

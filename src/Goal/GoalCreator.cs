@@ -323,9 +323,7 @@ namespace CatCafe.Goal{
             goalData.CatID = _worldManager.GetAllCats().Where(i => i.Level > 0).ToArray().RandomItem().ItemID;
             
             string loc = _localizationManager.GetString("GOAL_CAT_LEVEL_UP");
-            // The cat's Name is passed as-is, unlike CreateAssignCatGoal, which localizes it
-            // first.
-            goalData.Description = string.Format(loc, (_worldManager.GetCatForItemID(goalData.CatID).Data as CatItemData).Name);
+            goalData.Description = string.Format(loc, _localizationManager.GetString((_worldManager.GetCatForItemID(goalData.CatID).Data as CatItemData).Name));
             goalData.RewardType = rewardType;
             goalData.GoalIcon = IconSpriteType.Tokens;
             goalData.EventType = TrackedEvent.CatLevelUp;

@@ -56,6 +56,7 @@ namespace CatCafe.Tests
                     goals.GetNewGoals(true);
                 }
                 GoalInstance levelUp = goals._goalInstances.Single(g => g.Type == GoalType.LevelUpCats);
+                Assert.Contains("Bon Chan", levelUp.Description);
 
                 // The cat's level-up, as its info panel sends it, completes the level-up goal.
                 stats.SendEvent(TrackedEvent.CatLevelUp, new Dictionary<string, string> { { "Cat", "CAT_003" }, { "NewLevel", "2" } });

@@ -17,7 +17,7 @@ namespace CatCafe.Tests
     [Collection("Engine")]
     public class CustomerTests : EngineTest
     {
-        static CustomerInstance ArrivingCustomer(MainScene scene)
+        internal static CustomerInstance ArrivingCustomer(MainScene scene)
         {
             var world = scene.Resolve<WorldManager>();
             MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");

@@ -66,5 +66,20 @@ namespace CatCafe.Tests
                 MainScene.RunUntil(() => !SceneManager.GetSceneByName("SnapshotModeUI").isLoaded, "snapshot mode closed");
             }
         }
+
+        [Fact]
+        public void ACatServingACustomerMatchesThePhotoGoalOfACatWithACustomer()
+        {
+            using (var scene = new MainScene())
+            {
+                var customer = CustomerTests.ArrivingCustomer(scene);
+                var cat = scene.Resolve<WorldManager>().GetCatForItemID("CAT_003");
+                MainScene.RunUntil(() => ((CatCafe.AI.CustomerAI)customer.Behaviour.AI).CurrentAction == CustomerAction.WaitForService, "the customer waiting");
+                scene.Resolve<InteractionManager>().CreateNewCatInteraction(customer, cat);
+                // The goal's objective (its data's interaction state) is met by what the shot finds of the serving cat.
+                var objective = new CatCafe.Instances.SnapshotContentInstance("-", SnapshotObjectiveType.Cat, SnapshotInteractionState.Interacting);
+                Assert.True(objective.IsSatisfiedBy(new CatCafe.Instances.SnapshotContentInstance(cat)));
+            }
+        }
     }
 }

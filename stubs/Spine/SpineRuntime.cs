@@ -48,7 +48,7 @@ namespace Spine
         }
 
         /// <summary>The placeholder skeleton's bones, all at its origin: the root and the ones the game follows.</summary>
-        static readonly string[] PlaceholderBones = { "root", "Head", "Body" };
+        static readonly string[] PlaceholderBones = { "root", "Head", "Body", "Cat_Bone" };
 
         public SkeletonData Data { get; }
 

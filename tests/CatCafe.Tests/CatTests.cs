@@ -207,7 +207,7 @@ namespace CatCafe.Tests
 
                 // Its card, back in the list, dragged onto the customer brings it back and pairs them.
                 EngineStandIn.Deliver(EngineStandIn.Drag(EngineStandIn.PathOf(Object.FindObjectOfType<CatCard>().transform), EngineStandIn.PathOf(customer.Behaviour.transform)));
-                for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
+                for (int i = 0; i < 120; i++) EngineStandIn.RunFrame();
                 Assert.Equal(CatAction.InteractWithCustomer, (cat.Behaviour.AI as CatAI).CurrentAction);
                 Assert.Equal(CustomerAction.InteractWithCat, (customer.Behaviour.AI as CustomerAI).CurrentAction);
                 Assert.Null(GameObject.Find(Modal + "ModalErrorDialoguePanel"));

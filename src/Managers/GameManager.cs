@@ -39,6 +39,8 @@ namespace CatCafe.Managers
         private MailboxManager _mailboxManager;
         private ResourceManager _resourceManager;
         private PlatformServer<WorldInstance, CatCafePublicData> _platformServer;
+        [Inject] private MiniInteractionManager _miniInteractionManager;
+        [Inject] private InventoryManager _inventoryManager;
 
         private bool _gameStarted;
 
@@ -89,6 +91,7 @@ namespace CatCafe.Managers
             _deliveryManager.DeliveryInitialization();
             _minigameManager.InitializeMinigameStates();
             _minigameManager.CheckIfPlayerEligibleForMinigames();
+            _miniInteractionManager.CheckIfPlayerEligibleForMiniInteractions(_inventoryManager.GetPlayerLevel());
             _environmentCustomisationManager.LoadCustomisations();
 
             // Furniture first, so the cats and customers that follow find its obstacles and seats.

@@ -10,6 +10,7 @@ using CatCafe.UI.CustomScrollRect;
 using CatCafe.UI.Effects;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -211,6 +212,18 @@ namespace CatCafe.Tests
                 Assert.Equal(CatAction.InteractWithCustomer, (cat.Behaviour.AI as CatAI).CurrentAction);
                 Assert.Equal(CustomerAction.InteractWithCat, (customer.Behaviour.AI as CustomerAI).CurrentAction);
                 Assert.Null(GameObject.Find(Modal + "ModalErrorDialoguePanel"));
+            }
+        }
+
+        [Fact]
+        public void MiniInteractionsRunForAReturningPlayerFromLevelThree()
+        {
+            using (var scene = new MainScene())
+            {
+                scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 400);
+                SceneManager.LoadScene(Host.Start.MainScene);
+                MainScene.RunUntil(() => Object.FindObjectOfType<StartableManager>()?.IsGameStarted() == true, "the game start");
+                Assert.True(Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<MiniInteractionManager>().MiniInteractionsEnabled);
             }
         }
     }

@@ -9,7 +9,6 @@ using CatCafe.UI.CatInventory;
 using CatCafe.UI.CustomScrollRect;
 using CatCafe.UI.Effects;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -169,24 +168,6 @@ namespace CatCafe.Tests
             }
         }
 
-        /// <summary>A finger on the cat's card in the list, pulled up into the café and back down onto the list.</summary>
-        static void PullOutAndBack(CatCard card)
-        {
-            Vector2 start = Camera.main.WorldToScreenPoint(card.transform.position);
-            var finger = new PointerEventData(EventSystem.current) { position = start, pointerDrag = card.gameObject };
-            card.OnPointerDown(finger);
-            card.OnBeginDrag(finger);
-            foreach (float rise in new[] { 100f, 200f, 300f, 400f, 500f, 400f, 250f, 100f, 0f })
-            {
-                finger.position = start + new Vector2(0f, rise);
-                finger.pointerDrag.GetComponent<IDragHandler>().OnDrag(finger);
-                EngineStandIn.RunFrame();
-            }
-            card.OnPointerUp(finger);
-            finger.pointerDrag.GetComponent<IEndDragHandler>().OnEndDrag(finger);
-            EngineStandIn.RunFrame();
-        }
-
         [Fact]
         public void ACatIsTakenBackOnTheListAndPairedWithAWaitingCustomer()
         {
@@ -202,7 +183,8 @@ namespace CatCafe.Tests
 
                 // The customer tapped opens the cat list; the cat pulled out and put back on it leaves the café.
                 Tap(EngineStandIn.PathOf(customer.Behaviour.transform));
-                PullOutAndBack(Object.FindObjectOfType<CatCard>());
+                EngineStandIn.Deliver(EngineStandIn.Drag(EngineStandIn.PathOf(Object.FindObjectOfType<CatCard>().transform), "0,500;0,0"));
+                for (int i = 0; i < 60; i++) EngineStandIn.RunFrame();
                 Assert.False(cat.IsInWorld);
                 Assert.True(cat.Behaviour == null);
 

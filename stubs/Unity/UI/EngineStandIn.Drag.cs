@@ -18,33 +18,45 @@ namespace UnityEngine
 
         /// <summary>
         /// A drag from the object at the path to another object's path or by a screen offset "dx,dy", one step a frame
-        /// (give it to Deliver); null if there is no object at either path.
+        /// (give it to Deliver); several of them joined by ';' are passed through in turn. Null if there is no object
+        /// at a path.
         /// </summary>
         public static IEnumerator Drag(string path, string to)
         {
             var target = Find(path);
             if (target == null) return null;
             var data = PointerAt(target);
-            var parts = to.Split(',');
-            if (parts.Length == 2 && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var dx)
-                && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var dy))
-                return DragSteps(target, data, data.position + new Vector2(dx, dy));
-            var end = Find(to);
-            return end == null ? null : DragSteps(target, data, ScreenPoint(CameraOf(end), end.transform.position));
+            var points = new List<Vector2>();
+            foreach (var point in to.Split(';'))
+            {
+                var parts = point.Split(',');
+                if (parts.Length == 2 && float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var dx)
+                    && float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var dy))
+                {
+                    points.Add(data.position + new Vector2(dx, dy));
+                    continue;
+                }
+                var end = Find(point);
+                if (end == null) return null;
+                points.Add(ScreenPoint(CameraOf(end), end.transform.position));
+            }
+            return DragSteps(target, data, points);
         }
 
-        private static IEnumerator DragSteps(GameObject target, PointerEventData data, Vector2 end)
+        private static IEnumerator DragSteps(GameObject target, PointerEventData data, List<Vector2> points)
         {
             var start = data.position;
+            var end = points[points.Count - 1];
             var hovered = new List<GameObject>();
             Input.SetPointer(start, true);
             Hover(data, hovered);
             Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             data.pointerDrag = HandlerObject<IDragHandler>(target);
-            for (int i = 1; i <= StepsPerDrag; i++)
+            for (int i = 1; i <= StepsPerDrag * points.Count; i++)
             {
                 yield return null;
-                data.position = Vector2.Lerp(start, end, (float)i / StepsPerDrag);
+                int leg = (i - 1) / StepsPerDrag;
+                data.position = Vector2.Lerp(leg == 0 ? start : points[leg - 1], points[leg], (float)(i - leg * StepsPerDrag) / StepsPerDrag);
                 Input.SetPointer(data.position, true);
                 Hover(data, hovered);
                 if (data.pointerDrag == null) continue;

@@ -13,6 +13,10 @@ namespace CI.HttpClient
     {
         private static readonly System.Net.Http.HttpClient Sender = new System.Net.Http.HttpClient();
         private static readonly ConcurrentQueue<Action> Arrived = new ConcurrentQueue<Action>();
+        private static int _pending;
+
+        /// <summary>Requests whose response callback has not run yet (the stand-in's own, for tests to wait on).</summary>
+        public static int Pending { get { return _pending; } }
 
         static HttpClient()
         {
@@ -43,6 +47,7 @@ namespace CI.HttpClient
             {
                 request.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
+            System.Threading.Interlocked.Increment(ref _pending);
             Task.Run(async () =>
             {
                 HttpResponseMessage<T> response;
@@ -63,7 +68,11 @@ namespace CI.HttpClient
                 {
                     request.Dispose();
                 }
-                Arrived.Enqueue(() => responseCallback(response));
+                Arrived.Enqueue(() =>
+                {
+                    System.Threading.Interlocked.Decrement(ref _pending);
+                    responseCallback(response);
+                });
             });
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using CatCafe.Data;
 using CatCafe.Hub;
 using CatCafe.Instances;
@@ -103,9 +102,7 @@ namespace CatCafe.Tests
                 };
                 // Only the pause saves: no save loop, and the start's saves are done.
                 scene.Resolve<PersistenceManager>().StopSaveLoop();
-                MainScene.RunUntil(() => saves.Count > 0, "the start's save");
-                Thread.Sleep(500);
-                EngineStandIn.RunFrames(5);
+                MainScene.RunUntilAnswered();
                 saves.Clear();
 
                 Run("pause");

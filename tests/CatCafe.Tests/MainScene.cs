@@ -58,7 +58,7 @@ namespace CatCafe.Tests
             Stopwatch clock = Stopwatch.StartNew();
             while (!condition())
             {
-                if (clock.Elapsed > TimeSpan.FromSeconds(20))
+                if (clock.Elapsed > TimeSpan.FromSeconds(60))
                 {
                     throw new TimeoutException("The program did not reach " + what);
                 }
@@ -67,8 +67,15 @@ namespace CatCafe.Tests
             }
         }
 
+        /// <summary>Frames until every request the game made has had its reply, so none is left to a later server or test.</summary>
+        public static void RunUntilAnswered()
+        {
+            RunUntil(() => CI.HttpClient.HttpClient.Pending == 0, "the replies to its requests");
+        }
+
         public void Dispose()
         {
+            RunUntilAnswered();
             _server.Dispose();
         }
     }

@@ -177,6 +177,8 @@ namespace CatCafe.Tests
 
         static PlatformServer<WorldInstance, CatCafePublicData> LoseTheServer(MainScene scene)
         {
+            // A request in progress when the stand-in stops gets an empty answer (an error dialogue of its own).
+            MainScene.RunUntilAnswered();
             scene.Server.Stop();
             return scene.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>();
         }

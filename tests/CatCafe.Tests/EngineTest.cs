@@ -20,6 +20,7 @@ namespace CatCafe.Tests
 
         public virtual void Dispose()
         {
+            MainScene.RunUntilAnswered();
             EngineStandIn.Reset();
             Directory.Delete(_dataPath, true);
         }

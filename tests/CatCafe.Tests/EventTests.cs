@@ -96,6 +96,8 @@ namespace CatCafe.Tests
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
                 long hc = inventory.GetCurrency(Currency.HC);
                 long user = scene.Resolve<PlayerAccountManager>().AccountInformation.GameUserData.id;
+                // The start's own mail check answered first, or it would find the mail as well.
+                MainScene.RunUntilAnswered();
                 scene.Server.PutMail(user, "HC", 25, "A gift from the café");
                 scene.Server.PutMail(user, "N", 0, "Just saying hello");
                 scene.Resolve<MailboxManager>().CheckForMail();

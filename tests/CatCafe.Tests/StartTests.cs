@@ -35,6 +35,7 @@ namespace CatCafe.Tests
 
         public void Dispose()
         {
+            MainScene.RunUntilAnswered();
             EngineStandIn.Reset();
             _server.Dispose();
             Directory.Delete(_dataPath, true);

@@ -123,6 +123,7 @@ namespace CatCafe.Tests
         {
             using (var scene = new MainScene())
             {
+                MainScene.RunUntilAnswered(); // the start's save is not the one counted
                 var saves = new List<string>();
                 Application.logMessageReceived += (message, trace, type) =>
                 {

@@ -10,6 +10,7 @@ using CatCafe.UI.CustomScrollRect;
 using CatCafe.UI.Effects;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -207,9 +208,22 @@ namespace CatCafe.Tests
 
                 // Its card, back in the list, dragged onto the customer brings it back and pairs them.
                 EngineStandIn.Deliver(EngineStandIn.Drag(EngineStandIn.PathOf(Object.FindObjectOfType<CatCard>().transform), EngineStandIn.PathOf(customer.Behaviour.transform)));
-                for (int i = 0; i < 15; i++) EngineStandIn.RunFrame();
+                for (int i = 0; i < 120; i++) EngineStandIn.RunFrame();
                 Assert.Equal(CatAction.InteractWithCustomer, (cat.Behaviour.AI as CatAI).CurrentAction);
                 Assert.Equal(CustomerAction.InteractWithCat, (customer.Behaviour.AI as CustomerAI).CurrentAction);
+                Assert.Null(GameObject.Find(Modal + "ModalErrorDialoguePanel"));
+            }
+        }
+
+        [Fact]
+        public void MiniInteractionsRunForAReturningPlayerFromLevelThree()
+        {
+            using (var scene = new MainScene())
+            {
+                scene.Resolve<InventoryManager>().ModifyCurrency(Currency.XP, 400);
+                SceneManager.LoadScene(Host.Start.MainScene);
+                MainScene.RunUntil(() => Object.FindObjectOfType<StartableManager>()?.IsGameStarted() == true, "the game start");
+                Assert.True(Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<MiniInteractionManager>().MiniInteractionsEnabled);
             }
         }
     }

@@ -9,7 +9,8 @@ namespace UnityEngine
         private Vector2 _pivot;
         private float _pixelsPerUnit = 100f;
 
-        private Sprite() { }
+        // A blank placeholder (Resources.Load of an image) holds a blank texture, as a Unity sprite always has one.
+        private Sprite() { _texture = (Texture2D)Engine.CreateBlank(typeof(Texture2D)); }
 
         public Texture2D texture => _texture;
         public Rect rect => _rect;

@@ -14,6 +14,10 @@ namespace CI.HttpClient
     {
         private static readonly System.Net.Http.HttpClient Sender = new System.Net.Http.HttpClient();
         private static readonly ConcurrentQueue<Action> Arrived = new ConcurrentQueue<Action>();
+        private static int _pending;
+
+        /// <summary>Requests gone out to the network whose response callback has not run yet (the stand-in's own, for tests to wait on).</summary>
+        public static int Pending { get { return _pending; } }
 
         static HttpClient()
         {
@@ -51,6 +55,7 @@ namespace CI.HttpClient
                 Arrived.Enqueue(() => responseCallback(new HttpResponseMessage<T>(default(HttpStatusCode), false, read(null))));
                 return;
             }
+            System.Threading.Interlocked.Increment(ref _pending);
             Task.Run(async () =>
             {
                 HttpResponseMessage<T> response;
@@ -71,7 +76,11 @@ namespace CI.HttpClient
                 {
                     request.Dispose();
                 }
-                Arrived.Enqueue(() => responseCallback(response));
+                Arrived.Enqueue(() =>
+                {
+                    System.Threading.Interlocked.Decrement(ref _pending);
+                    responseCallback(response);
+                });
             });
         }
 

@@ -7,7 +7,8 @@ namespace CatCafe.Enums
 	{
 		None,
 		Interacting,
-		InInteraction,
+		// The snapshot finds a cat serving a customer under this name; photo goals read it as Interacting.
+		InInteraction = Interacting,
 		NotInInteraction
 	}
 }

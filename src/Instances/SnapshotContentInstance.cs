@@ -41,7 +41,7 @@ namespace CatCafe.Instances
                 CatBehaviour catBehaviour = (CatBehaviour) catInstance.Behaviour;
                 // Reads the live AI state, so the behaviour and its AI must exist when this is
                 // built.
-                InteractionState = (catBehaviour.AI as AI.CatAI).InteractionInstance != null ? SnapshotInteractionState.Interacting : SnapshotInteractionState.NotInInteraction;
+                InteractionState = (catBehaviour.AI as AI.CatAI).InteractionInstance != null ? SnapshotInteractionState.InInteraction : SnapshotInteractionState.NotInInteraction;
             }
             else if (itemInstance is CustomerInstance customerInstance)
             {

@@ -113,7 +113,7 @@ namespace PlatformServerStandIn
             });
         }
 
-        /// <summary>Drops the requests in progress unanswered, as a server that goes away does.</summary>
+        /// <summary>Stops listening at once (HttpListener.Abort), as a server that goes away; a request still in progress gets an empty reply.</summary>
         public void Stop()
         {
             _listener?.Abort();

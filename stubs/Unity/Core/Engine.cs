@@ -176,15 +176,7 @@ namespace UnityEngine
         internal static void Broadcast(string message, object arg)
         {
             foreach (var b in s_Live.ToArray())
-            {
-                if (b.m_Destroyed || !b.isActiveAndEnabled) continue;
-                MethodInfo m = null;
-                for (var t = b.GetType(); m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    m = t.GetMethods(AllInstance).FirstOrDefault(x => x.Name == message && x.GetParameters().Length == 1);
-                if (m == null) continue;
-                try { m.Invoke(b, new[] { arg }); }
-                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, b); }
-            }
+                if (!b.m_Destroyed && b.isActiveAndEnabled) Send(b, message, arg);
         }
 
         // ---------------- messages ----------------

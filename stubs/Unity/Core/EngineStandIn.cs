@@ -23,8 +23,9 @@ namespace UnityEngine
 
         /// <summary>
         /// Queues input (a tap, a drag, a key): one step of it runs in each frame before Update, as Unity reads the
-        /// device, so what it starts (scene loads, destruction) follows the frame's order. The next input starts when
-        /// this one ends.
+        /// device, and the pointer events it sends reach their handlers after the frame's Updates, as the event
+        /// system's own Update; so what it starts (scene loads, destruction) follows the frame's order. The next input
+        /// starts when this one ends.
         /// </summary>
         public static void Deliver(IEnumerator steps) => s_Input.Enqueue(steps);
 

@@ -34,9 +34,11 @@ namespace CatCafe.Tests
             for (int level = 2; level <= 6; level++) Tap(Confirm);
         }
 
-        static GameObject FirstClaimButton()
+        static GameObject FirstClaimButton() => ClaimButton(0);
+
+        static GameObject ClaimButton(int tier)
         {
-            return Object.FindObjectsOfType<RewardItem>().Single(r => r.RewardIndex == 0).transform.Find("ClaimButton").gameObject;
+            return Object.FindObjectsOfType<RewardItem>().Single(r => r.RewardIndex == tier).transform.Find("ClaimButton").gameObject;
         }
 
         [Fact]
@@ -66,6 +68,25 @@ namespace CatCafe.Tests
 
                 Tap(Regular + "FakeCloseButton");
                 MainScene.RunUntil(() => GameObject.Find("EventUI") == null, "the event panel closed");
+            }
+        }
+
+        [Fact]
+        public void ClaimingTheLastTierGivesItsFurnitureAndCompletesTheEvent()
+        {
+            using (var scene = new MainScene())
+            {
+                IGEventManager events = scene.Resolve<IGEventManager>();
+                ReachLevel6(scene);
+                scene.Resolve<InventoryManager>().ModifyCurrency(Currency.EventCurrency, events.SumOfTargets(events.MaximumTier, 0));
+                Tap(EventButton);
+                for (int tier = 0; tier <= events.MaximumTier; tier++)
+                {
+                    ClaimButton(tier).GetComponentInChildren<CustomButton>().OnPointerClick(new PointerEventData(null));
+                    EngineStandIn.RunFrames(2);
+                }
+                Assert.Equal(1, events.NumCompletions);
+                Assert.Equal(1, scene.Resolve<WorldManager>().GetFurnitureQuantityStoredForID("FURN_061"));
             }
         }
 

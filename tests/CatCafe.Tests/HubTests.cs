@@ -36,6 +36,24 @@ namespace CatCafe.Tests
             return EngineStandIn.Click(EngineStandIn.PathOf(target));
         }
 
+        /// <summary>The tutorial's goals done (adopt the starting cat, then give it a customer), new day's goals until one is of the type.</summary>
+        static GoalInstance DayGoal(MainScene scene, GoalType type)
+        {
+            GoalManager goals = scene.Resolve<GoalManager>();
+            StatisticsManager stats = scene.Resolve<StatisticsManager>();
+            WorldManager world = scene.Resolve<WorldManager>();
+            MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+            world.GetCatForItemID("CAT_003").Level = 1;
+            var cat = new Dictionary<string, string> { { "CatID", "CAT_003" } };
+            stats.SendEvent(TrackedEvent.AdoptCat, cat);
+            stats.SendEvent(TrackedEvent.CustomerInteraction, cat);
+            for (int i = 0; i < 100 && !goals._goalInstances.Any(g => g.Type == type); i++)
+            {
+                goals.GetNewGoals(true);
+            }
+            return goals._goalInstances.Single(g => g.Type == type);
+        }
+
         [Fact]
         public void AFinishedGoalIsCollectedFromItsCardAndTheSecondTapClosesTheHub()
         {
@@ -44,18 +62,7 @@ namespace CatCafe.Tests
                 GoalManager goals = scene.Resolve<GoalManager>();
                 StatisticsManager stats = scene.Resolve<StatisticsManager>();
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
-                WorldManager world = scene.Resolve<WorldManager>();
-                // The tutorial's goals (adopt the starting cat, then give it a customer) lead to the day's goals.
-                MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
-                world.GetCatForItemID("CAT_003").Level = 1;
-                var cat = new Dictionary<string, string> { { "CatID", "CAT_003" } };
-                stats.SendEvent(TrackedEvent.AdoptCat, cat);
-                stats.SendEvent(TrackedEvent.CustomerInteraction, cat);
-                for (int i = 0; i < 100 && !goals._goalInstances.Any(g => g.Type == GoalType.LevelUpCats); i++)
-                {
-                    goals.GetNewGoals(true);
-                }
-                GoalInstance levelUp = goals._goalInstances.Single(g => g.Type == GoalType.LevelUpCats);
+                GoalInstance levelUp = DayGoal(scene, GoalType.LevelUpCats);
                 Assert.Contains("Bon Chan", levelUp.Description);
 
                 // The cat's level-up, as its info panel sends it, completes the level-up goal.
@@ -76,6 +83,22 @@ namespace CatCafe.Tests
 
                 Assert.True(EngineStandIn.Click(ToDoButton));
                 MainScene.RunUntil(() => !SceneManager.GetSceneByName("HubUI").isLoaded, "the hub closed");
+            }
+        }
+
+        [Fact]
+        public void AMinigameGoalsHelpIconExplainsItsGoal()
+        {
+            using (var scene = new MainScene())
+            {
+                GoalInstance minigame = DayGoal(scene, GoalType.Minigame);
+                OpenHub(scene);
+                Transform card = GameObject.Find("HubUI/HubPanel/GoalView/CardHolder").transform.GetChild(System.Array.IndexOf(scene.Resolve<GoalManager>()._goalInstances, minigame));
+                Assert.True(Tap(card.Find("HelpIcon")));
+                EngineStandIn.RunFrames(30);
+                const string Help = "MainUI/ModalCanvas/ModalDialogueContainer/ModalGoalHelperDialoguePanel/Container/";
+                Assert.Equal("Playing minigames", GameObject.Find(Help + "Description").GetComponent<Text>().text);
+                Assert.True(EngineStandIn.Click(Help + "FakeCloseButton"));
             }
         }
 

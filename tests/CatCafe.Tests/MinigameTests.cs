@@ -76,6 +76,9 @@ namespace CatCafe.Tests
                 var brushing = Object.FindObjectOfType<MinigameBrushCat>();
 
                 Drag(brushing.transform.Find("Window/Cat"), "200,0");
+                // One stroke brushes a part of the cat; strokes across it, back and forth, finish it.
+                Assert.True(minigames.IsMinigameActive);
+                Drag(brushing.transform.Find("Window/Cat"), "-350,0;350,0;-350,0;350,0;-350,0;350,0");
                 Frames(150);
                 Assert.False(minigames.IsMinigameActive);
             }

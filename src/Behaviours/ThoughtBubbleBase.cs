@@ -61,6 +61,7 @@ namespace CatCafe.Behaviours
 
         private string _targetBone;
         private Coroutine _followCoroutine;
+        private bool _started;
 
         public void Initialize(ResourceManager resourceManager, FurnitureManager furnitureManager, SnapshotModeUIController snapshotModeManager, HintsManager hintsManager)
         {
@@ -78,10 +79,14 @@ namespace CatCafe.Behaviours
         }
 
         /// <summary>
-        /// Picks one of the three bubble shapes at random.
+        /// Picks one of the three bubble shapes at random. Runs once: at the engine's Start, or
+        /// first from GameStarted for a bubble the startable manager starts.
         /// </summary>
         protected override void Start()
         {
+            if (_started)
+                return;
+            _started = true;
             base.Start();
             _chosenImage = (IconSpriteType)Random.Range((int)IconSpriteType.ThoughtBubble1, (int)IconSpriteType.ThoughtBubble3 + 1);
         }

@@ -78,6 +78,19 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void TappingAWaitingCustomersBubbleOpensTheCatList()
+        {
+            using (var scene = new MainScene())
+            {
+                CustomerInstance customer = ArrivingCustomer(scene);
+                MainScene.RunUntil(() => ((CatCafe.AI.CustomerAI)customer.Behaviour.AI).CurrentAction == CatCafe.Enums.CustomerAction.WaitForService, "the customer waiting");
+                Assert.True(EngineStandIn.Click(EngineStandIn.PathOf(((CustomerBehaviour)customer.Behaviour).ThoughtBubble.transform)));
+                EngineStandIn.RunFrames(30);
+                Assert.True(scene.Resolve<ItemSelectionScrollViewManager>().IsItemSelectionScrollviewOpen());
+            }
+        }
+
+        [Fact]
         public void ACustomerPairedWithACatPaysInHeartsAndLeaves()
         {
             using (var scene = new MainScene())

@@ -3,8 +3,9 @@
 // registers the scene builders (Start.cs), loads the login scene and runs frames, paced to real time, until the game
 // calls Application.Quit or N seconds have passed (then it quits as the player would). Standing in for the touch screen
 // and the device, each line typed on standard input is carried out inside the frame loop, as Unity delivers input (see
-// Command); whenever the buttons on screen change, their paths are printed. --dlc lets the game download the server's
-// DLC; --dev turns on the developer features of the project's settings.
+// Command); whenever the buttons on screen, or the world objects that take a tap or a drop, change, their paths are
+// printed, and "look" prints the texts on screen. --dlc lets the game download the server's DLC; --dev turns on the
+// developer features of the project's settings.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -42,6 +43,7 @@ namespace Host
             string scenes = "";
             string buttons = "";
             string draggables = "";
+            string world = "";
             double nextReport = 10;
             while (!EngineStandIn.QuitRequested && Time.unscaledTime < limit)
             {
@@ -58,28 +60,16 @@ namespace Host
                     scenes = nowScenes;
                     Console.WriteLine("[host] {0:0.0}s scene: {1}", Time.unscaledTime, scenes);
                 }
-                string nowButtons = string.Join("\n", UnityEngine.Object.FindObjectsOfType<Selectable>()
-                    .Where(s => s.IsInteractable()).Select(s => "  " + EngineStandIn.PathOf(s.transform)).OrderBy(p => p));
-                if (nowButtons != buttons)
-                {
-                    buttons = nowButtons;
-                    if (buttons.Length > 0)
-                    {
-                        Console.WriteLine("[host] to tap, type a path:\n" + buttons);
-                    }
-                }
+                buttons = Report(buttons, string.Join("\n", UnityEngine.Object.FindObjectsOfType<Selectable>()
+                    .Where(s => s.IsInteractable()).Select(s => "  " + EngineStandIn.PathOf(s.transform)).OrderBy(p => p)),
+                    "to tap, type a path:");
                 // What a finger can pick up on screen (cards, minigame pieces; world objects are dragged by their path).
-                string nowDraggables = string.Join("\n", UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                draggables = Report(draggables, string.Join("\n", UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
                     .Where(b => b is IDragHandler && !(b is Selectable) && b.transform is RectTransform)
-                    .Select(b => "  " + EngineStandIn.PathOf(b.transform)).Distinct().OrderBy(p => p));
-                if (nowDraggables != draggables)
-                {
-                    draggables = nowDraggables;
-                    if (draggables.Length > 0)
-                    {
-                        Console.WriteLine("[host] to drag, type drag PATH TO (a path or dx,dy):\n" + draggables);
-                    }
-                }
+                    .Select(b => "  " + EngineStandIn.PathOf(b.transform)).Distinct().OrderBy(p => p)),
+                    "to drag, type drag PATH TO (a path or dx,dy):");
+                world = Report(world, string.Join("\n", WorldTargets().Select(p => "  " + p)),
+                    "in the world, to tap or to drop on, type a path:");
                 if (Time.unscaledTime >= nextReport)
                 {
                     Console.WriteLine("[host] {0:0}s", Time.unscaledTime);
@@ -111,8 +101,8 @@ namespace Host
         /// <summary>
         /// A console line as the device's input, one step a frame (give it to EngineStandIn.Deliver):
         /// PATH taps the object; "drag PATH TO" drags it to another path or by a screen offset "dx,dy"; "type PATH TEXT"
-        /// fills an input field; "back" is the back key; "pause"/"resume" send the app to the background and back;
-        /// "offline"/"online" switch the network; "quit" quits.
+        /// fills an input field; "look [PATH]" prints the texts and images shown under PATH; "back" is the back key;
+        /// "pause"/"resume" send the app to the background and back; "offline"/"online" switch the network; "quit" quits.
         /// </summary>
         public static IEnumerator Command(string line)
         {
@@ -149,6 +139,9 @@ namespace Host
                     // What the screen shows: where the camera looks after the drag.
                     Console.WriteLine("[host] dropped; the camera is at " + (Camera.main != null ? Camera.main.transform.position.ToString() : "none"));
                     yield break;
+                case "look":
+                    Console.WriteLine(Look(rest));
+                    yield break;
                 case "type":
                     Console.WriteLine(Splits(rest).Any(s => EngineStandIn.Type(s[0], s[1])) ? "[host] typed " + rest : "[host] no input field: " + rest);
                     yield break;
@@ -157,6 +150,56 @@ namespace Host
                     yield break;
             }
             Console.WriteLine("[host] " + word);
+        }
+
+        /// <summary>Prints the lines under the heading when they differ from the last ones; gives them back.</summary>
+        static string Report(string last, string now, string heading)
+        {
+            if (now != last && now.Length > 0)
+            {
+                Console.WriteLine("[host] " + heading + "\n" + now);
+            }
+            return now;
+        }
+
+        /// <summary>
+        /// The world objects on screen that take a tap or a drop (customers, cats, collectibles, the minigame chest): those
+        /// with an enabled pointer handler of their own, which the console's taps and drags reach.
+        /// </summary>
+        public static IEnumerable<string> WorldTargets()
+        {
+            return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .Where(b => (b is IPointerDownHandler || b is IPointerClickHandler) && b.isActiveAndEnabled && !(b.transform is RectTransform))
+                .Select(b => EngineStandIn.PathOf(b.transform)).Distinct().OrderBy(p => p);
+        }
+
+        /// <summary>
+        /// What the screen shows under the path (all of it without one): each active text, and the sprite of each active
+        /// image that shows one (the game sets them from data: order cards, rewards, item icons), with its path.
+        /// </summary>
+        static string Look(string path)
+        {
+            GameObject root = path.Length > 0 ? EngineStandIn.Find(path) : null;
+            if (path.Length > 0 && root == null)
+            {
+                return "[host] nothing to look at at " + path;
+            }
+            IEnumerable<Transform> roots = root != null ? new[] { root.transform }
+                : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+            var lines = roots.SelectMany(r => r.GetComponentsInChildren<Component>()).Select(Shown).Where(l => l != null).ToList();
+            return lines.Count > 0 ? ("[host] look " + path).Trim() + "\n" + string.Join("\n", lines) : "[host] no text or image shown at " + path;
+        }
+
+        /// <summary>A text's line or an image's sprite, with the path; null for anything else or nothing shown.</summary>
+        static string Shown(Component component)
+        {
+            var text = component as Text;
+            var mesh = component as TextMesh;
+            var image = component as Image;
+            string shown = text != null && text.isActiveAndEnabled && text.text.Length > 0 ? "\"" + text.text + "\""
+                : mesh != null && mesh.text.Length > 0 ? "\"" + mesh.text + "\""
+                : image != null && image.isActiveAndEnabled && image.sprite != null ? "sprite " + image.sprite.name : "";
+            return shown.Length > 0 ? "  " + EngineStandIn.PathOf(component.transform) + ": " + shown.Replace("\n", " ") : null;
         }
 
         /// <summary>"a b c" as ["a", "b c"], ["a b", "c"].</summary>

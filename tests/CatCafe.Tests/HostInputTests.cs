@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using CatCafe.Data;
 using CatCafe.Hub;
 using CatCafe.Instances;
@@ -87,6 +88,26 @@ namespace CatCafe.Tests
                 Run(second);
                 PlayerAccountManager player = ProjectContext.Instance.Container.Resolve<PlayerAccountManager>();
                 MainScene.RunUntil(() => player.AccountInformation != null && player.AccountInformation.AccountID == account, "the second account's login");
+            }
+        }
+
+        [Fact]
+        public void TheWorldsTappableObjectsAreListedAndLookReadsADialogue()
+        {
+            using (var scene = new MainScene())
+            {
+                CustomerTests.ArrivingCustomer(scene);
+                Assert.Contains("CustomerBehaviour(Clone)", Host.Program.WorldTargets());
+                Assert.Contains("CatBehaviour(Clone)", Host.Program.WorldTargets());
+
+                scene.Resolve<ModalDialogueManager>().CreateAlertDialogue("Oops", "Try again later.");
+                var console = new StringWriter();
+                TextWriter before = Console.Out;
+                Console.SetOut(console);
+                Run("look MainUI/ModalCanvas");
+                Console.SetOut(before);
+                Assert.Contains("Title: \"Oops\"", console.ToString());
+                Assert.Contains("Description: \"Try again later.\"", console.ToString());
             }
         }
 

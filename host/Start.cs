@@ -163,6 +163,11 @@ namespace Host
             InstantiateViews(sceneName, views);
             Component[] components = SceneManager.GetSceneByName(sceneName).GetRootGameObjects()
                 .SelectMany(root => root.GetComponentsInChildren<Component>(true)).ToArray();
+            // A canvas of the views in camera space renders through the scene's camera, as the scene file refers to it.
+            foreach (Canvas canvas in components.OfType<Canvas>().Where(c => c.renderMode == RenderMode.ScreenSpaceCamera && c.worldCamera == null))
+            {
+                canvas.worldCamera = Camera.main;
+            }
             foreach (GameObject root in roots)
             {
                 foreach (Component component in root.GetComponents<MonoBehaviour>())

@@ -39,6 +39,12 @@ namespace CatCafe.Tests
             return EngineStandIn.PathOf(Object.FindObjectsOfType<FurnitureCard>().Single(c => c._referencedFurnitureData.ID == id).transform);
         }
 
+        /// <summary>A card pulled up out of the tray and on to the café's floor.</summary>
+        private static void TakeOut(string id)
+        {
+            Run("drag " + Card(id) + " 0,400;World/Environment/Floor");
+        }
+
         /// <summary>The newest piece in the café, and its path.</summary>
         private static string Newest(WorldManager world, out FurnitureInstance piece)
         {
@@ -61,7 +67,7 @@ namespace CatCafe.Tests
                 WorldManager world = scene.Resolve<WorldManager>();
 
                 // The chair a new café keeps in storage, pulled up out of the tray into the café.
-                Run("drag " + Card("FURN_002") + " 540,700");
+                TakeOut("FURN_002");
                 Assert.Equal(0, world.GetFurnitureQuantityStoredForID("FURN_002"));
                 string chair = Newest(world, out FurnitureInstance instance);
                 Assert.True(instance.IsPlaced);
@@ -87,7 +93,7 @@ namespace CatCafe.Tests
         {
             using (MainScene scene = OpenTray(100))
             {
-                Run("drag " + Card("FURN_122") + " 900,700");
+                TakeOut("FURN_122");
                 Run(Confirm);
 
                 Assert.Equal(40, scene.Resolve<InventoryManager>().GetCurrency(Currency.Tokens));
@@ -103,7 +109,7 @@ namespace CatCafe.Tests
             using (MainScene scene = OpenTray(100))
             {
                 Run("MainUI/WindowsCanvas/FurnitureScrollContainer/RectBody/Tabs/RoomTab");
-                Run("drag " + Card("FURN_019") + " 540,900");
+                TakeOut("FURN_019");
                 Run(Confirm);
 
                 Assert.Equal("FURN_019", scene.Resolve<WorldManager>().GetCustomisationID(FurnitureType.WorldFloor));
@@ -119,7 +125,7 @@ namespace CatCafe.Tests
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
                 const string label = "World/WorldBoundary/LockBehaviour/LockRenderer/Canvas/LevelText";
                 Assert.Equal("Unlocks at level 4", GameObject.Find(label).GetComponent<UnityEngine.UI.Text>().text);
-                Run("drag " + Card("FURN_002") + " 540,700");
+                TakeOut("FURN_002");
                 string chair = Newest(scene.Resolve<WorldManager>(), out FurnitureInstance instance);
                 Vector3 spot = instance.Behaviour.transform.position;
 

@@ -44,7 +44,7 @@ namespace UnityEngine
             else list.Add(new KeyValuePair<string, Action>(name, builder));
         }
 
-        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, FrameTick, LateUpdate, end-of-frame coroutines, destruction, scene loads.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, FrameTick, LateUpdate, canvases before rendering, end-of-frame coroutines, destruction, scene loads.</summary>
         public static void RunFrame()
         {
             if (Engine.s_InFrame) throw new InvalidOperationException("RunFrame called from inside a frame.");
@@ -74,6 +74,7 @@ namespace UnityEngine
                 Coroutines.Step(false);
                 FrameTick?.Invoke();
                 Engine.RunMessage("LateUpdate");
+                Canvas.PlaceInFrontOfCameras();
                 Coroutines.Step(true);
                 Engine.ProcessDestroyQueue();
             }

@@ -1,13 +1,36 @@
-// Stand-in for UnityEngine.Canvas and RectTransformUtility: the canvas keeps what the code sets;
-// RectTransformUtility computes from the rectangles' transforms and the camera as Unity's does.
+// Stand-in for UnityEngine.Canvas and RectTransformUtility: the canvas keeps what the code sets; a root canvas in
+// camera space (Screen Space - Camera, with its camera) stands in front of that camera, as Unity places it before each
+// render; RectTransformUtility computes from the rectangles' transforms and the camera as Unity's does.
 namespace UnityEngine
 {
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
     public class Canvas : Behaviour
     {
+        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
+
+        /// <summary>Unity's default distance of a camera-space canvas from its camera.</summary>
+        const float PlaneDistance = 100f;
+
+        /// <summary>
+        /// Each root canvas in camera space is put at the plane distance in front of its camera, centred on the view
+        /// (the views give the canvas' scale).
+        /// </summary>
+        internal static void PlaceInFrontOfCameras()
+        {
+            foreach (Canvas canvas in Engine.FindAll(typeof(Canvas)))
+            {
+                if (!canvas.enabled || canvas.renderMode != RenderMode.ScreenSpaceCamera || canvas.worldCamera == null) continue;
+                var parent = canvas.transform.parent;
+                if (parent != null && parent.GetComponentInParent<Canvas>() != null) continue;
+                var eye = canvas.worldCamera.transform;
+                canvas.transform.position = eye.position + eye.rotation * Vector3.forward * PlaneDistance;
+            }
+        }
     }
 
     public static class RectTransformUtility

@@ -106,6 +106,9 @@ namespace CatCafe.Managers
             _goalManager.Setup();
             _statisticsManager.SendEvent(TrackedEvent.SessionStarted);
             _startableManager.GameStarted();
+            // The world bounds stand at the unlocked area's edge only from GameStarted (WorldBoundaryBehaviour), so
+            // the walkable area is rebuilt to them.
+            _navigationManager.RebuildNavigationGrid();
             _gameStarted = true;
 
             _persistenceManager.StartSaveLoop();

@@ -118,29 +118,40 @@ namespace CatCafe.Tests
         }
 
         [Fact]
-        public void ReachingTheExpansionLevelOpensItsAreaToFurniture()
+        public void ReachingTheExpansionLevelOpensItsAreaToWalkingTheCameraAndFurniture()
         {
             using (MainScene scene = OpenTray(0))
             {
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
-                const string label = "World/WorldBoundary/LockBehaviour/LockRenderer/Canvas/LevelText";
-                Assert.Equal("Unlocks at level 4", GameObject.Find(label).GetComponent<UnityEngine.UI.Text>().text);
+                NavigationGrid grid = scene.Resolve<NavigationGrid>();
+                Vector2 beyond = new Vector2(6f, -2f);
+                GameObject label = GameObject.Find("World/WorldBoundary/LockBehaviour/LockRenderer/Canvas/LevelText");
+                Assert.Equal("Unlocks at level 4", label.GetComponent<UnityEngine.UI.Text>().text);
+                Assert.InRange(label.transform.position.x, 3f, 4f);
+                Assert.True(grid.IsBlocked(beyond));
                 TakeOut("FURN_002");
                 string chair = Newest(scene.Resolve<WorldManager>(), out FurnitureInstance instance);
                 Vector3 spot = instance.Behaviour.transform.position;
 
-                // The locked area, ten units to the left, takes no furniture.
-                Move(chair, "-1920,0");
+                // The locked area, six units to the right, takes no furniture.
+                Move(chair, "1152,0");
                 Assert.Equal(spot, instance.Behaviour.transform.position);
 
                 while (inventory.GetPlayerLevel() < 4)
                 {
                     inventory.ModifyCurrency(Currency.XP, inventory.GetXPRequiredForNextLevel());
                 }
-                Assert.Null(GameObject.Find(label));
-                Assert.False(scene.Resolve<NavigationGrid>().IsBlocked(new Vector2(-10f, -2f)));
-                Move(chair, "-1920,0");
-                Assert.True(instance.Behaviour.transform.position.x < -7f && instance.IsPlaced);
+                Assert.False(label.activeInHierarchy);
+                Assert.False(grid.IsBlocked(beyond));
+
+                // The camera pans over it with the tray open, the tray's cards stay on screen, and a rug pulled down
+                // out of it is bought and laid there.
+                Run("drag Main Camera/CameraPanner -1920,0");
+                Run("drag " + Card("FURN_052") + " 0,-400");
+                Run(Confirm);
+                Newest(scene.Resolve<WorldManager>(), out FurnitureInstance rug);
+                Assert.True(rug.ItemID == "FURN_052" && rug.IsPlaced);
+                Assert.InRange(rug.Behaviour.transform.position.x, 4f, 9f);
             }
         }
 

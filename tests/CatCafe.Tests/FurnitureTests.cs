@@ -39,6 +39,12 @@ namespace CatCafe.Tests
             return EngineStandIn.PathOf(Object.FindObjectsOfType<FurnitureCard>().Single(c => c._referencedFurnitureData.ID == id).transform);
         }
 
+        /// <summary>A card pulled up out of the tray and on to the café's floor.</summary>
+        private static void TakeOut(string id)
+        {
+            Run("drag " + Card(id) + " 0,400;World/Environment/Floor");
+        }
+
         /// <summary>The newest piece in the café, and its path.</summary>
         private static string Newest(WorldManager world, out FurnitureInstance piece)
         {
@@ -61,7 +67,7 @@ namespace CatCafe.Tests
                 WorldManager world = scene.Resolve<WorldManager>();
 
                 // The chair a new café keeps in storage, pulled up out of the tray into the café.
-                Run("drag " + Card("FURN_002") + " 540,700");
+                TakeOut("FURN_002");
                 Assert.Equal(0, world.GetFurnitureQuantityStoredForID("FURN_002"));
                 string chair = Newest(world, out FurnitureInstance instance);
                 Assert.True(instance.IsPlaced);
@@ -87,7 +93,7 @@ namespace CatCafe.Tests
         {
             using (MainScene scene = OpenTray(100))
             {
-                Run("drag " + Card("FURN_122") + " 900,700");
+                TakeOut("FURN_122");
                 Run(Confirm);
 
                 Assert.Equal(40, scene.Resolve<InventoryManager>().GetCurrency(Currency.Tokens));
@@ -103,7 +109,7 @@ namespace CatCafe.Tests
             using (MainScene scene = OpenTray(100))
             {
                 Run("MainUI/WindowsCanvas/FurnitureScrollContainer/RectBody/Tabs/RoomTab");
-                Run("drag " + Card("FURN_019") + " 540,900");
+                TakeOut("FURN_019");
                 Run(Confirm);
 
                 Assert.Equal("FURN_019", scene.Resolve<WorldManager>().GetCustomisationID(FurnitureType.WorldFloor));
@@ -112,29 +118,40 @@ namespace CatCafe.Tests
         }
 
         [Fact]
-        public void ReachingTheExpansionLevelOpensItsAreaToFurniture()
+        public void ReachingTheExpansionLevelOpensItsAreaToWalkingTheCameraAndFurniture()
         {
             using (MainScene scene = OpenTray(0))
             {
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
-                const string label = "World/WorldBoundary/LockBehaviour/LockRenderer/Canvas/LevelText";
-                Assert.Equal("Unlocks at level 4", GameObject.Find(label).GetComponent<UnityEngine.UI.Text>().text);
-                Run("drag " + Card("FURN_002") + " 540,700");
+                NavigationGrid grid = scene.Resolve<NavigationGrid>();
+                Vector2 beyond = new Vector2(6f, -2f);
+                GameObject label = GameObject.Find("World/WorldBoundary/LockBehaviour/LockRenderer/Canvas/LevelText");
+                Assert.Equal("Unlocks at level 4", label.GetComponent<UnityEngine.UI.Text>().text);
+                Assert.InRange(label.transform.position.x, 3f, 4f);
+                Assert.True(grid.IsBlocked(beyond));
+                TakeOut("FURN_002");
                 string chair = Newest(scene.Resolve<WorldManager>(), out FurnitureInstance instance);
                 Vector3 spot = instance.Behaviour.transform.position;
 
-                // The locked area, ten units to the left, takes no furniture.
-                Move(chair, "-1920,0");
+                // The locked area, six units to the right, takes no furniture.
+                Move(chair, "1152,0");
                 Assert.Equal(spot, instance.Behaviour.transform.position);
 
                 while (inventory.GetPlayerLevel() < 4)
                 {
                     inventory.ModifyCurrency(Currency.XP, inventory.GetXPRequiredForNextLevel());
                 }
-                Assert.Null(GameObject.Find(label));
-                Assert.False(scene.Resolve<NavigationGrid>().IsBlocked(new Vector2(-10f, -2f)));
-                Move(chair, "-1920,0");
-                Assert.True(instance.Behaviour.transform.position.x < -7f && instance.IsPlaced);
+                Assert.False(label.activeInHierarchy);
+                Assert.False(grid.IsBlocked(beyond));
+
+                // The camera pans over it with the tray open, the tray's cards stay on screen, and a rug pulled down
+                // out of it is bought and laid there.
+                Run("drag Main Camera/CameraPanner -1920,0");
+                Run("drag " + Card("FURN_052") + " 0,-400");
+                Run(Confirm);
+                Newest(scene.Resolve<WorldManager>(), out FurnitureInstance rug);
+                Assert.True(rug.ItemID == "FURN_052" && rug.IsPlaced);
+                Assert.InRange(rug.Behaviour.transform.position.x, 4f, 9f);
             }
         }
 

@@ -126,6 +126,20 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void ATapOnTheShopButtonUnderAnOpenCardDetailLandsOnItsBlocker()
+        {
+            using (new MainScene())
+            {
+                Tap(Shop);
+                Tap(Card + "SpecialBackground");
+                Assert.False(EngineStandIn.Click(Shop));
+                EngineStandIn.RunSeconds(1f);
+                Tap("MainUI/WindowsCanvas/ShopCardInformationUI/ShopCardInformationCard/SizeAndScale/FauxCloseButton");
+                Assert.Null(GameObject.Find(Buy));
+            }
+        }
+
+        [Fact]
         public void ClubIsRefusedUnpaidAndAPaidOneGivesItsDailyBonusOnce()
         {
             using (var scene = new MainScene())

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Canvas and RectTransformUtility: the canvas keeps what the code sets;
-// RectTransformUtility computes from the rectangles' transforms and the camera as Unity's does.
+// Stand-in for UnityEngine.Canvas and RectTransformUtility: the canvas keeps what the code sets and gives the order
+// canvases are drawn in; RectTransformUtility computes from the rectangles' transforms and the camera as Unity's does.
 namespace UnityEngine
 {
     public class Canvas : Behaviour
@@ -8,6 +8,23 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
+
+        /// <summary>
+        /// The canvas whose sorting draws the object: the outermost above it (a nested canvas sorts with its parent, as
+        /// Unity's does without override sorting); null outside any canvas.
+        /// </summary>
+        internal static Canvas SortingCanvasOf(GameObject go)
+        {
+            Canvas found = null;
+            for (var t = go.transform; t != null; t = t.parent) found = t.GetComponent<Canvas>() ?? found;
+            return found;
+        }
+
+        /// <summary>
+        /// Whether this canvas is drawn after (over) the other: on one sorting layer, the higher order. The order of the
+        /// project's sorting layers is not in the sources, so canvases on different layers are not compared.
+        /// </summary>
+        internal bool SortsInFrontOf(Canvas other) => sortingLayerName == other.sortingLayerName && sortingOrder > other.sortingOrder;
     }
 
     public static class RectTransformUtility

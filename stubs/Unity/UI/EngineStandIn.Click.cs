@@ -1,7 +1,8 @@
 // The engine stand-in's own entry (not a Unity API): clicks an object as a finger would, sending the
 // pointer down, up and click events the way Unity's event system does (each to the nearest object,
 // from the target up its parents, with an enabled handler). Button and Toggle answer the click. A path names one of
-// several siblings of the same name by its place among them: "Parent/Name[2]" is the second.
+// several siblings of the same name by its place among them: "Parent/Name[2]" is the second. A UI object that a
+// canvas drawn in front covers is not reached: the finger lands on the cover.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,7 @@ namespace UnityEngine
             var target = Find(path);
             if (target == null) return false;
             var data = PointerAt(target);
+            target = Hit(target, data.position);
 
             // Pressing elsewhere than the selected object clears the selection, as Unity does.
             var system = EventSystem.current;
@@ -68,6 +70,26 @@ namespace UnityEngine
         {
             var camera = CameraOf(target);
             return new PointerEventData(EventSystem.current) { position = ScreenPoint(camera, target.transform.position), pressEventCamera = camera };
+        }
+
+        /// <summary>
+        /// What the pointer on a UI object hits, as Unity's graphic raycaster: of the raycast targets under it the one
+        /// drawn last, canvas by canvas in sort order. The views give no layout inside a canvas (their rectangles keep
+        /// the defaults and lie on one another), so only a graphic on a canvas sorted in front of the object's covers it.
+        /// </summary>
+        private static GameObject Hit(GameObject target, Vector2 point)
+        {
+            var front = target.transform is RectTransform ? Canvas.SortingCanvasOf(target) : null;
+            if (front == null) return target;
+            var hit = target;
+            foreach (UI.Graphic graphic in Engine.FindAll(typeof(UI.Graphic)))
+            {
+                var canvas = graphic.isActiveAndEnabled && graphic.raycastTarget ? Canvas.SortingCanvasOf(graphic.gameObject) : null;
+                if (canvas == null || !canvas.SortsInFrontOf(front) || !Contains(graphic.gameObject, point)) continue;
+                hit = graphic.gameObject;
+                front = canvas;
+            }
+            return hit;
         }
 
         private static Camera CameraOf(GameObject target)

@@ -1,7 +1,8 @@
 // The engine stand-in's own entry (not a Unity API): drags as a finger would and types into an input field. A drag
-// presses the object, begins dragging the nearest object above it with a drag handler (pointerDrag, which a handler
-// may hand over), moves in steps over several frames sending OnDrag, then lifts: pointer up, end drag. On the way the
-// objects under the pointer hear pointer enter and exit, and Input's pointer follows the finger.
+// presses the object (or what covers it, as a tap does), begins dragging the nearest object above it with a drag
+// handler (pointerDrag, which a handler may hand over), moves in steps over several frames sending OnDrag, then lifts:
+// pointer up, end drag. On the way the objects under the pointer hear pointer enter and exit, and Input's pointer
+// follows the finger.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,6 +27,7 @@ namespace UnityEngine
             var target = Find(path);
             if (target == null) return null;
             var data = PointerAt(target);
+            target = Hit(target, data.position);
             var points = new List<Vector2>();
             foreach (var point in to.Split(';'))
             {

@@ -20,6 +20,9 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
 
+        /// <summary>Whether a pointer's raycast can hit it (EngineStandIn.Click's cover).</summary>
+        public bool raycastTarget { get; set; } = true;
+
         public RectTransform rectTransform => transform as RectTransform;
 
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();

@@ -111,6 +111,7 @@ namespace CatCafe.Tests
                 Tap(Card + "SpecialBackground");
                 Tap(Buy);
                 Assert.Equal(50, inventory.GetCurrency(Currency.SC));
+                Assert.Equal("Not enough Fish", GameObject.Find(Modal + "PurchaseMoreCurrencyPrompt/Title").GetComponent<Text>().text);
                 Tap(Modal + "PurchaseMoreCurrencyPrompt/Confirm");
                 Assert.True(scene.Resolve<ShopUI>().gameObject.activeSelf);
                 // The store's basket (its path is shared with the cards before it, so it is tapped where it

@@ -109,6 +109,7 @@ namespace CatCafe.Tests
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
                 inventory.ModifyCurrency(Currency.SC, 50 - inventory.GetCurrency(Currency.SC));
                 Tap(Card + "SpecialBackground");
+                Assert.Equal("Buy", GameObject.Find(Buy + "/BuyText").GetComponent<Text>().text);
                 Tap(Buy);
                 Assert.Equal(50, inventory.GetCurrency(Currency.SC));
                 Assert.Equal("Not enough Fish", GameObject.Find(Modal + "PurchaseMoreCurrencyPrompt/Title").GetComponent<Text>().text);

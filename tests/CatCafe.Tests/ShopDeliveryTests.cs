@@ -109,8 +109,10 @@ namespace CatCafe.Tests
                 InventoryManager inventory = scene.Resolve<InventoryManager>();
                 inventory.ModifyCurrency(Currency.SC, 50 - inventory.GetCurrency(Currency.SC));
                 Tap(Card + "SpecialBackground");
+                Assert.Equal("Buy", GameObject.Find(Buy + "/BuyText").GetComponent<Text>().text);
                 Tap(Buy);
                 Assert.Equal(50, inventory.GetCurrency(Currency.SC));
+                Assert.Equal("Not enough Fish", GameObject.Find(Modal + "PurchaseMoreCurrencyPrompt/Title").GetComponent<Text>().text);
                 Tap(Modal + "PurchaseMoreCurrencyPrompt/Confirm");
                 Assert.True(scene.Resolve<ShopUI>().gameObject.activeSelf);
                 // The store's basket (its path is shared with the cards before it, so it is tapped where it
@@ -122,6 +124,20 @@ namespace CatCafe.Tests
                 Tap(Buy);
                 Assert.Equal("The purchase failed.", GameObject.Find(Modal + "ModalErrorDialoguePanel/Description").GetComponent<Text>().text);
                 Tap(Modal + "ModalErrorDialoguePanel/Confirm");
+            }
+        }
+
+        [Fact]
+        public void ATapOnTheShopButtonUnderAnOpenCardDetailLandsOnItsBlocker()
+        {
+            using (new MainScene())
+            {
+                Tap(Shop);
+                Tap(Card + "SpecialBackground");
+                Assert.False(EngineStandIn.Click(Shop));
+                EngineStandIn.RunSeconds(1f);
+                Tap("MainUI/WindowsCanvas/ShopCardInformationUI/ShopCardInformationCard/SizeAndScale/FauxCloseButton");
+                Assert.Null(GameObject.Find(Buy));
             }
         }
 

@@ -81,6 +81,59 @@ namespace CatCafe.Tests
             }
         }
 
+        static CatInstance StartingCatInTheCafe(MainScene scene)
+        {
+            var world = scene.Resolve<WorldManager>();
+            MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+            CatInstance cat = world.GetCatForItemID("CAT_003");
+            scene.Resolve<CatManager>().CreateCatInWorldFromInstance(cat);
+            return cat;
+        }
+
+        [Fact]
+        public void AMessIsCleanedWithADrag()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = StartingCatInTheCafe(scene);
+                var minigames = scene.Resolve<MinigameManager>();
+                minigames.StartMinigame(cat, MinigameType.CleanPawPrints);
+                Frames(2);
+                EngineStandIn.Click(EngineStandIn.PathOf(Object.FindObjectOfType<MinigameInitiator>().transform));
+                Frames(60);
+
+                // Scrubbed across both messes and back, paw prints or a coffee spill are clean.
+                Drag(Object.FindObjectOfType<PawPrintsMGPaws>().transform, "-340,-48;340,-48;340,48;-340,48");
+                Frames(150);
+                Assert.False(minigames.IsMinigameActive);
+            }
+        }
+
+        [Fact]
+        public void TreatsThrownToTheCatEndItsMinigameAfterOneThrownAway()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = StartingCatInTheCafe(scene);
+                var minigames = scene.Resolve<MinigameManager>();
+                minigames.CreateMinigame(cat, MinigameType.ThrowCatTreat);
+                Frames(60);
+                var throwing = Object.FindObjectOfType<MinigameThrowCatTreat>();
+                Transform treat = throwing.ThrowableCatTreat.transform;
+
+                // Thrown away from the cat, the treat falls, comes back and is thrown again.
+                Drag(treat, "-400,400");
+                Frames(60);
+                Assert.Equal(1, throwing.ConsecutiveCatchesFailed);
+                for (int i = 0; i < MinigameThrowCatTreat.CATCHES_REQUIRED_FOR_COMPLETION; i++)
+                {
+                    Drag(treat, "0,500");
+                    Frames(120);
+                }
+                Assert.False(minigames.IsMinigameActive);
+            }
+        }
+
         [Fact]
         public void OneCompartmentOpensFreeAndAnotherForAVideo()
         {

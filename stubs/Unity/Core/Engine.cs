@@ -336,7 +336,7 @@ namespace UnityEngine
         {
             var copy = (Object)CreateBlank(original.GetType());
             for (var t = original.GetType(); t != null && t != typeof(Object); t = t.BaseType)
-                foreach (var f in t.GetFields(AllInstance)) f.SetValue(copy, f.GetValue(original));
+                foreach (var f in t.GetFields(AllInstance)) f.SetValue(copy, f.GetValue(original) is Array data ? data.Clone() : f.GetValue(original));
             copy.name = original.name + "(Clone)";
             return copy;
         }

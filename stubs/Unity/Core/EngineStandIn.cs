@@ -23,7 +23,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Queues input (a tap, a drag, a key): one step of it runs in each frame before Update, as Unity reads the
-        /// device, and the pointer events it sends reach their handlers after the frame's Updates, as the event
+        /// device, and the pointer events it sends reach their handlers before the frame's other Updates, as the event
         /// system's own Update; so what it starts (scene loads, destruction) follows the frame's order. The next input
         /// starts when this one ends.
         /// </summary>
@@ -44,7 +44,7 @@ namespace UnityEngine
             else list.Add(new KeyValuePair<string, Action>(name, builder));
         }
 
-        /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, FrameTick, LateUpdate, end-of-frame coroutines, destruction, scene loads.</summary>
+        /// <summary>Runs one frame: Start, FixedUpdate, physics, Update, coroutines, FrameTick, LateUpdate, end-of-frame coroutines, destruction, scene loads.</summary>
         public static void RunFrame()
         {
             if (Engine.s_InFrame) throw new InvalidOperationException("RunFrame called from inside a frame.");
@@ -67,10 +67,11 @@ namespace UnityEngine
                 var dispatch = s_Dispatch;
                 s_Dispatch = null;
                 Engine.RunMessage("FixedUpdate");
+                Physics2D.Simulate(Time.deltaTime);
                 Physics2D.SendTriggerMessages();
-                Engine.RunMessage("Update");
-                // The event system's Update comes last: the pointer events of this frame's input reach their handlers.
+                // The event system's Update comes first: the pointer events of this frame's input reach their handlers.
                 foreach (var send in dispatch) send();
+                Engine.RunMessage("Update");
                 Coroutines.Step(false);
                 FrameTick?.Invoke();
                 Engine.RunMessage("LateUpdate");

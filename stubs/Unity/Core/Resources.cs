@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources and TextAsset: reads the Resources/ folder beside the program. Text files come back
-// as TextAssets, a GameObject path is read as a view (JSON tree, see Views.cs), art types come back as blank
+// as TextAssets, a GameObject path is read as a view (JSON tree, see Views.cs), a texture or sprite with a .png file
+// there is read from it (its size and pixels, a sprite over the whole texture), other art types come back as blank
 // placeholders, and a missing text or view path gives null, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -63,7 +64,18 @@ namespace UnityEngine
                 var go = (GameObject)(type == typeof(GameObject) ? Views.Load(path, file) : Load(path, typeof(GameObject)));
                 return type == typeof(GameObject) ? go : go?.GetComponent(type);
             }
-            // Art (Sprite, Texture2D, Font, AudioClip, Material, ...): nothing to draw headless, so a blank placeholder.
+            var png = Path.Combine(Root, path + ".png");
+            if ((type == typeof(Texture2D) || type == typeof(Sprite)) && File.Exists(png))
+            {
+                var texture = new Texture2D(1, 1);
+                texture.LoadImage(File.ReadAllBytes(png), false);
+                texture.name = Path.GetFileName(path);
+                if (type == typeof(Texture2D)) return texture;
+                var sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                sprite.name = texture.name;
+                return sprite;
+            }
+            // Other art (Font, AudioClip, Material, ...): nothing to draw headless, so a blank placeholder.
             var art = (Object)Engine.CreateBlank(type);
             art.name = Path.GetFileName(path);
             return art;

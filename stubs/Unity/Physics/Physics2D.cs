@@ -2,7 +2,8 @@
 // ContactFilter2D, Physics2D). Overlap queries are computed for real from the world shapes of the
 // enabled colliders on active objects (boxes axis-aligned, placed and scaled by their transforms;
 // circles scaled by the larger axis), leaving out the Ignore Raycast layer as Unity's default mask
-// does. No simulation: a Rigidbody2D keeps what the code sets. Trigger messages are sent as Unity does:
+// does. Each fixed step moves a dynamic Rigidbody2D as Unity does: its forces (over its mass) and gravity (times its
+// gravity scale) change its velocity, its drag slows it, and its velocity moves it; nothing collides. Trigger messages are sent as Unity does:
 // once a frame, a pair with a trigger collider and a Rigidbody2D on one side whose shapes begin, keep or
 // stop overlapping gets OnTriggerEnter2D/OnTriggerStay2D/OnTriggerExit2D on both objects.
 using System.Collections.Generic;
@@ -109,12 +110,23 @@ namespace UnityEngine
 
     public class Rigidbody2D : Component
     {
+        private Vector2 _force;
+
         public Vector2 velocity { get; set; }
         public float drag { get; set; }
         public float gravityScale { get; set; } = 1f;
+        public float mass { get; set; } = 1f;
 
-        /// <summary>No simulation headless: the force is not applied.</summary>
-        public void AddForce(Vector2 force) { }
+        /// <summary>A force, applied over the next fixed step.</summary>
+        public void AddForce(Vector2 force) { _force += force; }
+
+        /// <summary>One fixed step of the body, as Unity's 2D physics integrates it.</summary>
+        internal void Step(float step)
+        {
+            velocity = (velocity + (Physics2D.Gravity * gravityScale + _force / mass) * step) * (1f / (1f + step * drag));
+            _force = Vector2.zero;
+            transform.position += (Vector3)(velocity * step);
+        }
     }
 
     public struct ContactFilter2D
@@ -128,6 +140,15 @@ namespace UnityEngine
         private const int IgnoreRaycastLayer = 2;
 
         static List<KeyValuePair<Collider2D, Collider2D>> s_Touching = new List<KeyValuePair<Collider2D, Collider2D>>();
+
+        /// <summary>Unity's default gravity.</summary>
+        internal static readonly Vector2 Gravity = new Vector2(0f, -9.81f);
+
+        /// <summary>Once a frame, after FixedUpdate: moves the bodies on active objects by one fixed step.</summary>
+        internal static void Simulate(float step)
+        {
+            foreach (var body in Object.FindObjectsOfType<Rigidbody2D>()) body.Step(step);
+        }
 
         /// <summary>Once a frame: trigger enter, stay and exit messages for the pairs that overlap (a trigger on one
         /// side, a Rigidbody2D on one side), as Unity's physics step sends them.</summary>

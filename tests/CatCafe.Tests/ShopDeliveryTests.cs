@@ -97,6 +97,8 @@ namespace CatCafe.Tests
                 Tap(Slot + "BasketArrived");
                 OpenBasket();
                 Assert.Empty(deliveries.EarnedDeliveries);
+                // The collected slot is gone without an error.
+                Assert.Null(GameObject.Find(Modal + "ModalErrorDialoguePanel"));
             }
         }
     

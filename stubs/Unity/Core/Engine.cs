@@ -160,10 +160,20 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A frame message to each started, enabled behaviour; one destroyed earlier in this frame gets no more.</summary>
         internal static void RunMessage(string message)
         {
             foreach (var b in s_Live.OrderBy(ExecutionOrder).ToArray())
-                if (b.m_Started && !b.m_Destroyed && b.isActiveAndEnabled) Send(b, message);
+                if (b.m_Started && !b.m_Destroyed && b.isActiveAndEnabled && !Dying(b)) Send(b, message);
+        }
+
+        static bool Dying(MonoBehaviour b)
+        {
+            if (s_DestroyQueue.Count == 0) return false;
+            if (s_DestroyQueue.Contains(b)) return true;
+            for (var t = b.transform; t != null; t = t.parent)
+                if (s_DestroyQueue.Contains(t.gameObject)) return true;
+            return false;
         }
 
         internal static void Broadcast(string message)

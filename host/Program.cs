@@ -190,7 +190,7 @@ namespace Host
             return lines.Count > 0 ? ("[host] look " + path).Trim() + "\n" + string.Join("\n", lines) : "[host] no text or image shown at " + path;
         }
 
-        /// <summary>A text's line or an image's sprite, with the path; null for anything else or nothing shown.</summary>
+        /// <summary>A text's line or an image's sprite, with the path; null for anything else or nothing shown (scaled to nothing).</summary>
         static string Shown(Component component)
         {
             var text = component as Text;
@@ -199,7 +199,8 @@ namespace Host
             string shown = text != null && text.isActiveAndEnabled && text.text.Length > 0 ? "\"" + text.text + "\""
                 : mesh != null && mesh.text.Length > 0 ? "\"" + mesh.text + "\""
                 : image != null && image.isActiveAndEnabled && image.sprite != null ? "sprite " + image.sprite.name : "";
-            return shown.Length > 0 ? "  " + EngineStandIn.PathOf(component.transform) + ": " + shown.Replace("\n", " ") : null;
+            Vector3 scale = component.transform.lossyScale;
+            return shown.Length > 0 && scale.x * scale.y != 0 ? "  " + EngineStandIn.PathOf(component.transform) + ": " + shown.Replace("\n", " ") : null;
         }
 
         /// <summary>"a b c" as ["a", "b c"], ["a b", "c"].</summary>

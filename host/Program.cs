@@ -190,7 +190,7 @@ namespace Host
             return lines.Count > 0 ? ("[host] look " + path).Trim() + "\n" + string.Join("\n", lines) : "[host] no text or image shown at " + path;
         }
 
-        /// <summary>A text's line or an image's sprite, with the path; null for anything else or nothing shown (scaled to nothing).</summary>
+        /// <summary>A text's line or an image's sprite, with the path; null for anything else or nothing shown (scaled to nothing or faded out).</summary>
         static string Shown(Component component)
         {
             var text = component as Text;
@@ -200,7 +200,8 @@ namespace Host
                 : mesh != null && mesh.text.Length > 0 ? "\"" + mesh.text + "\""
                 : image != null && image.isActiveAndEnabled && image.sprite != null ? "sprite " + image.sprite.name : "";
             Vector3 scale = component.transform.lossyScale;
-            return shown.Length > 0 && scale.x * scale.y != 0 ? "  " + EngineStandIn.PathOf(component.transform) + ": " + shown.Replace("\n", " ") : null;
+            bool faded = component is Graphic graphic && graphic.color.a <= 0;
+            return shown.Length > 0 && scale.x * scale.y != 0 && !faded ? "  " + EngineStandIn.PathOf(component.transform) + ": " + shown.Replace("\n", " ") : null;
         }
 
         /// <summary>"a b c" as ["a", "b c"], ["a b", "c"].</summary>

@@ -74,6 +74,8 @@ namespace CatCafe.Tests
                 minigames.CreateMinigame(cat, MinigameType.Brush);
                 Frames(30);
                 var brushing = Object.FindObjectOfType<MinigameBrushCat>();
+                // The café's cat lies behind the minigame's input blocker: a tap lands on the blocker.
+                Assert.False(EngineStandIn.Click(EngineStandIn.PathOf(cat.Behaviour.transform)));
 
                 Drag(brushing.transform.Find("Window/Cat"), "200,0");
                 // One stroke brushes a part of the cat; strokes across it, back and forth, finish it.

@@ -75,17 +75,21 @@ namespace UnityEngine
         /// <summary>
         /// What the pointer on a UI object hits, as Unity's graphic raycaster: of the raycast targets under it the one
         /// drawn last, canvas by canvas in sort order. The views give no layout inside a canvas (their rectangles keep
-        /// the defaults and lie on one another), so only a graphic on a canvas sorted in front of the object's covers it.
+        /// the defaults and lie on one another), so only a graphic on a canvas sorted in front of the object's covers it;
+        /// a world object, only one on a canvas sorted in front of the rest.
         /// </summary>
         private static GameObject Hit(GameObject target, Vector2 point)
         {
-            var front = target.transform is RectTransform ? Canvas.SortingCanvasOf(target) : null;
-            if (front == null) return target;
+            bool ui = target.transform is RectTransform;
+            var front = ui ? Canvas.SortingCanvasOf(target) : null;
+            if (ui && front == null) return target;
             var hit = target;
             foreach (UI.Graphic graphic in Engine.FindAll(typeof(UI.Graphic)))
             {
                 var canvas = graphic.isActiveAndEnabled && graphic.raycastTarget ? Canvas.SortingCanvasOf(graphic.gameObject) : null;
-                if (canvas == null || !canvas.SortsInFrontOf(front) || !Contains(graphic.gameObject, point)) continue;
+                // A world object lies behind the canvases that the code sorts in front of the rest (the input blockers).
+                bool inFront = canvas != null && (front != null ? canvas.SortsInFrontOf(front) : canvas.sortingOrder > 0);
+                if (!inFront || !Contains(graphic.gameObject, point)) continue;
                 hit = graphic.gameObject;
                 front = canvas;
             }

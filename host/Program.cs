@@ -61,7 +61,7 @@ namespace Host
                     Console.WriteLine("[host] {0:0.0}s scene: {1}", Time.unscaledTime, scenes);
                 }
                 buttons = Report(buttons, string.Join("\n", UnityEngine.Object.FindObjectsOfType<Selectable>()
-                    .Where(s => s.IsInteractable()).Select(s => "  " + EngineStandIn.PathOf(s.transform)).OrderBy(p => p)),
+                    .Where(s => s.IsInteractable() && !EngineStandIn.Covered(s.gameObject)).Select(s => "  " + EngineStandIn.PathOf(s.transform)).OrderBy(p => p)),
                     "to tap, type a path:");
                 // What a finger can pick up on screen (cards, minigame pieces; world objects are dragged by their path).
                 draggables = Report(draggables, string.Join("\n", UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
@@ -164,12 +164,13 @@ namespace Host
 
         /// <summary>
         /// The world objects on screen that take a tap or a drop (customers, cats, collectibles, the minigame chest): those
-        /// with an enabled pointer handler of their own, which the console's taps and drags reach.
+        /// with an enabled pointer handler of their own, which the console's taps and drags reach (not covered).
         /// </summary>
         public static IEnumerable<string> WorldTargets()
         {
             return UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
-                .Where(b => (b is IPointerDownHandler || b is IPointerClickHandler) && b.isActiveAndEnabled && !(b.transform is RectTransform))
+                .Where(b => (b is IPointerDownHandler || b is IPointerClickHandler) && b.isActiveAndEnabled && !(b.transform is RectTransform)
+                    && !EngineStandIn.Covered(b.gameObject))
                 .Select(b => EngineStandIn.PathOf(b.transform)).Distinct().OrderBy(p => p);
         }
 

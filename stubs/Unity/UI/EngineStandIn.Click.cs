@@ -32,6 +32,9 @@ namespace UnityEngine
             return handled;
         }
 
+        /// <summary>Whether what covers the object (a canvas drawn in front) would take a tap meant for it.</summary>
+        public static bool Covered(GameObject target) => Hit(target, PointerAt(target).position) != target;
+
         /// <summary>The active object at the path (a "[n]" after a name picks the n-th sibling of that name), or with the bare name.</summary>
         public static GameObject Find(string path)
         {

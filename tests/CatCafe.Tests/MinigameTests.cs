@@ -60,15 +60,21 @@ namespace CatCafe.Tests
             }
         }
 
+        static CatInstance StartingCatInTheCafe(MainScene scene)
+        {
+            var world = scene.Resolve<WorldManager>();
+            MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
+            CatInstance cat = world.GetCatForItemID("CAT_003");
+            scene.Resolve<CatManager>().CreateCatInWorldFromInstance(cat);
+            return cat;
+        }
+
         [Fact]
         public void ACatIsBrushedWithADrag()
         {
             using (var scene = new MainScene())
             {
-                var world = scene.Resolve<WorldManager>();
-                MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
-                CatInstance cat = world.GetCatForItemID("CAT_003");
-                scene.Resolve<CatManager>().CreateCatInWorldFromInstance(cat);
+                CatInstance cat = StartingCatInTheCafe(scene);
                 cat.Level = 1;
                 var minigames = scene.Resolve<MinigameManager>();
                 minigames.CreateMinigame(cat, MinigameType.Brush);
@@ -84,15 +90,6 @@ namespace CatCafe.Tests
                 Frames(150);
                 Assert.False(minigames.IsMinigameActive);
             }
-        }
-
-        static CatInstance StartingCatInTheCafe(MainScene scene)
-        {
-            var world = scene.Resolve<WorldManager>();
-            MainScene.RunUntil(() => world.GetCatForItemID("CAT_003") != null, "the starting cat");
-            CatInstance cat = world.GetCatForItemID("CAT_003");
-            scene.Resolve<CatManager>().CreateCatInWorldFromInstance(cat);
-            return cat;
         }
 
         [Fact]

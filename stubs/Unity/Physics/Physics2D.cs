@@ -2,10 +2,10 @@
 // ContactFilter2D, Physics2D). Overlap queries are computed for real from the world shapes of the
 // enabled colliders on active objects (boxes axis-aligned, placed and scaled by their transforms;
 // circles scaled by the larger axis), leaving out the Ignore Raycast layer as Unity's default mask
-// does. Each fixed step moves a dynamic Rigidbody2D as Unity does: its forces (over its mass) and gravity (times its
-// gravity scale) change its velocity, its drag slows it, and its velocity moves it; nothing collides. Trigger messages are sent as Unity does:
-// once a frame, a pair with a trigger collider and a Rigidbody2D on one side whose shapes begin, keep or
-// stop overlapping gets OnTriggerEnter2D/OnTriggerStay2D/OnTriggerExit2D on both objects.
+// does. Each fixed step moves a Rigidbody2D as Unity moves a dynamic one: its forces (over its mass) and gravity
+// (times its gravity scale) change its velocity, its drag slows it, and its velocity moves it; nothing collides.
+// Trigger messages are sent as Unity does: once a frame, a pair with a trigger collider and a Rigidbody2D on one side
+// whose shapes begin, keep or stop overlapping gets OnTriggerEnter2D/OnTriggerStay2D/OnTriggerExit2D on both objects.
 using System.Collections.Generic;
 using System.Linq;
 

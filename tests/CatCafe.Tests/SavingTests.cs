@@ -92,6 +92,7 @@ namespace CatCafe.Tests
                 Assert.True(saved);
                 Assert.False(platformServer.IsOnline());
                 Assert.True(GameObject.Find(OfflineIcon).GetComponent<Image>().enabled);
+                Assert.NotNull(GameObject.Find(OfflineIcon).GetComponent<Image>().sprite);
             }
         }
 

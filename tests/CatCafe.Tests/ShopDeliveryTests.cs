@@ -196,6 +196,10 @@ namespace CatCafe.Tests
                 const string Tutorial = "MainUI/WindowsCanvas/TutorialUIContainer/Card/";
                 StatisticsManager stats = scene.Resolve<StatisticsManager>();
                 GoalManager goals = scene.Resolve<GoalManager>();
+                // The cat-inventory circle waits transparent for its first pulse, with a sprite for look to print.
+                Image catHint = GameObject.Find("MainUI/CatCircleHintCanvas/Hint").GetComponent<Image>();
+                Assert.Equal(0f, catHint.color.a);
+                Assert.NotNull(catHint.sprite);
                 Tap(Tutorial + "HelpIcon");
                 Tap(Modal + "ModalGoalHelperDialoguePanel/Container/Confirm");
 

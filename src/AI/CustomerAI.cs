@@ -278,6 +278,9 @@ namespace CatCafe.AI
                     case Enums.CustomerAction.ReactToPlayfulCat:
                         Behaviour.StartCoroutine(RespondToPlayfulCat());
                         break;
+                    case Enums.CustomerAction.MoveToWaitingArea:
+                        Behaviour.StartCoroutine(RunReturnToWaitingArea());
+                        break;
                     default:
                         break;
                 }

@@ -265,9 +265,10 @@ namespace CatCafe.Animators
             if (!foundTickDuration)
             {
                 _internalTickCooldown = Random.Range(_tickDelayMin, _tickDelayMax);
+                QueueAnimation(_pose);
             }
-            // Returns to the current pose unless ticks have been disabled in the meantime.
-            if (_canRunTickCoroutine)
+            // A looped tick returns to the current pose unless ticks have been disabled in the meantime.
+            else if (_canRunTickCoroutine)
                 SetAnimation(_pose);
         }
 

@@ -167,9 +167,9 @@ namespace CatCafe.Animators
                 StopCoroutine(_followBoneCoroutine);
             }
 
-            // StartCoroutine needs an active caller; if the behaviour object is inactive,
+            // StartCoroutine needs an active caller; if this widget's object is inactive,
             // following simply stops.
-            if (behaviour.gameObject.activeInHierarchy)
+            if (gameObject.activeInHierarchy)
             {
                 _followBoneCoroutine = StartCoroutine(FollowBehaviour(behaviour, bone, followerOffset));
             }

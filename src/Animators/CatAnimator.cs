@@ -57,8 +57,8 @@ namespace CatCafe.Animators {
 				{ AnimationMode.Sad , new string[] { "Idle_Sad" } }
 			};
 
-			// Each pose here must have an entry before AddTickToMode runs on a mode that contains
-			// it, or the lookup throws.
+			// Poses without an entry here are skipped by AddTickToMode and get no personality
+			// ticks.
 			_posesToTicks = new Dictionary<string, List<string>> {
 				{ "Idle", new List<string>() { "Stretch" } },
 				{ "Sit_Idle", new List<string>() { "Sit_Idle_Tick" } },
@@ -136,7 +136,8 @@ namespace CatCafe.Animators {
 
 			SetMode(AnimationMode.Idle);
 
-			_blinkCoroutine = StartCoroutine(BlinkCoroutine());
+			if (_blinkCoroutine == null)
+				_blinkCoroutine = StartCoroutine(BlinkCoroutine());
 
 			ReadyForStartup();
 		}
@@ -223,12 +224,14 @@ namespace CatCafe.Animators {
 		}
 
 		/// <summary>
-		/// Throws if a pose in the mode has no entry in _posesToTicks, which holds for sitting
+		/// Skips poses in the mode that have no entry in _posesToTicks, such as sitting
 		/// poses named "Pers_Assertive" or "Pers_Gentle". Calling twice adds the tick twice.
 		/// </summary>
 		void AddTickToMode(string tickName, AnimationMode mode) {
 			foreach (var pose in _modesToPoses[mode]) {
-				_posesToTicks[pose].Add(tickName);
+				List<string> ticks;
+				if (_posesToTicks.TryGetValue(pose, out ticks))
+					ticks.Add(tickName);
 			}
 		}
 

@@ -182,7 +182,7 @@ namespace CatCafe.Behaviours
             
             // The heading is an angle from Vector2.up. ANGLE_CORRECTION (π/2) is subtracted before
             // cos or sin to turn it back into a direction vector.
-            _facingDirection = Vector2.SignedAngle(Vector2.up, transform.localPosition - (Vector3) currentTarget);
+            _facingDirection = Vector2.SignedAngle(Vector2.up, transform.localPosition - (Vector3) currentTarget) * Mathf.Deg2Rad;
 
             for (int i = 0; i < pathLength; i++)
             {
@@ -198,12 +198,12 @@ namespace CatCafe.Behaviours
                     var x = Mathf.Cos(_facingDirection - ANGLE_CORRECTION);
                     var y = Mathf.Sin(_facingDirection - ANGLE_CORRECTION);
 
-                    // SignedAngle returns degrees, yet _facingDirection is also fed to Cos and
-                    // Sin. The turn step here mixes those units.
+                    // SignedAngle returns degrees, which the turn step adds to the heading in
+                    // radians: that is the tuned turn rate.
                     var angleDiff = Vector2.SignedAngle(new Vector2(x,y), targetDirectionVec);
 
-                    // Each frame the heading closes only 0.1 × deltaTime of the remaining angle.
-                    // At 60 fps that is about 0.17% of the gap, so turns are very soft.
+                    // Each frame the heading closes 0.1 × deltaTime of the remaining angle in
+                    // degrees, taken as radians: at 60 fps about 10% of the gap.
                     _facingDirection += angleDiff * _turnSpeed * Time.deltaTime;
                     
                     var nextX = Mathf.Cos(_facingDirection - ANGLE_CORRECTION);
@@ -275,13 +275,15 @@ namespace CatCafe.Behaviours
             
             NavigationAgent.PathToClosestFreeSpace();
 
-            // Each path point is walked in turn with MoveToPoint. That call also fires
-            // OnDestinationReached for every intermediate point, not just the last one.
+            // Each path point is walked in turn with MoveRoutine, so OnDestinationReached
+            // fires only once, after the last point.
             while (NavigationAgent.HasNextPoint())
             {
                 var point = NavigationAgent.GetNextPoint();
                 
-                yield return StartCoroutine(MoveToPoint(point, movementType, moveSpeedModifier));
+                var pointRoutine = StartCoroutine(MoveRoutine(point, movementType, moveSpeedModifier));
+                _moveRoutines.Add(pointRoutine);
+                yield return pointRoutine;
             }
             
             HasReachedTarget = true;

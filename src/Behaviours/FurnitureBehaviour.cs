@@ -32,7 +32,7 @@ namespace CatCafe.Behaviours
 		public readonly Vector2 SelectionBoxMargin = new Vector2(0.2f, 0.2f);
 		/// <summary>
 		/// Screen-space pixel height measured from the bottom edge; releasing a drag below this
-		/// removes the piece instead of placing it.
+		/// at a spot where the piece cannot be placed removes it.
 		/// </summary>
 		public readonly float RemovalZone = 180f;
 
@@ -345,7 +345,7 @@ namespace CatCafe.Behaviours
 
 						_modalDialogueManager.CreateNotificationDialogue(dialTitle, descriptionFilled, true, RecycleFurnitureDismissHandler);
 					}
-					else if (IsInRemoveArea(data)) { RemoveFurniture(false); }
+					else if (!inPlacablePosition && IsInRemoveArea(data)) { RemoveFurniture(false); }
 					else if (!shouldBePlaced)
 					{
 						// A piece that never had a confirmed spot, such as a fresh preview, cannot

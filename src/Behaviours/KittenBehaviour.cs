@@ -36,6 +36,7 @@ namespace CatCafe.Behaviours
         
         public bool DragEnabled = true;
 
+        [Inject]
         public void Initialise(KittenAI.Factory kittenAiFactory)
         {
             _kittenAiFactory = kittenAiFactory;

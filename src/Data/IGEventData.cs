@@ -65,8 +65,8 @@ namespace CatCafe.Data
 		public string PrimaryColourProxy;
 		public string SecondaryColourProxy;
 
-		private Color _defaultPrimaryColour = new Color(125f, 125f, 74f);
-		private Color _defaultSecondaryColour = new Color(175f, 175f, 107f);
+		private Color _defaultPrimaryColour = new Color32(125, 125, 74, 255);
+		private Color _defaultSecondaryColour = new Color32(175, 175, 107, 255);
 
 		private Color _doNotAcceptColour = new Color(0f, 0f, 0f, 0f);
 

@@ -1256,7 +1256,7 @@ namespace CatCafe.Instances
             // The time spent suspended is stored so that every end-time calculation pushes the
             // session end back by that amount. For example, suspending at 10:00 and resuming at
             // 10:15 adds 15 minutes.
-            InteractionSuspendDuration = ResumeTime - SuspendStartTime;
+            InteractionSuspendDuration += ResumeTime - SuspendStartTime;
             _customerAI.InteractionInstance = this;
             // The coroutine is started again from the top. HasDoneMatchAnimation is serialized and
             // already true, so a resumed session skips the match animation, but it re-attaches the
@@ -1307,7 +1307,7 @@ namespace CatCafe.Instances
         {
             // This sets each proxy from its live value. OnAfterDeserialize reverses the same
             // conversion.
-            base.OnAfterDeserialize();
+            base.OnBeforeSerialize();
             // Each proxy mirrors a NonSerialized field that OnAfterDeserialize reads back. A new
             // timing field needs a matching pair of lines in both methods.
             AnimationPairStartTimeProxy = AnimationPairStartTime.ToBinary();

@@ -326,9 +326,9 @@ namespace CatCafe.Managers
                     else
                     {
                         var position = new Vector2(customerInstance.PositionX, customerInstance.PositionY);
-                        // This uses RandomCustomerInstance directly, unlike the fresh-load branch,
-                        // which goes through GetCustomerParts and GetCustomerName for VIPs.
-                        _collectableManager.CreateCollectible(Currency.Hearts, finalBaseReward, position, false, customerInstance.RandomCustomerInstance.Components, catData.ID, customerInstance.RandomCustomerInstance.FirstName, duration, ShouldAwardDoubleBonusHearts(customerInstance));
+                        // Like the fresh-load branch, this goes through GetCustomerParts and
+                        // GetCustomerName so VIPs get their own parts and name.
+                        _collectableManager.CreateCollectible(Currency.Hearts, finalBaseReward, position, false, GetCustomerParts(customerInstance), catData.ID, GetCustomerName(customerInstance), duration, ShouldAwardDoubleBonusHearts(customerInstance));
                     }
                 }
 

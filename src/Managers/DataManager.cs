@@ -473,16 +473,19 @@ namespace CatCafe.Managers
             string languageKey = level.ToString();
 
             // The downloaded table replaces the built-in one as a whole, not key by key. If the
-            // file fails to load, stringBlob is null and the foreach throws.
+            // file fails to load, stringBlob is null and the built-in table is kept.
             if (_globalSettings.DownloadDLC && ManifestContains(languageKey))
             {
                 IList<LocalizationStringData> stringBlob = LoadDataBlobFromFile<LocalizationStringData>(languageKey);
 
-                LocalisedStrings = new Dictionary<string, string>();
-
-                foreach (var stringData in stringBlob)
+                if (stringBlob != null)
                 {
-                    LocalisedStrings.Add(stringData.Key, stringData.String);
+                    LocalisedStrings = new Dictionary<string, string>();
+
+                    foreach (var stringData in stringBlob)
+                    {
+                        LocalisedStrings.Add(stringData.Key, stringData.String);
+                    }
                 }
             }
 
@@ -495,11 +498,14 @@ namespace CatCafe.Managers
             {
                 IList<LocalizationStringData> fallbackStringBlob = LoadDataBlobFromFile<LocalizationStringData>(fallbackKey);
 
-                LocalisedStringsFallback = new Dictionary<string, string>();
-
-                foreach (var stringData in fallbackStringBlob)
+                if (fallbackStringBlob != null)
                 {
-                    LocalisedStringsFallback.Add(stringData.Key, stringData.String);
+                    LocalisedStringsFallback = new Dictionary<string, string>();
+
+                    foreach (var stringData in fallbackStringBlob)
+                    {
+                        LocalisedStringsFallback.Add(stringData.Key, stringData.String);
+                    }
                 }
             }
 

@@ -99,7 +99,7 @@ namespace CatCafe.Managers
                 UpdateFurnitureResources(FurnitureType.WorldEntranceFloor, furnitureItemData.PackedResource1);
                 UpdateFurnitureResources(FurnitureType.WorldDivider, furnitureItemData.PackedResource2);
             }
-            else if (furnitureItemData.FurnitureType == FurnitureType.Wall)
+            else if (furnitureItemData.FurnitureType == FurnitureType.WorldWall)
             {
                 UpdateFurnitureResources(FurnitureType.WorldWindow, furnitureItemData.PackedResource1);
             }

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Collections.Concurrent;
+using System.Threading;
 using UnityEngine;
 using Zenject;
 using CatCafe.Injection;
@@ -25,6 +27,8 @@ namespace CatCafe.Managers
 
         public OnDialogueDismissedHandler OnErrorHasOccured;
         ErrorInstance _errorInstance;
+        private readonly ConcurrentQueue<System.Action> _pendingLogs = new ConcurrentQueue<System.Action>();
+        private int _mainThreadId;
 
         [Inject]
         private void Initialise(ModalDialogueManager modalManager, GlobalSettings globalSettings, WorldManager worldManager, PersistenceManager persistenceManager, 
@@ -148,12 +152,22 @@ namespace CatCafe.Managers
 
         private void OnEnable()
         {   
+            _mainThreadId = Thread.CurrentThread.ManagedThreadId;
             // Removing the handler before adding it keeps repeated enable calls from subscribing
             // twice.
             Application.logMessageReceivedThreaded -= HandleLogCallback;
             Application.logMessageReceivedThreaded += HandleLogCallback;
 
             OnErrorHasOccured = OnErrorHandle;
+        }
+
+        private void Update()
+        {
+            System.Action pending;
+            while (_pendingLogs.TryDequeue(out pending))
+            {
+                pending();
+            }
         }
 
         /// <summary>
@@ -183,11 +197,17 @@ namespace CatCafe.Managers
         }
 
         /// <summary>
-        /// Registered with logMessageReceivedThreaded, so this can run off the main thread while it
-        /// touches dialogues and saved state.
+        /// Registered with logMessageReceivedThreaded; calls from other threads are queued and
+        /// handled on the main thread in Update.
         /// </summary>
         void HandleLogCallback(string condition, string stackTrace, LogType type)
         {
+            if (Thread.CurrentThread.ManagedThreadId != _mainThreadId)
+            {
+                _pendingLogs.Enqueue(() => HandleLogCallback(condition, stackTrace, type));
+                return;
+            }
+
             string errorMessage = "";
 
             if (_globalSettings.ShowDetailedErrors)

@@ -66,6 +66,7 @@ namespace CatCafe.Managers
 					if (_HUDBlocker != null)
 					{
 						_referenceHUDBlockerAmount++;
+						UIBlocked = true;
 						// BlockAllBehind is reapplied on every repeat HUD request, not only when
 						// the blocker is created.
 						_HUDBlocker.BlockAllBehind(false);
@@ -98,12 +99,12 @@ namespace CatCafe.Managers
 
 					int sortingOrder = FRONT_SORTING_ORDER;
 
-					// Only the top blocker stays active. It is popped, hidden and replaced on the
-					// stack by the new one, which sorts one above it; for example, 10000 becomes
+					// Only the top blocker stays active. It is hidden and stays on the stack
+					// beneath the new one, which sorts one above it; for example, 10000 becomes
 					// 10001.
 					if (_HUDandWorldBlockers.Count > 0)
 					{
-						InputBlocker previousInputBlocker = _HUDandWorldBlockers.Pop();
+						InputBlocker previousInputBlocker = _HUDandWorldBlockers.Peek();
 
 						if (previousInputBlocker != null)
 						{
@@ -156,11 +157,11 @@ namespace CatCafe.Managers
 					_worldBlocker.Kill(animationDuration);
 					break;
 				case BlockerLayer.HUDandWorld:
-					// The top blocker is killed but not popped. The second check then finds that
-					// same entry, so it is reactivated rather than the one beneath it.
+					// The top blocker is killed and popped. The second check then reactivates
+					// the one beneath it.
 					if (_HUDandWorldBlockers.Count > 0)
 					{
-						InputBlocker inputBlocker = _HUDandWorldBlockers.Peek();
+						InputBlocker inputBlocker = _HUDandWorldBlockers.Pop();
 						if (inputBlocker != null && inputBlocker.gameObject != null)
 						{
 							inputBlocker.gameObject.SetActive(true);

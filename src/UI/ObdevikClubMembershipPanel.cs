@@ -423,7 +423,7 @@ namespace CatCafe.UI
         
         /// <summary>
         /// If the event UI is open when this panel becomes enabled, it is closed after its current
-        /// animation finishes, and a blocker is added that hides this panel when dismissed.
+        /// animation finishes; the blocker that hides this panel comes from ShowMenu.
         /// </summary>
         private void OnEnable() 
         {
@@ -443,10 +443,6 @@ namespace CatCafe.UI
             }
 
             _eventUIController.HideMenu(null);
-            
-            _inputBlockerManager.CreateBlockingLayer(
-                BlockerLayer.HUDandWorld, true, true,
-                new OnBlockerDismissedHandler(HideMenu), true);
         }
 
         public override void ShowMenu()
@@ -467,7 +463,7 @@ namespace CatCafe.UI
             base.HideMenu();
             OnDismissedHandler();
             
-            // Pairs with the blocker created in ShowMenu or WaitAndHideEventUI. The 0.2 value is
+            // Pairs with the blocker created in ShowMenu. The 0.2 value is
             // passed through to the blocker manager.
             _inputBlockerManager.RemoveBlockingLayer(BlockerLayer.HUDandWorld, 0.2f);
         }

@@ -70,8 +70,9 @@ namespace CatCafe.UIControllers
             }
 
             // The blocking layer's callback is HideGame, so tapping over the HUD or world closes
-            // the info panel.
-            _inputBlockerManager.CreateBlockingLayer(BlockerLayer.HUDandWorld, true, true, HideGame);
+            // the info panel. A game already open keeps its blocker.
+            if (_currentlyActiveGame == null)
+                _inputBlockerManager.CreateBlockingLayer(BlockerLayer.HUDandWorld, true, true, HideGame);
 
             _gameInfoPanel.ShowMenu();
             // SetGame runs after ShowMenu; the panel content is filled while it starts sliding in.

@@ -240,8 +240,9 @@ namespace CatCafe.Managers
 		public float GetPlayerLevel()
 		{
 			// The fraction is XP over the next level's requirement. Example: level 4 with 150 of
-			// 300 XP gives 4.5. At max level the requirement is -1, so Abs turns it into 1 and the
-			// fraction is the raw XP.
+			// 300 XP gives 4.5. At max level the requirement is -1 and only the level is returned.
+			if (GetXPRequiredForNextLevel() < 0)
+				return _worldManager.GetInventory().Level;
 			return _worldManager.GetInventory().Level + (_worldManager.GetInventory().XP / Mathf.Abs(GetXPRequiredForNextLevel()));
 		}
 
@@ -295,8 +296,8 @@ namespace CatCafe.Managers
 
 		public TransactionReceiptInstance ModifyCurrency(TransactionInstance transaction, bool waitForFeedback)
 		{
-			// HC is sent to the server before the local balance check, so a spend is posted even
-			// when ProcessTransaction then rejects it for lack of funds. Each call passes the last
+			// HC is sent to the server before the local transaction is processed; a spend is only
+			// posted when the local balance can cover it. Each call passes the last
 			// server transaction id and stores the new one when the callback arrives.
 			if (transaction.Currency == Currency.HC)
 			{
@@ -305,7 +306,7 @@ namespace CatCafe.Managers
 					{
 						_playerInventory.LastHCTransaction = (int)data.hc_transaction_id;
 					});
-				else
+				else if (CanAfford(Currency.HC, -transaction.Delta))
 				{
 					// Delta is negated so the server always receives a positive spend amount. A
 					// delta of zero also takes this branch.

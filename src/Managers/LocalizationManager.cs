@@ -140,9 +140,11 @@ namespace CatCafe.Managers
             while (withoutMarkup.IndexOf('<') != -1 && withoutMarkup.IndexOf('>') != -1 && cnt < 5)
             {
                 int start = withoutMarkup.IndexOf('<');
-                // Uses the first '>' anywhere in the text, so a '>' before the first '<' gives a
-                // negative length and Substring throws.
-                int length = withoutMarkup.IndexOf('>') - withoutMarkup.IndexOf('<') + 1;
+                // Uses the first '>' after the first '<'; stops when there is none.
+                int end = withoutMarkup.IndexOf('>', start);
+                if (end == -1)
+                    break;
+                int length = end - start + 1;
 
                 allMarkup.Add(withoutMarkup.Substring(start, length));
                 withoutMarkup = withoutMarkup.Remove(start, length);

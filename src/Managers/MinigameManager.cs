@@ -246,11 +246,10 @@ namespace CatCafe.Managers
                 case MinigameType.MakeWaffles:
                 StartMinigame(_minigameAvailableInstances[minigameType].RandomItem() as CustomerInstance, minigameType);
                     break;
-                // Nothing starts for ScrubHairball or unknown types, yet the waiting flag stays
-                // set, which keeps all other minigames blocked.
+                // Nothing starts for ScrubHairball or other types, so the waiting flag is cleared.
                 case MinigameType.ScrubHairball:
-                    break;
                 default:
+                    SetMinigameWaitingToStart(false);
                     break;
             }
         }

@@ -304,8 +304,8 @@ namespace CatCafe.Managers
         }
 
         /// <summary>
-        /// Showing the area already shown returns early; hiding always rebuilds and clears the
-        /// current area.
+        /// Showing the area already shown only recolours its cells; hiding always rebuilds and
+        /// clears the current area.
         /// </summary>
         public void SetGridVisible(bool visible, FurnitureArea area)
         {
@@ -316,7 +316,11 @@ namespace CatCafe.Managers
             else
             {
                 if(_currentGridArea == area)
+                {
+                    RefreshCellColors();
                     return;
+                }
+                _currentGridArea = area;
             }
 
             CellBehaviour cellBehaviour = null;

@@ -136,9 +136,9 @@ namespace CatCafe.Managers
 
         public void RegisterForTickUpdates(IGameTickable tickable)
         {
-            // Only the live list is checked, so the same tickable can be queued twice in one frame
-            // and then ticked twice.
-            if (_tickables.Contains(tickable) == false)
+            // Only the live list and the removal queue are checked, so the same tickable can be
+            // queued twice in one frame and then ticked twice.
+            if (_tickables.Contains(tickable) == false || _tickablesToRemove.Contains(tickable))
             {
                 _tickablesToAdd.Enqueue(tickable);
                 _hasChanges = true;

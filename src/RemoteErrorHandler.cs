@@ -257,7 +257,9 @@ public class RemoteErrorHandler
             retries = 0;
             // Giving up logs out through the game load manager; the fake-status case uses the
             // login manager instead.
-            ShowLocalizedErrorWithAction((Constants.errors)e.LoginData.errors[0], () => { _gameLoadManager.Logout(); });
+            ShowLocalizedErrorWithAction(
+                e.LoginData.errors.Count > 0 ? (Constants.errors)e.LoginData.errors[0] : Constants.errors.ERROR_RELOAD,
+                () => { _gameLoadManager.Logout(); });
         }
     }
 
@@ -399,7 +401,9 @@ public class RemoteErrorHandler
         else
         {
             retries = 0;
-            ShowLocalizedErrorWithAction((Constants.errors)e.UserData.errors[0], () => { _gameLoadManager.Restart(); });
+            ShowLocalizedErrorWithAction(
+                e.UserData.errors.Count > 0 ? (Constants.errors)e.UserData.errors[0] : Constants.errors.ERROR_RELOAD,
+                () => { _gameLoadManager.Restart(); });
         }
     }
 
@@ -407,12 +411,12 @@ public class RemoteErrorHandler
     {
         PrintError("save", e.UserData);
 
-        if (e.UserData.HasErrors())
+        if (e.UserData != null && e.UserData.HasErrors())
         {
             Debug.LogFormat("SAVE ERROR {0}", e.UserData.errors[0]);
         }
 
-        if (retries < RETRIES_BEFORE_RESET && (!e.UserData.IsSuccessStatusCode || !ContainsRestartWorthyError(e.UserData)))
+        if (retries < RETRIES_BEFORE_RESET && (e.UserData == null || !e.UserData.IsSuccessStatusCode || !ContainsRestartWorthyError(e.UserData)))
         {
             if (retries < SILENT_RETRIES)
             {

@@ -28,7 +28,7 @@ public class ShadowedTextMesh : MonoBehaviour
 		this._shadowText.text = this._baseText.text;
 		this._shadowText.color = this.ShadowColor;
 		this._shadowText.transform.localPosition = this.ShadowTextOffset;
-		this._shadowText.transform.localScale = this._baseText.transform.localScale;
+		this._shadowText.transform.localScale = Vector3.one;
 		
 	}
 	

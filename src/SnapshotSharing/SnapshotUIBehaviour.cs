@@ -208,6 +208,7 @@ namespace CatCafe.SnapshotSharing
             {
                 case PermissionStatus.Granted:
                     Debug.Log("Storage permission granted");
+                    _snapshotWidget.gameObject.SetActive(true);
                     break;
                 
                 case PermissionStatus.Denied:
@@ -446,8 +447,9 @@ namespace CatCafe.SnapshotSharing
             height -= ySkipOffset;
             _photo = new Texture2D(widthAfterMerge, height, TextureFormat.RGB24, false);
 
-            Color[] pixels = texture2Ds[0].GetPixels(0,ySkipOffset,width,height);
-            _photo.SetPixels(0,0,width,height,pixels);
+            int firstWidth = Mathf.Min(width, widthAfterMerge);
+            Color[] pixels = texture2Ds[0].GetPixels(0,ySkipOffset,firstWidth,height);
+            _photo.SetPixels(0,0,firstWidth,height,pixels);
 
             for (int i = 1; i < texture2Ds.Length; i++)
             {
@@ -524,7 +526,7 @@ namespace CatCafe.SnapshotSharing
                     }
                     else
                     {
-                        _modalDialogueManager.CreateNotificationDialogue("SNAPSHOT_SHARE_SUCCESS_TITLE", "SNAPSHOT_SHARE_SUCCESS_DESCRIPTION", false, null, "");    
+                        _modalDialogueManager.CreateNotificationDialogue(_localizationManager.GetString("SNAPSHOT_SHARE_SUCCESS_TITLE"), _localizationManager.GetString("SNAPSHOT_SHARE_SUCCESS_DESCRIPTION"), false, null, "");    
                     }
                     
                     _statsManager.SendEvent(TrackedEvent.SnapshotSharedTwitter, null);
@@ -533,7 +535,7 @@ namespace CatCafe.SnapshotSharing
                 case ShareResult.Cancelled:
                     break;
                 default:
-                    _modalDialogueManager.CreateNotificationDialogue("SNAPSHOT_SHARE_FAILURE_TITLE", "SNAPSHOT_SHARE_FAILURE_DESCRIPTION", false, null, "");
+                    _modalDialogueManager.CreateNotificationDialogue(_localizationManager.GetString("SNAPSHOT_SHARE_FAILURE_TITLE"), _localizationManager.GetString("SNAPSHOT_SHARE_FAILURE_DESCRIPTION"), false, null, "");
                     break;
             }
         }

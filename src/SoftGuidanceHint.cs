@@ -59,6 +59,7 @@ public class SoftGuidanceHint : MonoBehaviour
         if (gameObject.activeSelf)
         {
             StopAllCoroutines();
+            _pulseRoutine = null;
             StartCoroutine(Bounce(delay));
         }
     }
@@ -84,6 +85,12 @@ public class SoftGuidanceHint : MonoBehaviour
         // fade-out.
         _mainImage.DOKill();
         _mainImage.DOFade(0f, 0.1f);
+    }
+
+    void OnDisable()
+    {
+        // Unity stops coroutines on disable, so the handle is cleared to allow a later pulse.
+        _pulseRoutine = null;
     }
 
     IEnumerator Bounce(float delay)

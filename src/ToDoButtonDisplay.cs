@@ -120,7 +120,7 @@ public class ToDoButtonDisplay : MenuBarButtonDisplayBase
             {
                 ChangeIcon(IconSpriteType.ToDoIconAlertHighlighted, forced);
             }
-            else
+            else if (_currentIcon != IconSpriteType.ToDoIconAlertHighlighted)
             {
                 ChangeIcon(IconSpriteType.ToDoIconAlert, forced);
             }

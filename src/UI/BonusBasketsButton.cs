@@ -80,6 +80,13 @@ namespace CatCafe.UI
 			_basket3BG.gameObject.SetActive(_fcmManager.IsPlayerFCM());
 		}
 
+		void OnDestroy()
+		{
+			_shopUI.OnOpening -= _shopUI_OnOpening;
+			_shopUI.OnClosing -= _shopUI_OnClosing;
+			_fcmManager.OnFCMStatusChanged -= HandleFCMStatusChanged;
+		}
+
 		void Start()
 		{
 			SetupColours();

@@ -34,9 +34,9 @@ namespace CatCafe.UI.Canvases {
 			}
 
 			for (int i = 0; i < lowestToHighestNotes.Count; i++) {
-				// Indices run from Count down to 1: the lowest note gets the highest index and is
+				// Indices run from Count - 1 down to 0: the lowest note gets the highest index and is
 				// drawn last, on top.
-				lowestToHighestNotes[i].transform.SetSiblingIndex(lowestToHighestNotes.Count - i);
+				lowestToHighestNotes[i].transform.SetSiblingIndex(lowestToHighestNotes.Count - 1 - i);
 			}		
 		}
 

@@ -186,8 +186,9 @@ namespace CatCafe.UI.CustomScrollRect
 
         public override void RefreshCardFields()
         {
-            // The lock is only checked while not already locked. A card stays usable below the
-            // unlock level while stored copies exist and none is in the world.
+            // The lock is only set while not already locked, and is cleared once the player reaches
+            // the unlock level. A card stays usable below the unlock level while stored copies exist
+            // and none is in the world.
             if ((_inventoryManager.GetPlayerLevel() < _referencedFurnitureData.LevelUnlocked) && !LevelLocked)
             {
                 var storageInstance = (FurnitureStorageInstance)ItemInstance;
@@ -202,6 +203,10 @@ namespace CatCafe.UI.CustomScrollRect
 
                     LevelLocked = true;
                 }
+            }
+            else if (_inventoryManager.GetPlayerLevel() >= _referencedFurnitureData.LevelUnlocked)
+            {
+                LevelLocked = false;
             }
 
             base.RefreshCardFields();

@@ -85,7 +85,7 @@ namespace CatCafe.UI.Delivery
             _dataManager = dataManager;
             GetReferences();
             _deliveryManager.OnEarnedDeliveryOpened += _deliveryManager_OnEarnedDeliveryOpened;
-            // Only the opened subscription is removed in OnDestroy; this one stays attached.
+            // Both delivery manager subscriptions are removed in OnDestroy.
             _deliveryManager.OnEarnedDeliveryStatusModified += _deliveryManager_OnEarnedDeliveryStatusModified; ;
             _videoPlayer.OnAvailable += _videoPlayer_OnVideoAvailable;
         }
@@ -120,6 +120,8 @@ namespace CatCafe.UI.Delivery
         void OnDestroy()
         {
             _deliveryManager.OnEarnedDeliveryOpened -= _deliveryManager_OnEarnedDeliveryOpened;
+            _deliveryManager.OnEarnedDeliveryStatusModified -= _deliveryManager_OnEarnedDeliveryStatusModified;
+            _FCMManager.OnFCMStatusChanged -= OnFCMStatusChanged;
 
             _videoPlayer.OnAvailable -= _videoPlayer_OnVideoAvailable;
         }

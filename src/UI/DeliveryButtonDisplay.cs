@@ -121,7 +121,8 @@ namespace CatCafe.UI
                 _buttonImage.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, buttonSize);
 
                 // Plain empty and opening states are handled too, so a non-highlight call on them
-                // still redraws the sprite and stops the paw feedback.
+                // still redraws the sprite and stops the paw feedback; a plain ready state only
+                // gets its sprite redrawn, so an arriving delivery's paw feedback plays on.
                 switch (_currentIcon)
                 {
                     case IconSpriteType.DeliveryQueueFullHighlighted:
@@ -147,6 +148,9 @@ namespace CatCafe.UI
                         _buttonImage.sprite = _resourceManager.GetSpriteFromEnum(_currentIcon);
 
                         StopFeedback();
+                        break;
+                    case IconSpriteType.DeliveryReady:
+                        _buttonImage.sprite = _resourceManager.GetSpriteFromEnum(_currentIcon);
                         break;
                     case IconSpriteType.DeliveryStartOpening:
                     

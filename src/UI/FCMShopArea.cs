@@ -85,7 +85,7 @@ namespace CatCafe.UI
 			_collectibleManager = collectibleManager;
 
 			// The panel refreshes whenever the reward status, the day or the membership status
-			// changes; these handlers are never unsubscribed.
+			// changes; these handlers are unsubscribed in OnDestroy.
 			_fcmManager.OnCurrencyRewardStatusUpdated += HandleCurrencyRewardStatusUpdated;
 			_fcmManager.OnFCMDayTickOver += HandleFCMDayTickOver;
 			_fcmManager.OnFCMStatusChanged += HandleFCMStatusChanged;
@@ -137,6 +137,18 @@ namespace CatCafe.UI
 		void Start () 
 		{
 			Refresh(_fcmManager.GetUnclaimedCurrencyRewards());
+		}
+
+		void OnDestroy ()
+		{
+			if (_fcmManager == null)
+			{
+				return;
+			}
+
+			_fcmManager.OnCurrencyRewardStatusUpdated -= HandleCurrencyRewardStatusUpdated;
+			_fcmManager.OnFCMDayTickOver -= HandleFCMDayTickOver;
+			_fcmManager.OnFCMStatusChanged -= HandleFCMStatusChanged;
 		}
 
 	    public void Refresh(List<ItemInfoInstance> currencyRewards = null)

@@ -233,9 +233,9 @@ namespace CatCafe.UI.Goal
 		public void Tick()
 		{	if (gameObject.activeInHierarchy)
 			{	bool goalActive = false;
-				// Uses slot 0 alone to decide if goals are running; Tick needs that card to exist,
-				// or it throws.
-				if (_goalCards[0].gameObject.activeSelf)
+				// Uses slot 0 alone to decide if goals are running; a missing card counts as no
+				// goal running.
+				if (_goalCards[0] != null && _goalCards[0].gameObject.activeSelf)
 				{
 					goalActive = true;
 				} 

@@ -79,6 +79,11 @@ namespace CatCafe.UI
             updateIfShouldShowHappyHints();
         }
 
+        private void OnDestroy()
+        {
+            _inventoryManager.OnPlayerGainedXP -= HandlePlayerGainedXP;
+        }
+
         /// <summary>
         /// Awake relies on injection having already set _deviceManager; if injection ran later this
         /// would throw.

@@ -49,6 +49,7 @@ namespace CatCafe.UI.InGameEvent
 			// absent handler does nothing.
 			this._doubleRewardEventPanel.OnRequestClosePanel -= this.TriggerOnRequestCloseUI;
 			this._regularEventPanel.OnRequestClosePanel -= this.TriggerOnRequestCloseUI;
+			this._igEventManager.OnEventFinished -= this.HandleEventFinished;
 		}
 
 		public void SetPanelForEventType()

@@ -29,6 +29,8 @@ namespace CatCafe.UI.KittenEvent
         private AnimatedProgressBar _kittenEventProgressBar;
         public GameObject KittenEventButtonHolder;
         private Text _timerText;
+        private Coroutine _countdownCoroutine;
+        private DateTime _countdownEndTime;
 
         private Vector3 _startingPosition;
         private Vector3 _targetPosition;
@@ -105,9 +107,13 @@ namespace CatCafe.UI.KittenEvent
 
         public void ShowBarAndFill(long amount)
         {
-            // Restarting stops every coroutine on this object, including a running countdown and
-            // button slides.
+            // Restarting stops every coroutine on this object, including button slides; a running
+            // countdown is started again against the same end time.
             StopAllCoroutines();
+            if (_countdownCoroutine != null)
+            {
+                _countdownCoroutine = StartCoroutine(EventCountdown(_countdownEndTime));
+            }
             StartCoroutine(ShowKittenBarAndFillCoroutine(amount));
         }
 
@@ -169,7 +175,8 @@ namespace CatCafe.UI.KittenEvent
             // The end time is fixed once, so the label counts against TimeManager's clock instead
             // of summing frame deltas.
             DateTime endTime = _timeManager.GetTime() + time;
-            StartCoroutine(EventCountdown(endTime));
+            _countdownEndTime = endTime;
+            _countdownCoroutine = StartCoroutine(EventCountdown(endTime));
         }
 
         private IEnumerator EventCountdown(DateTime endTime)

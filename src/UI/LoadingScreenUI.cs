@@ -104,6 +104,12 @@ namespace CatCafe.UI
             }
             else
             {
+                if (_fading != null)
+                {
+                    StopCoroutine(_fading);
+                    _fading = null;
+                }
+                this.DOKill();
                 SetAlphas(1f);
                 if (showLoadingPaws)
                 {
@@ -156,7 +162,9 @@ namespace CatCafe.UI
 
         private IEnumerator DoFade(float start, float end, Action onCompleteCallback = null)
         {
-            Sequence fadeSequence = DOTween.Sequence();
+            // A fade still running is killed, so two fades cannot fight over the same alphas.
+            this.DOKill();
+            Sequence fadeSequence = DOTween.Sequence().SetTarget(this);
             foreach (Graphic element in _fadableElements)
             {
                 // Every element jumps to the start alpha first, so a fade interrupted midway

@@ -35,10 +35,9 @@ namespace CatCafe.UI {
 		/// <param name="item"></param>
 		public void ExpandVertical(RectTransform item)
 		{
-			// Both bounds are relative to each object's own space, so this only matches up when
-			// container and item share a frame.
+			// Both bounds are expressed in the container's local space so they can be compared.
 			var positionBounds = RectTransformUtility.CalculateRelativeRectTransformBounds(transform);
-			var itemBounds = RectTransformUtility.CalculateRelativeRectTransformBounds(item);
+			var itemBounds = RectTransformUtility.CalculateRelativeRectTransformBounds(transform, item);
 
 			// Grows only on the sides where the item sticks out; an item fully inside leaves the
 			// height as it was.
@@ -232,7 +231,7 @@ namespace CatCafe.UI {
 			}
 
 			// Add padding between elements
-			width += HorizontalPadding * (transform.childCount - 1);
+			width += HorizontalPadding * (transform.Cast<Transform>().Count(c => c.gameObject.activeSelf) - 1);
 
 			return width;
 		}
@@ -255,7 +254,7 @@ namespace CatCafe.UI {
 			}
 
 			// Add padding between elements
-			height += VerticalPadding * (transform.childCount - 1);
+			height += VerticalPadding * (transform.Cast<Transform>().Count(c => c.gameObject.activeSelf) - 1);
 
 			return height;
 		}

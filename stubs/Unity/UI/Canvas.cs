@@ -54,18 +54,21 @@ namespace UnityEngine
     public static class RectTransformUtility
     {
         /// <summary>Bounds of the rectangle and all its descendants, in its own local space.</summary>
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans)
+        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
+
+        /// <summary>Bounds of the child rectangle and all its descendants, in the root's local space.</summary>
+        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
         {
             var corners = new Vector3[4];
             bool any = false;
             var min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             var max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            foreach (var rect in trans.GetComponentsInChildren<RectTransform>())
+            foreach (var rect in child.GetComponentsInChildren<RectTransform>())
             {
                 rect.GetWorldCorners(corners);
                 foreach (var corner in corners)
                 {
-                    var local = trans.InverseTransformPoint(corner);
+                    var local = root.InverseTransformPoint(corner);
                     min = Vector3.Min(min, local);
                     max = Vector3.Max(max, local);
                     any = true;

@@ -31,6 +31,10 @@ namespace CatCafe.UI.Minigame
                 // Uses the hairball's depth so the bounds test compares points on the same plane.
                 mousePos.z = transform.position.z;
 
+                // A new press starts measuring from where it lands.
+                if (Input.GetMouseButtonDown(0))
+                    lastPos = mousePos;
+
                 // Only movement inside the hairball counts; a held but still pointer adds nothing.
                 if (_collider.bounds.Contains(mousePos) && mousePos != lastPos)
                 {
@@ -42,8 +46,7 @@ namespace CatCafe.UI.Minigame
                     image.color = newColor;
                 }
             }
-            // Updated even when the button is up, so a new press is measured from the last frame's
-            // position.
+            // Updated every frame; a new press is measured from its own starting position.
             lastPos = mousePos;
         }
     }

@@ -18,6 +18,7 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => key == KeyCode.Mouse0 ? s_Held && !s_HeldBefore : s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => key == KeyCode.Mouse0 && GetMouseButtonUp(0);
         public static bool GetMouseButton(int button) => button == 0 && s_Held;
+        public static bool GetMouseButtonDown(int button) => button == 0 && s_Held && !s_HeldBefore;
         public static bool GetMouseButtonUp(int button) => button == 0 && !s_Held && s_HeldBefore;
 
         /// <summary>A new frame: what was pressed or released in the last one is no longer new.</summary>

@@ -127,8 +127,7 @@ namespace CatCafe.UI.Minigame
             _dummyCat.AnimationState.TimeScale = 0.85f; //Set cat speed to slow down
             _dummyCat.AnimationState.SetAnimation(0, _successAnimations[_brushType], true);
             _audioManager.PlaySFX(AudioEvent.CatNoise);
-            // A reward is always given here; ExitMinigame ignores its argument and passes true to
-            // the base.
+            // A reward is always given here; ExitMinigame passes its argument on to the base.
             ExitMinigame(true);
         }
 
@@ -140,7 +139,7 @@ namespace CatCafe.UI.Minigame
             // The cat is destroyed 3.9 seconds later, letting the success animation play on while
             // the minigame closes.
             Destroy(this._dummyCat.gameObject, 3.9f);
-            base.ExitMinigame(true);
+            base.ExitMinigame(giveReward);
         }
 
 

@@ -137,10 +137,10 @@ namespace CatCafe.UI.Minigame
             analyticsEventParameters.Add("MinigameType", MinigameType.CatToy.ToString());
             _statsManager.SendEvent(TrackedEvent.Minigame, analyticsEventParameters);
             // The dummy cat is kept for 3.9s so the success animation plays while the minigame
-            // closes. The giveReward argument is not passed on, so the base runs with its default.
+            // closes. The giveReward argument is passed on to the base.
             Destroy(_dummyCat.gameObject, 3.9f);
 
-            base.ExitMinigame();
+            base.ExitMinigame(giveReward);
         }
 
         public void AddProgress(float amount)

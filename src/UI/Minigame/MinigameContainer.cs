@@ -316,6 +316,7 @@ namespace CatCafe.UI.Minigame
                     {
                         // In video mode the button waits for the ad to finish. The result is
                         // handled in _videoPlayer_OnFinish.
+                        _videoPlayer.OnFinish -= _videoPlayer_OnFinish;
                         _videoPlayer.OnFinish += _videoPlayer_OnFinish;
                     }
                     break;
@@ -391,6 +392,7 @@ namespace CatCafe.UI.Minigame
 
         public void CloseButtonClicked()
         {
+            _videoPlayer.OnFinish -= _videoPlayer_OnFinish;
             OnCloseButtonPressed();
         }
 

@@ -221,7 +221,7 @@ namespace CatCafe.UI.Minigame
                 rt.Release();
                 GameObject.Destroy(rt);
             }
-            base.ExitMinigame(true);
+            base.ExitMinigame(giveReward);
         }
     }
 }

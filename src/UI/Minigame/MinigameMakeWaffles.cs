@@ -269,7 +269,7 @@ namespace CatCafe.UI.Minigame
                 rt.Release();
                 Destroy(rt);
             }
-            base.ExitMinigame();
+            base.ExitMinigame(giveReward);
         }
         #endregion
 

@@ -217,9 +217,8 @@ namespace CatCafe.UI.Minigame
             Vector2 randPos = new Vector2(randX, randY);
 
             _catSkeleton.AnimationState.SetAnimation(0, "Run", true);
-            // Compares a local target with CatWindow's world x, so facing depends on how the two
-            // spaces line up.
-            _catSkeleton.Skeleton.FlipX = randPos.x >= CatWindow.position.x;
+            // Compares the local target with CatWindow's local x, so the cat faces where it runs.
+            _catSkeleton.Skeleton.FlipX = randPos.x >= CatWindow.localPosition.x;
 
             ResetShadow();
 

@@ -150,7 +150,10 @@ namespace CatCafe.UI.Minigame {
             else
             {
                 _brush = Resources.Load<Texture2D>("Sprites/Minigames/PawprintMinigame/brush");
-                _maskImage.sprite = Resources.Load<Sprite>("Sprites/Minigames/PawprintMinigame/Paw_Single");
+                if (typeToClean == CleaningMGType.Paws)
+                {
+                    _maskImage.sprite = Resources.Load<Sprite>("Sprites/Minigames/PawprintMinigame/Paw_Single");
+                }
             }
 
             _rt = _maskImage.transform as RectTransform;

@@ -36,8 +36,8 @@ namespace CatCafe.UI.ModalDialogue
 			_acceptButton = transform.SearchForNamedChild<Button>("AcceptButton");
 			_cancelButton = transform.SearchForNamedChild<Button>("CancelButton");
 
-			// Awake runs before the first OnEnable, so on first activation the buttons get these
-			// listeners plus the ones OnEnable adds.
+			// Awake runs before the first OnEnable, which removes these listeners before adding its
+			// own, so each button calls once.
 			_acceptButton.onClick.AddListener(AcceptModalDialogue);
 			_cancelButton.onClick.AddListener(CancelModalDialogue);
 		}
@@ -100,15 +100,16 @@ namespace CatCafe.UI.ModalDialogue
 			// dialog with its own callbacks.
 			gameObject.SetActive(false);
 
-			if (_onAcceptAction != null)
-			{
-				_onAcceptAction();
-			}
-
-			// Cleared after the callback, so a Show made from inside the callback has its new
-			// callbacks wiped here.
+			// Cleared before the callback, so a Show made from inside the callback keeps its new
+			// callbacks.
+			Action onAcceptAction = _onAcceptAction;
 			_onAcceptAction = null;
 			_onCancelAction = null;
+
+			if (onAcceptAction != null)
+			{
+				onAcceptAction();
+			}
 		}
 
 		/// <summary>
@@ -118,13 +119,14 @@ namespace CatCafe.UI.ModalDialogue
 		{
 			gameObject.SetActive(false);
 
-			if (_onCancelAction != null)
-			{
-				_onCancelAction();
-			}
-
+			Action onCancelAction = _onCancelAction;
 			_onAcceptAction = null;
 			_onCancelAction = null;
+
+			if (onCancelAction != null)
+			{
+				onCancelAction();
+			}
 		}
 
 		// Anytime modal dialogue window is closed it becomes deactivated, which is when we want to clean up our listeners
@@ -141,6 +143,8 @@ namespace CatCafe.UI.ModalDialogue
 				_cancelButton = transform.SearchForNamedChild<Button>("CancelButton");
 			}
 
+			_acceptButton.onClick.RemoveListener(AcceptModalDialogue);
+			_cancelButton.onClick.RemoveListener(CancelModalDialogue);
 			_acceptButton.onClick.AddListener(AcceptModalDialogue);
 			_cancelButton.onClick.AddListener(CancelModalDialogue);
 		}

@@ -79,8 +79,7 @@ namespace CatCafe.UI.Panel
 
         void HandleHeartsModified(TransactionReceiptInstance receipt)
         {
-            // Unlike ApplyDeliveryInstanceModifiedFeedback, items are not null-checked, so a null
-            // entry throws here.
+            // As in ApplyDeliveryInstanceModifiedFeedback, null entries are skipped.
             DeliveryInstance[] newDeliveryInstancesModified = _worldManager.GetAllEarnedDeliveries().ToArray();
 
             bool someEarnedDelivery = false;
@@ -90,6 +89,8 @@ namespace CatCafe.UI.Panel
             bool allDeliveriesNull = true;
             foreach (DeliveryInstance newDeliveryInstance in newDeliveryInstancesModified)
             {
+                if (newDeliveryInstance == null)
+                    continue;
                 allDeliveriesNull = false;
                 // An openable delivery wins over every other state and stops the scan.
                 if (newDeliveryInstance.IsOpenable)

@@ -53,6 +53,7 @@ namespace CatCafe.UI
                 _recycleImage.transform.DOKill();
 
                 var seq = DOTween.Sequence();
+                seq.SetTarget(_recycleImage.transform);
                 seq.Append(_recycleImage.transform.DOLocalMove(_hiddenOffset, _animationSpeed).SetEase(Ease.InOutSine));
                 seq.OnComplete(() =>
                 {
@@ -73,6 +74,7 @@ namespace CatCafe.UI
             _recycleImage.transform.DOKill();
 
             var seq = DOTween.Sequence();
+            seq.SetTarget(_recycleImage.transform);
             seq.Append(_recycleImage.transform.DOLocalMove(Vector3.zero, _animationSpeed).SetEase(Ease.InOutSine));
             seq.OnComplete(() =>
             {

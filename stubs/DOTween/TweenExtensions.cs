@@ -50,6 +50,12 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null && t.active) t.target = target;
+            return t;
+        }
+
         public static T SetEase<T>(this T t, Ease ease) where T : Tween
         {
             if (t != null && t.active) t.easeType = ease;

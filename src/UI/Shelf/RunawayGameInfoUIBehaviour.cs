@@ -260,7 +260,7 @@ namespace CatCafe.UI.Shelf
 		public IEnumerator AnimateIn()
 		{
 			_audioManager.PlaySFX(AudioEvent.SlideInLong);
-			transform.localPosition = new Vector2(transform.position.x, OffScreenPosition);
+			transform.localPosition = new Vector2(transform.localPosition.x, OffScreenPosition);
 			yield return transform.DOLocalMove(new Vector2(transform.localPosition.x, OnScreenPosition), 0.3f);
 		}
 	}

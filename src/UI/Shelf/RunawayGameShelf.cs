@@ -214,7 +214,7 @@ namespace CatCafe.UI.Shelf
 		{
 			// Starts below the screen at OffScreenPosition (default -300) before sliding up over
 			// 0.5 seconds.
-			transform.localPosition = new Vector2(transform.position.x, OffScreenPosition);
+			transform.localPosition = new Vector2(transform.localPosition.x, OffScreenPosition);
 			yield return transform.DOLocalMove(new Vector2(transform.localPosition.x, OnScreenPosition), 0.5f).SetEase(Ease.OutCirc); ;
 		}
 

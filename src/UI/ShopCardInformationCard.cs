@@ -169,6 +169,8 @@ namespace CatCafe.UI
 		private Vector3 _originScale;
 		private Vector2 _imageOriginAnchoredPosition;
 		private Vector2 _imageOriginSizeDelta;
+		private Sequence _sequence;
+		private bool _isAnimatingOut;
 		#endregion
 		#region InjectionProperties
 		private DataManager _dataManager;
@@ -280,6 +282,15 @@ namespace CatCafe.UI
 			gameObject.SetActive(true);
 			ShowItemImage(true);
 			StopAllCoroutines();
+			if (_sequence != null)
+			{
+				_sequence.Kill();
+			}
+			if (_isAnimatingOut)
+			{
+				_isAnimatingOut = false;
+				MatchOrigin();
+			}
 			StartCoroutine(DoAnimateIn());
 		}
 
@@ -904,6 +915,7 @@ namespace CatCafe.UI
 			HideElements();
 
 			Sequence sequence = DOTween.Sequence();
+			_sequence = sequence;
 			sequence.Append(_sizeAndScaleTransform.DOSizeDelta(_originSizeDelta, AnimateInTime));
 			sequence.Join(_sizeAndScaleTransform.DOScale(_originScale, AnimateInTime).SetEase(Ease.InCubic));
 			sequence.Join(transform.DOMoveX(_originPosition.x, AnimateInTime).SetEase(Ease.InCubic));
@@ -939,7 +951,9 @@ namespace CatCafe.UI
 			RectTransform card = staticCard.Card.transform as RectTransform;
 			RectTransform cardParent = card.parent as RectTransform;
 
+			_isAnimatingOut = true;
 			Sequence sequence = DOTween.Sequence();
+			_sequence = sequence;
 			sequence.Append(_sizeAndScaleTransform.DOSizeDelta(card.sizeDelta, AnimateInTime));
 			sequence.Join(_sizeAndScaleTransform.DOScale(cardParent.localScale, AnimateInTime).SetEase(Ease.OutCubic));
 			sequence.Join(transform.DOMoveX(card.position.x, AnimateInTime).SetEase(Ease.OutSine));
@@ -971,6 +985,7 @@ namespace CatCafe.UI
 			// the next DoAnimateIn captures the designed size and position as its origin instead
 			// of the shrunken item's.
 			MatchOrigin();
+			_isAnimatingOut = false;
 			// Deactivating stops this object's coroutines; Hide reactivates first so this
 			// coroutine can run even if the card was already hidden.
 			gameObject.SetActive(false);

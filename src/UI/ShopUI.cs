@@ -210,8 +210,8 @@ namespace CatCafe.UI
                 }
 
                 // Timed offers always show their title and a countdown to DayCreated +
-                // OfferDuration. A null TimedShopPackInstance is only logged, and the next line
-                // then dereferences it.
+                // OfferDuration. A null TimedShopPackInstance is only logged, and that row then
+                // gets no countdown.
                 if (card is ShopCardComplex)
                 {
                     row.IsTitleVisible = true;
@@ -221,10 +221,12 @@ namespace CatCafe.UI
                     {
                         Debug.Log("timedCard.TimedShopPackInstance is null");
                     }
+                    else
+                    {
+                        DateTime expirationTime = timedCard.TimedShopPackInstance.DayCreated + card.OfferDuration;
 
-                    DateTime expirationTime = timedCard.TimedShopPackInstance.DayCreated + card.OfferDuration;
-
-                    row.AddTimer(expirationTime);
+                        row.AddTimer(expirationTime);
+                    }
                 }
 
                 //add "Available In" timer if pack is customisation or an item

@@ -39,8 +39,8 @@ namespace CatCafe.UI.ToolTip
 
             // Assumes the tooltip is a PersonalityTooltip when LevelTooltip is set; another type
             // gives a null and throws here.
-            if(LevelTooltip)
-                (TargetTooltip as PersonalityTooltip).LevelTooltip = true;
+            if(LevelTooltip || TargetTooltip is PersonalityTooltip)
+                (TargetTooltip as PersonalityTooltip).LevelTooltip = LevelTooltip;
 
             Vector2 tooltipPos = (Vector2)transform.position + TooltipOffset;
             // Position is this object's position plus the offset, shown above the named blocker

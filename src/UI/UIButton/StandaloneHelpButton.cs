@@ -21,8 +21,8 @@ namespace CatCafe.UI.UIButton
 
 		public void SetHidden(bool hidden)
 		{
-			// The parameter goes to SetActive as is, so true makes the button visible.
-			gameObject.SetActive(hidden);
+			// The parameter is inverted for SetActive, so true hides the button.
+			gameObject.SetActive(!hidden);
 		}
 	}
 }

@@ -45,9 +45,9 @@ namespace CatCafe.UIControllers
 
         void OnDestroy()
         {
-            // Only the earned event is unsubscribed here; the free-delivery subscription from
-            // Initialise stays attached.
+            // Both subscriptions from Initialise are removed here.
             _deliveryManager.OnEarnedDeliveryOpened -= _deliveryManager_OnDeliveryOpened;
+            _deliveryManager.OnFreeDeliveryOpened -= _deliveryManager_OnDeliveryOpened;
         }
 
         public override void ShowMenu()

@@ -173,7 +173,7 @@ namespace CatCafe.UIControllers
 		/// </summary>
 		public void TriggerCloseOfCurrentDialogue(bool accepted)
 		{
-			if (_currentModalPanel == null)
+			if (_currentModalPanel == null || !currentlyShowing)
 				return;
 
 			// Does nothing while the panel is inactive, so repeated closes after it has hidden are
@@ -190,7 +190,7 @@ namespace CatCafe.UIControllers
         /// </summary>
         public void TriggerCloseOfCurrentDialogue()
         {
-            if (_currentModalPanel == null)
+            if (_currentModalPanel == null || !currentlyShowing)
                 return;
 
             if (_currentModalPanel.isActiveAndEnabled)

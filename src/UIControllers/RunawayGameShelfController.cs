@@ -108,7 +108,14 @@ namespace CatCafe.UIControllers
         public override void HideMenu()
         {
             base.HideMenu();
-            _gameInfoPanel.HideMenu();
+            if (_currentlyActiveGame != null)
+            {
+                HideGame();
+            }
+            else
+            {
+                _gameInfoPanel.HideMenu();
+            }
         }
 
         protected override bool HandleOnBackButton()

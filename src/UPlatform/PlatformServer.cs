@@ -135,11 +135,12 @@ namespace UPlatform
             {
                 // When the constructor asked for the local game first but there is no cache, the
                 // server is tried once. The flag is cleared first so the call cannot loop.
-                // Execution then carries on, so the delegate also receives a 42 result.
+                // Execution then stops, so the delegate receives only that call's result.
                 if (_loadLocalGameFirst)
                 {
                     _loadLocalGameFirst = false;
                     GetUser(userDelegate);
+                    return;
                 }
                 UserData<GameData, TPublicData> data = new UserData<GameData, TPublicData>(userDelegate);
                 data.errors.Add(42);
@@ -524,10 +525,10 @@ namespace UPlatform
             if(UseOnlineMode()) {
                 PostSpendHC(spendHC, transactionDelegate);
             } else {
-                // The cost is already negated, and the other overload negates it again, so the
-                // queued entry has a negated cost, unlike the online post. last_transaction is
+                // The original cost is passed, and the other overload negates it, so the
+                // queued entry has the same cost as the online post. last_transaction is
                 // dropped when queued.
-                SpendHC(item, -cost, quantity, transactionDelegate);
+                SpendHC(item, cost, quantity, transactionDelegate);
             }
         }
 

@@ -52,16 +52,27 @@ namespace UPlatform
                 String responseJSONString = responseMessage.Data;
                 // Populates fields in place, so any values missing from the response keep their
                 // constructor defaults.
-                JsonConvert.PopulateObject(responseJSONString, this);
-                new ReturnedDataSerialiser(true).Serialise(responseJSONString, cacheFileName);
-                // Reserialised so that callers can load the world from JSON through
-                // WorldInstance.FromJson.
-                userGameBucketsJson = JsonConvert.SerializeObject(userGameBuckets);
+                try
+                {
+                    JsonConvert.PopulateObject(responseJSONString, this);
+                    new ReturnedDataSerialiser(true).Serialise(responseJSONString, cacheFileName);
+                    // Reserialised so that callers can load the world from JSON through
+                    // WorldInstance.FromJson.
+                    userGameBucketsJson = JsonConvert.SerializeObject(userGameBuckets);
+                }
+                catch (JsonReaderException)
+                {
+                    errors.Add(40);
+                }
+                catch (JsonSerializationException)
+                {
+                    errors.Add(40);
+                }
             }
 
             if (_localCacheVersion != null)
             {
-                // If the cached copy has no userGame, userDelegate is never called.
+                // If the cached copy has no userGame, the server data is passed on.
                 if (_localCacheVersion.userGame != null)
                 {
                     //The save file the user has is greater than or equal to the one we just got from the server, so we just let the user
@@ -75,6 +86,10 @@ namespace UPlatform
                     {
                         userDelegate(this);
                     }
+                }
+                else
+                {
+                    userDelegate(this);
                 }
             }
             else

@@ -63,6 +63,8 @@ namespace CatCafe.UI.Minigame
             if (Input.GetKeyDown(KeyCode.Mouse0))
             {   
                 _isDragging = true;
+                // A new press measures from where it lands.
+                _lastLocation = mousePos;
                 if(_startPattingCoroutine != null)
                 {   
                     // A new press cancels any pending start so only one is queued.
@@ -98,8 +100,7 @@ namespace CatCafe.UI.Minigame
                 }
             }
 
-            // Tracked every frame, so the first frame of a press measures from the previous
-            // position.
+            // Tracked every frame; a new press measures from where it lands.
             _lastLocation = mousePos;
         }
 

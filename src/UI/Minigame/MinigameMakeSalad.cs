@@ -213,8 +213,8 @@ namespace CatCafe.UI.Minigame
         Destroy(rt);
       }
 
-      // The reward flag passed in is ignored; the base always gets true.
-      base.ExitMinigame(true);
+      // The reward flag is passed on to the base.
+      base.ExitMinigame(giveReward);
     }
 
     /// <summary>

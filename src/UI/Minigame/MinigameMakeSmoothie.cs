@@ -328,7 +328,7 @@ namespace CatCafe.UI.Minigame
                 Destroy(rt);
             }
 
-            base.ExitMinigame();
+            base.ExitMinigame(giveReward);
         }
 
         #endregion

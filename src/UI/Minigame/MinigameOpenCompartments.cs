@@ -130,8 +130,16 @@ namespace CatCafe.UI.Minigame
 
         public override void ExitMinigame(bool giveReward = true)
         {
-            // This skips the base exit and its reward handling and simply destroys the minigame.
-            _minigameManager.DestroyMinigame();
+            // This skips the base exit and simply destroys the minigame, passing the reward flag on.
+            _minigameManager.DestroyMinigame(giveReward);
+        }
+
+        private void OnDestroy()
+        {
+            // The container outlives this minigame, so the next session does not run these too.
+            if (MGContainer == null) return;
+            MGContainer.OnVideoButtonPressed -= OnVideoButtonPressedHandler;
+            MGContainer.OnCloseButtonPressed -= OnCloseButtonPressedHandler;
         }
 
         private void OnCompartmentOpenedHandler(int index)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CatCafe.AI;
+using CatCafe.Animators;
 using CatCafe.Data;
 using CatCafe.Enums;
 using CatCafe.Instances;
@@ -206,6 +207,47 @@ namespace CatCafe.Tests
                 SceneManager.LoadScene(Host.Start.MainScene);
                 MainScene.RunUntil(() => Object.FindObjectOfType<StartableManager>()?.IsGameStarted() == true, "the game start");
                 Assert.True(Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<MiniInteractionManager>().MiniInteractionsEnabled);
+            }
+        }
+
+        [Fact]
+        public void AnIdleCatPlaysItsStretchBetweenIdles()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = OpenStartingCat(scene);
+                Tap(LevelUp);
+                var animator = (CatAnimator)cat.Behaviour.AI.Animator;
+
+                // Standing idle, the cat stretches now and then and goes back to its idle.
+                animator.SetMode(AnimationMode.Idle);
+                var played = new HashSet<string>();
+                for (int i = 0; i < 8 * 30; i++)
+                {
+                    EngineStandIn.RunFrame();
+                    played.Add(animator.SkeletonAnimation.AnimationName);
+                }
+                Assert.Contains("Stretch", played);
+                Assert.Equal("Idle", animator.SkeletonAnimation.AnimationName);
+            }
+        }
+
+        [Fact]
+        public void ACatScratchingThePostDoesNotBlink()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = OpenStartingCat(scene);
+                Tap(LevelUp);
+                var animator = (CatAnimator)cat.Behaviour.AI.Animator;
+                Spine.AnimationState state = animator.SkeletonAnimation.AnimationState;
+
+                // The scratching pose is one with no blink: no blink starts while the cat holds it.
+                animator.SetMode(AnimationMode.Scratching);
+                Spine.TrackEntry blink = state.GetCurrent(1);
+                EngineStandIn.RunSeconds(10f);
+                Assert.Equal("INT_Scratch_Pole", animator.SkeletonAnimation.AnimationName);
+                Assert.Same(blink, state.GetCurrent(1));
             }
         }
     }

@@ -111,5 +111,49 @@ namespace CatCafe.Tests
                 MainScene.RunUntil(() => !world.GetAllCustomersInWorld().Contains(customer), "the customer gone");
             }
         }
+
+        [Fact]
+        public void AWaitingCustomerOutsideTheWaitingAreaWalksBackToIt()
+        {
+            using (var scene = new MainScene())
+            {
+                CustomerInstance customer = ArrivingCustomer(scene);
+                var ai = (CatCafe.AI.CustomerAI)customer.Behaviour.AI;
+                MainScene.RunUntil(() => ai.CurrentAction == CatCafe.Enums.CustomerAction.WaitForService, "the customer waiting");
+                var bounds = scene.Resolve<WaitingAreaBounds>();
+                // The customer stands at the door, out of the waiting area, when it next decides what to do.
+                customer.Behaviour.transform.position = scene.Resolve<NavigationManager>().GetDoorPosition();
+                Assert.False(bounds.IsPointInBounds(customer.Behaviour.transform.position));
+                ai.CurrentAction = CatCafe.Enums.CustomerAction.Unsure;
+                EngineStandIn.RunFrames(2);
+                Assert.Equal(CatCafe.Enums.CustomerAction.MoveToWaitingArea, ai.CurrentAction);
+
+                MainScene.RunUntil(() => ai.CurrentAction == CatCafe.Enums.CustomerAction.WaitForService, "the customer waiting again");
+                Assert.True(bounds.IsPointInBounds(customer.Behaviour.transform.position));
+            }
+        }
+
+        [Fact]
+        public void AVIPWhoseSessionEndsWhileAwayPaysInHeartsAndLeaves()
+        {
+            using (var scene = new MainScene())
+            {
+                var world = scene.Resolve<WorldManager>();
+                scene.Resolve<VIPManager>().QueueVIPArrival(scene.Resolve<DataManager>().VIPCustomerDB.GetByID("VIP_001"));
+                var vip = Assert.IsType<VIPCustomerInstance>(ArrivingCustomer(scene));
+                MainScene.RunUntil(() => ((CatCafe.AI.CustomerAI)vip.Behaviour.AI).CurrentAction == CatCafe.Enums.CustomerAction.WaitForService, "the VIP waiting");
+                scene.Resolve<InteractionManager>().CreateNewCatInteraction(vip, world.GetCatForItemID("CAT_003"));
+                EngineStandIn.RunFrames(30);
+
+                // The app goes to the background and comes back once the session has ended.
+                EngineStandIn.Pause(true);
+                world.GetScheduleInstance().TimeCheated += System.TimeSpan.FromMinutes(5);
+                EngineStandIn.Pause(false);
+
+                string name = scene.Resolve<CustomerManager>().GetCustomerName(vip);
+                Assert.Contains(world.GetAllCollectables(), c => c.Currency == CatCafe.Enums.Currency.Hearts && c.CustomerName == name);
+                Assert.DoesNotContain(vip, world.GetAllCustomersInWorld());
+            }
+        }
     }
 }

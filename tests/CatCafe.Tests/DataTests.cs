@@ -81,6 +81,19 @@ namespace CatCafe.Tests
             Assert.Equal(goalTypes.OrderBy(t => t == GoalType.AllComplete), goalTypes);
         }
 
+        [Fact]
+        public void AManifestLanguageFileThatFailsToLoadKeepsTheBuiltInStrings()
+        {
+            DataManager data = CreateDataManager();
+            // The manifest names an English table, but no such file was downloaded.
+            data.DLCManifestItems.SetItems(new List<ManifestItemData> { new ManifestItemData { file = "English", type = "json" } });
+
+            data.LoadDLCStringsIfExistsInManifest();
+
+            Assert.Contains("GDPR_PRIVACY_POLICY_TITLE", data.LocalisedStrings.Keys);
+            Assert.Contains("GDPR_PRIVACY_POLICY_TITLE", data.LocalisedStringsFallback.Keys);
+        }
+
         private static void AssertRewardExists(DataManager data, string reward)
         {
             string id = reward.Split(':')[0];

@@ -156,6 +156,45 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void ChairDroppedOnAFreeSpotInTheBottomStripStaysThere()
+        {
+            using (MainScene scene = OpenTray(0))
+            {
+                WorldManager world = scene.Resolve<WorldManager>();
+                TakeOut("FURN_002");
+                string chair = Newest(world, out FurnitureInstance instance);
+
+                // The camera panned up shows the café's front row inside the strip at the bottom
+                // of the screen, where a drop with nowhere to go removes a piece.
+                Run("drag Main Camera/CameraPanner 0,-600");
+                Vector2 from = Camera.main.WorldToScreenPoint(instance.Behaviour.transform.position);
+                Move(chair, "0," + (int)(150f - from.y));
+
+                // The floor is free there, so the chair is laid there and kept.
+                Assert.Contains(instance, world.GetAllFurnitureInWorld());
+                Assert.True(instance.IsPlaced);
+                Assert.Equal(0, world.GetFurnitureQuantityStoredForID("FURN_002"));
+                Assert.InRange(Camera.main.WorldToScreenPoint(instance.Behaviour.transform.position).y, 0f, 180f);
+            }
+        }
+
+        [Fact]
+        public void ClosingTheTrayHidesTheFloorGrid()
+        {
+            using (MainScene scene = OpenTray(0))
+            {
+                // A piece taken out of the tray shows the floor's grid while furniture is arranged.
+                TakeOut("FURN_002");
+                Assert.NotEmpty(Object.FindObjectsOfType<CellBehaviour>());
+
+                // The menu bar's button pressed again closes the tray and leaves furniture mode.
+                Run("MainUI/MenuPanelCanvas/MenuBar/MenuBarPanel/FurnitureInventoryButton");
+                Assert.False(scene.Resolve<FurnitureManager>().IsFurnitureModeActive());
+                Assert.Empty(Object.FindObjectsOfType<CellBehaviour>());
+            }
+        }
+
+        [Fact]
         public void TappedCollectibleFliesToItsBarAndIsCounted()
         {
             using (var scene = new MainScene())

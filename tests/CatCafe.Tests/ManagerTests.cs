@@ -211,5 +211,26 @@ namespace CatCafe.Tests
                 Assert.Empty(notifications.ScheduledNotifications);
             }
         }
+
+        [Fact]
+        public void AtTheTopLevelLeftoverExperienceAddsNothingToTheLevel()
+        {
+            using (var scene = new MainScene())
+            {
+                InventoryManager inventory = scene.Resolve<InventoryManager>();
+                InventoryInstance player = scene.Resolve<WorldManager>().GetInventory();
+
+                // Each level's experience and a little more, up to the last level, which is
+                // reached with some experience left over.
+                while (inventory.GetXPRequiredForNextLevel() > 0)
+                {
+                    inventory.ModifyCurrency(Currency.XP, inventory.GetXPRequiredForNextLevel() + 10);
+                }
+
+                Assert.Equal(scene.Resolve<DataManager>().PlayerLevelDB.Items.Count(), player.Level);
+                Assert.True(player.XP > 0);
+                Assert.Equal(player.Level, inventory.GetPlayerLevel());
+            }
+        }
     }
 }

@@ -164,5 +164,48 @@ namespace CatCafe.Tests
                 Assert.Equal(0.5f, chest.CurrentProgress);
             }
         }
+
+        [Fact]
+        public void ASecondCompartmentGameRunsOnlyItsOwnVideoAndClose()
+        {
+            using (var scene = new MainScene())
+            {
+                var minigames = scene.Resolve<MinigameManager>();
+                var inventory = scene.Resolve<InventoryManager>();
+                const string extraUI = "MainUI/WindowsCanvas/MinigameContainer/VideoMinigameExtraUI/";
+                MinigameOpenCompartments chest = null;
+                string compartments = null;
+                // The first game is closed after its free compartment, with the video offered and not watched.
+                for (int game = 0; game < 2; game++)
+                {
+                    if (game == 1)
+                    {
+                        Assert.True(EngineStandIn.Click(extraUI + "ContinueButtonHolder"));
+                        Frames(400);
+                    }
+                    minigames.StartOpenCompartmentsMinigame();
+                    Frames(2);
+                    Assert.True(EngineStandIn.Click(EngineStandIn.PathOf(Object.FindObjectOfType<MinigameInitiator>().transform)));
+                    Frames(90);
+                    chest = Object.FindObjectOfType<MinigameOpenCompartments>();
+                    compartments = EngineStandIn.PathOf(chest.transform.Find("ChestHolder")) + "/Compartment";
+                    EngineStandIn.Click(compartments + "0");
+                    Frames(90);
+                }
+
+                // In the second game one video allows one more compartment, and the close rewards once.
+                Assert.True(EngineStandIn.Click(extraUI + "VideoButtonHolder"));
+                Frames(90);
+                EngineStandIn.Click(compartments + "1");
+                Frames(90);
+                EngineStandIn.Click(compartments + "2");
+                Frames(300);
+                Assert.Equal(0.5f, chest.CurrentProgress);
+                long coins = inventory.GetCurrency(Currency.HC) + chest.MinigameReward;
+                Assert.True(EngineStandIn.Click(extraUI + "ContinueButtonHolder"));
+                Frames(400);
+                Assert.Equal(coins, inventory.GetCurrency(Currency.HC));
+            }
+        }
     }
 }

@@ -19,16 +19,8 @@ namespace CatCafe.Tests
         [Fact]
         public void LoginDialogButtonsRunOnlyTheirOwnCallbackOnceAndClose()
         {
-            var root = new GameObject("LoginDialog");
-            foreach (var (name, type) in new[] { ("ErrorBackground", typeof(Image)), ("ModalBackground", typeof(Image)),
-                ("Title", typeof(Text)), ("Description", typeof(Text)), ("AcceptButton", typeof(Button)), ("CancelButton", typeof(Button)) })
-            {
-                var child = new GameObject(name);
-                child.AddComponent(type);
-                child.transform.SetParent(root.transform);
-            }
-            // Active when added: Awake and OnEnable both wire the buttons.
-            var dialog = root.AddComponent<ModalDialogueLoginScreen>();
+            var dialog = LoginDialog();
+            GameObject root = dialog.gameObject;
             int accepted = 0, cancelled = 0;
 
             dialog.Show("Title", "Text", () => accepted++, () => cancelled++, true, false);
@@ -41,6 +33,38 @@ namespace CatCafe.Tests
             Assert.True(root.transform.Find("ErrorBackground").gameObject.activeSelf);
             Assert.True(EngineStandIn.Click("LoginDialog/CancelButton"));
             Assert.Equal((1, 1), (accepted, cancelled));
+        }
+
+        [Fact]
+        public void AnAcceptThatShowsTheLoginDialogAgainLeavesItOpenWithTheNewCallback()
+        {
+            var dialog = LoginDialog();
+            GameObject root = dialog.gameObject;
+            int retried = 0;
+
+            // A retry that fails again shows the dialog once more from inside the accept.
+            dialog.Show("Error", "Retry?", () => dialog.Show("Error", "Retry?", () => retried++, false, true), false, true);
+            Assert.True(EngineStandIn.Click("LoginDialog/AcceptButton"));
+            Assert.True(root.activeSelf);
+            Assert.Equal(0, retried);
+
+            Assert.True(EngineStandIn.Click("LoginDialog/AcceptButton"));
+            Assert.Equal(1, retried);
+            Assert.False(root.activeSelf);
+        }
+
+        static ModalDialogueLoginScreen LoginDialog()
+        {
+            var root = new GameObject("LoginDialog");
+            foreach (var (name, type) in new[] { ("ErrorBackground", typeof(Image)), ("ModalBackground", typeof(Image)),
+                ("Title", typeof(Text)), ("Description", typeof(Text)), ("AcceptButton", typeof(Button)), ("CancelButton", typeof(Button)) })
+            {
+                var child = new GameObject(name);
+                child.AddComponent(type);
+                child.transform.SetParent(root.transform);
+            }
+            // Active when added: Awake and OnEnable both wire the buttons.
+            return root.AddComponent<ModalDialogueLoginScreen>();
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using CatCafe.Data;
+using Newtonsoft.Json;
 using PlatformServerStandIn;
 using UnityEngine;
 using UPlatform;
@@ -88,6 +90,40 @@ namespace CatCafe.Tests
             Assert.Contains((int)CommonErrorCodes.NoConnection, cached.errors);
             Assert.False(cached.HasErrors(true));
             Assert.Equal(9, cached.userGameBuckets.coins);
+        }
+
+        [Fact]
+        public void ACachedCopyWithoutAGameStillGetsTheServerAnswer()
+        {
+            var client = LoggedIn("guest-D");
+            Assert.False(GetUser(client).HasErrors());
+
+            // The cached copy left without its game record.
+            new ReturnedDataSerialiser(true).Serialise("{\"userGame\":null}", Constants.CacheFileNames["USER_DATA"]);
+
+            var user = GetUser(client);
+            Assert.False(user.HasErrors());
+            Assert.NotEqual(0u, user.userGame.id);
+        }
+
+        [Fact]
+        public void ASpendWhileOfflineIsQueuedWithTheCostTheServerWouldGet()
+        {
+            var client = LoggedIn("guest-E");
+            Application.internetReachability = NetworkReachability.NotReachable;
+            try
+            {
+                var spent = Await<HCTransactionData>(done => client.SpendHC("ITEM", 5, 1, 3, d => done(d)));
+                Assert.Contains((int)CommonErrorCodes.NoConnection, spent.errors);
+            }
+            finally
+            {
+                Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            }
+
+            string queued = new ReturnedDataSerialiser(true).Deserialise(Constants.CacheFileNames["SPEND_HC"]);
+            var entry = Assert.Single(JsonConvert.DeserializeObject<List<SpendHC>>(queued));
+            Assert.Equal(-5, entry.cost);
         }
 
         PlatformServer<SavedWorld, CatCafePublicData> LoggedIn(string accountId)

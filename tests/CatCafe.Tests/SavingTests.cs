@@ -165,6 +165,25 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void ADialoguesButtonTappedAgainWhileItClosesAnswersOnlyOnce()
+        {
+            using (var scene = new MainScene())
+            {
+                int answers = 0;
+                scene.Resolve<ModalDialogueManager>().CreateNotificationDialogue("title", "description", false, accepted => answers++);
+                MainScene.RunUntil(() => GameObject.Find(NotificationDialogue) != null, "the dialogue");
+
+                Assert.True(EngineStandIn.Click(NotificationDialogue + "/Confirm"));
+                // The panel is still animating out when the second tap lands.
+                Assert.True(EngineStandIn.Click(NotificationDialogue + "/Confirm"));
+                EngineStandIn.RunSeconds(1);
+
+                Assert.Equal(1, answers);
+                Assert.Null(GameObject.Find(NotificationDialogue));
+            }
+        }
+
+        [Fact]
         public void AnErrorDialoguesRestartGoesThroughTheLoginSceneBackIntoTheGame()
         {
             using (var scene = new MainScene())
@@ -173,6 +192,28 @@ namespace CatCafe.Tests
                 scene.Resolve<GameLoadManager>().Restart();
                 MainScene.RunUntil(() => SceneManager.GetSceneByName(Host.Start.LoginScene).isLoaded, "the login scene");
                 MainScene.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameManager>()?.GetComponent<StartableManager>().IsGameStarted() == true, "the game again");
+            }
+        }
+
+        [Fact]
+        public void ALoadAnsweredWithAMaintenanceFlagAndNoErrorCodeShowsTheReloadDialogue()
+        {
+            using (var scene = new MainScene())
+            {
+                // The game stops saving its own record; the server's record moves on to a newer
+                // save in maintenance, whose replies carry no error code.
+                scene.Resolve<PersistenceManager>().StopSaveLoop();
+                MainScene.RunUntilAnswered();
+                UserGame<CatCafePublicData> current = scene.Resolve<PlayerAccountManager>().UserGameData;
+                var record = new UserGame<CatCafePublicData> { id = current.id, save_seq = current.save_seq, maintenance = true };
+                bool stored = false;
+                scene.Resolve<PlatformServer<WorldInstance, CatCafePublicData>>().SaveUser(null, record, (string)null, reply => stored = true);
+                MainScene.RunUntil(() => stored, "the record stored");
+
+                scene.Resolve<PersistenceManager>().LoadGame();
+                MainScene.RunUntil(() => GameObject.Find(ErrorDialogue) != null, "the error dialogue");
+                // The restart dialogue, not the one for an unexpected error.
+                Assert.Equal("Reload needed", GameObject.Find(ErrorDialogue + "/Title").GetComponent<Text>().text);
             }
         }
 

@@ -68,6 +68,29 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void AFullCafeSnapshotOfACafeNarrowerThanTheScreenIsSaved()
+        {
+            using (var scene = new MainScene())
+            {
+                // A cafe four units wide, left of the middle: one frame shows all of it, and its right edge is inside the screen.
+                var bounds = (RectTransform)scene.Resolve<CatCafe.CameraControl.CameraBounds>().transform;
+                bounds.sizeDelta = new Vector2(4f, bounds.sizeDelta.y);
+                bounds.position = new Vector3(-1f, bounds.position.y, bounds.position.z);
+                scene.Resolve<WorldManager>().GetInventory().Level = 3;
+                scene.Resolve<InventoryManager>().OnPlayerLevelUp(3);
+                MainScene.RunUntil(() => GameObject.Find(SnapshotButton) != null, "the snapshot button");
+
+                MainScene.Command(SnapshotButton);
+                MainScene.RunUntil(() => SceneManager.GetSceneByName("SnapshotModeUI").isLoaded && GameObject.Find(Buttons + "ShutterButton") != null, "snapshot mode");
+                // The large camera takes its full-cafe picture as it is chosen.
+                MainScene.Command(Buttons + "LargeCameraButton");
+                EngineStandIn.RunFrames(30);
+                Assert.True(File.Exists(Path.Combine(_dataPath, "MyCatCafe.png")));
+                Assert.NotNull(GameObject.Find(ShareDialogue));
+            }
+        }
+
+        [Fact]
         public void ACatServingACustomerMatchesThePhotoGoalOfACatWithACustomer()
         {
             using (var scene = new MainScene())

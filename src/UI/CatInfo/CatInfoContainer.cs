@@ -292,15 +292,15 @@ namespace CatCafe.UI.CatInfo
 				List<UpgradeItemProxy> itemRequirementsToUpgradeForCatInstance = _catManager.GetItemRequirementsToUpgradeForCatInstance(_catInstance);
 				// Walks the requirements from last to first, so the entries are created in reverse
 				// order under the same root.
-				for (int num = itemRequirementsToUpgradeForCatInstance.Count - 1; num >= 0; num--)
+				for (int reqIndex = itemRequirementsToUpgradeForCatInstance.Count - 1; reqIndex >= 0; reqIndex--)
 				{
 					CatLevelUpRequirement req = _reqFactory.Create(_reqContentsRoot, 0);
-					req.SetTooltip(_requirementTooltip, itemRequirementsToUpgradeForCatInstance[num]);
+					req.SetTooltip(_requirementTooltip, itemRequirementsToUpgradeForCatInstance[reqIndex]);
 					_reqList.Add(req);
-					string iD = itemRequirementsToUpgradeForCatInstance[num].id;
-					long itemAmount = inventory.GetItemAmount(iD);
-					long amount = itemRequirementsToUpgradeForCatInstance[num].amount;
-					req.SetItemRequirement(iD, itemAmount, amount);
+					string itemId = itemRequirementsToUpgradeForCatInstance[reqIndex].id;
+					long itemAmount = inventory.GetItemAmount(itemId);
+					long amount = itemRequirementsToUpgradeForCatInstance[reqIndex].amount;
+					req.SetItemRequirement(itemId, itemAmount, amount);
 					req.SetDetailView();
 				}
 			}
@@ -323,8 +323,8 @@ namespace CatCafe.UI.CatInfo
 			// the same frame. Clearing the list first stops references to objects that are being
 			// destroyed.
 			_reqList.Clear();
-			CatLevelUpRequirement[] componentsInChildren = GetComponentsInChildren<CatLevelUpRequirement>();
-			foreach (CatLevelUpRequirement catLevelUpRequirement in componentsInChildren)
+			CatLevelUpRequirement[] existingRequirements = GetComponentsInChildren<CatLevelUpRequirement>();
+			foreach (CatLevelUpRequirement catLevelUpRequirement in existingRequirements)
 			{
 				UnityEngine.Object.Destroy(catLevelUpRequirement.gameObject);
 			}
@@ -361,7 +361,7 @@ namespace CatCafe.UI.CatInfo
 			_infoScrollRect.verticalNormalizedPosition = 1f;
 			// Must be set before SetCatSkin and the display helpers, which all read _catInstance.
 			_catInstance = catInstance;
-			CatItemData byID = _dataManager.CatsDB.GetByID(catInstance.ItemID);
+			CatItemData catData = _dataManager.CatsDB.GetByID(catInstance.ItemID);
 			SetCatSkin(_catInstance);
 			SetCameraAndRenderTexture();
 			_topUpButtonCover.enabled = false;
@@ -374,15 +374,15 @@ namespace CatCafe.UI.CatInfo
 			SetPostUpgradeView(false);
 			if (_catInstance.Level > 0)
 			{
-				SetupPanelForOwnedCat(catInstance, byID);
+				SetupPanelForOwnedCat(catInstance, catData);
 			}
 			else
 			{
 				SetupPanelForAdoptCat();
 			}
-			_localizedBreed.SetKeyAndUpdate(byID.Species);
-			_localizedCoat.SetKeyAndUpdate(byID.HairType);
-			_localizedRarity.SetKeyAndUpdate(_resourceManager.GetLocalizationKeyFromRarity(byID.Rarity));
+			_localizedBreed.SetKeyAndUpdate(catData.Species);
+			_localizedCoat.SetKeyAndUpdate(catData.HairType);
+			_localizedRarity.SetKeyAndUpdate(_resourceManager.GetLocalizationKeyFromRarity(catData.Rarity));
 			// Close guidance only appears for early players (level above 0 and at most 3.5, the
 			// same value as CloseGuidanceLevel) and only when this cat cannot be upgraded. It is
 			// shown after a 0.5 s delay.
@@ -481,14 +481,14 @@ namespace CatCafe.UI.CatInfo
 				{
 					_upgradeConfirmationRoot.gameObject.SetActive(true);
 					CatItemData catItemData = _catInstance.Data as CatItemData;
-					string arg = _localizationManager.GetString("NURTURE_CONFIRMATION_FEEDBACK");
-					string arg2 = _localizationManager.GetString(catItemData.Name);
-					string arg3 = TimeManager.GetFriendlyTimeString(_catManager.GetMaxInteractionTimeForCatLevelAndRarity(_catInstance.Level, catItemData.Rarity));
-					string arg4 = _catManager.GetMaxHeartsEarnedForCatLevelAndRarity(_catInstance.Level, catItemData.Rarity).ToString();
+					string feedbackFormat = _localizationManager.GetString("NURTURE_CONFIRMATION_FEEDBACK");
+					string catName = _localizationManager.GetString(catItemData.Name);
+					string maxInteractionTime = TimeManager.GetFriendlyTimeString(_catManager.GetMaxInteractionTimeForCatLevelAndRarity(_catInstance.Level, catItemData.Rarity));
+					string maxHearts = _catManager.GetMaxHeartsEarnedForCatLevelAndRarity(_catInstance.Level, catItemData.Rarity).ToString();
 					// The localized format string takes three arguments: name, the maximum
 					// interaction time and the maximum hearts at the new level.
-					string text = string.Format(arg, arg2, arg3, arg4);
-					_upgradeConfirmationText.text = text;
+					string feedbackText = string.Format(feedbackFormat, catName, maxInteractionTime, maxHearts);
+					_upgradeConfirmationText.text = feedbackText;
 					FadeInSection(_upgradeConfirmationRoot, delay);
 				}
 				else
@@ -657,15 +657,15 @@ namespace CatCafe.UI.CatInfo
 				return;
 			}
 			SetDisplayLevelUpButton(true);
-			CatItemData byID = _dataManager.CatsDB.GetByID(_catInstance.ItemID);
+			CatItemData catData = _dataManager.CatsDB.GetByID(_catInstance.ItemID);
 			// The cost shown is for the next level, so level 4 shows the coins needed to reach
 			// level 5.
-			long num = _catManager.GetSCRequiredToUpgradeForRarityToLevel(byID.Rarity, _catInstance.Level + 1);
-			_levelUpCostValue.text = num.ToString("n0");
+			long levelUpCost = _catManager.GetSCRequiredToUpgradeForRarityToLevel(catData.Rarity, _catInstance.Level + 1);
+			_levelUpCostValue.text = levelUpCost.ToString("n0");
 			// The cover tracks only whether the items are held. Coin affordability only recolours
 			// the cost text, so CanLevelUp does not reflect missing coins.
 			_levelUpButtonCover.enabled = !_catManager.HasCatUpgradeItems(_catInstance);
-			if (_inventoryManager.CanAfford(Currency.SC, num))
+			if (_inventoryManager.CanAfford(Currency.SC, levelUpCost))
 			{
 				_levelUpCostValue.color = ColourReference.GetColour(ColourEnum.BrownColourText);
 			}
@@ -693,45 +693,45 @@ namespace CatCafe.UI.CatInfo
 			List<UpgradeItemProxy> itemRequirementsToUpgradeForCatInstance = _catManager.GetItemRequirementsToUpgradeForCatInstance(_catInstance);
 			// Reads exactly two requirement entries, so the requirement list for a cat between
 			// levels 1 and 9 must hold at least two items or this throws.
-			CatUpgradeItemData byID = _dataManager.CatUpgradeItemDB.GetByID(itemRequirementsToUpgradeForCatInstance[0].id);
-			CatUpgradeItemData byID2 = _dataManager.CatUpgradeItemDB.GetByID(itemRequirementsToUpgradeForCatInstance[1].id);
-			long catUpgradeItemQuantityForID = _inventoryManager.GetCatUpgradeItemQuantityForID(byID.ID);
-			long catUpgradeItemQuantityForID2 = _inventoryManager.GetCatUpgradeItemQuantityForID(byID2.ID);
+			CatUpgradeItemData firstItemData = _dataManager.CatUpgradeItemDB.GetByID(itemRequirementsToUpgradeForCatInstance[0].id);
+			CatUpgradeItemData secondItemData = _dataManager.CatUpgradeItemDB.GetByID(itemRequirementsToUpgradeForCatInstance[1].id);
+			long heldFirstItems = _inventoryManager.GetCatUpgradeItemQuantityForID(firstItemData.ID);
+			long heldSecondItems = _inventoryManager.GetCatUpgradeItemQuantityForID(secondItemData.ID);
 			// Missing counts are clamped at zero, so a surplus of one item never lowers the cost
 			// of the other. Example: need 5, hold 8 gives 0; need 4, hold 1 gives 3.
-			long num = itemRequirementsToUpgradeForCatInstance[0].amount - catUpgradeItemQuantityForID;
-			long num2 = itemRequirementsToUpgradeForCatInstance[1].amount - catUpgradeItemQuantityForID2;
-			if (num < 0)
+			long missingFirstItems = itemRequirementsToUpgradeForCatInstance[0].amount - heldFirstItems;
+			long missingSecondItems = itemRequirementsToUpgradeForCatInstance[1].amount - heldSecondItems;
+			if (missingFirstItems < 0)
 			{
-				num = 0L;
+				missingFirstItems = 0L;
 			}
-			if (num2 < 0)
+			if (missingSecondItems < 0)
 			{
-				num2 = 0L;
+				missingSecondItems = 0L;
 			}
-			long num3 = num + num2;
-			long num5;
-			long num4;
+			long totalMissingItems = missingFirstItems + missingSecondItems;
+			long firstItemsCost;
+			long secondItemsCost;
 			// Whether the shop stocks the first item decides the price source for both items. With
 			// 0 and 3 missing and a sale price of 20 on the second item, the cost shown is 60.
-			if (_shopManager.CheckShopContainsItem(byID.ID))
+			if (_shopManager.CheckShopContainsItem(firstItemData.ID))
 			{
-				num5 = num * byID.SalePrice;
-				num4 = num2 * byID2.SalePrice;
+				firstItemsCost = missingFirstItems * firstItemData.SalePrice;
+				secondItemsCost = missingSecondItems * secondItemData.SalePrice;
 			}
 			else
 			{
-				num5 = num * byID.BasePrice;
-				num4 = num2 * byID2.BasePrice;
+				firstItemsCost = missingFirstItems * firstItemData.BasePrice;
+				secondItemsCost = missingSecondItems * secondItemData.BasePrice;
 			}
-			long num6 = num5 + num4;
-			_topUpCostValue.text = num6.ToString("n0");
+			long topUpCost = firstItemsCost + secondItemsCost;
+			_topUpCostValue.text = topUpCost.ToString("n0");
 			_topUpCostValue.color = ColourReference.GetColour(ColourEnum.BrownColourText);
 			// When nothing is missing the button is covered and then hidden, so the cover state
 			// only matters if something re-shows the root without calling this method again.
-			if (num3 > 0)
+			if (totalMissingItems > 0)
 			{
-				if (_inventoryManager.CanAfford(Currency.SC, num6))
+				if (_inventoryManager.CanAfford(Currency.SC, topUpCost))
 				{
 					// If the price is affordable, the cover still appears when the player already
 					// holds the upgrade items. If it is unaffordable, the cover is turned off and
@@ -764,31 +764,31 @@ namespace CatCafe.UI.CatInfo
 		private void ChangeCat(int indexDelta)
 		{
 			List<CatInstance> allCats = _worldManager.GetAllCats();
-			List<CatItemData> list = new List<CatItemData>();
-			foreach (CatInstance item in allCats)
+			List<CatItemData> catDataList = new List<CatItemData>();
+			foreach (CatInstance cat in allCats)
 			{
-				list.Add(item.Data as CatItemData);
+				catDataList.Add(cat.Data as CatItemData);
 			}
-			List<CatItemData> list2 = _catManager.SortCatsForDisplay(list);
+			List<CatItemData> sortedCatData = _catManager.SortCatsForDisplay(catDataList);
 			// With a single cat there is nowhere to browse, so nothing changes.
-			if (list2.Count != 1)
+			if (sortedCatData.Count != 1)
 			{
-				CatItemData data = _catInstance.Data as CatItemData;
+				CatItemData currentCatData = _catInstance.Data as CatItemData;
 				// Moving past either end wraps around, so from index 0 going back lands on the
 				// last cat. If the current cat is not in the list, IndexOf returns -1, so +1 leads
 				// to the first cat and -1 wraps to the last.
-				int num = list2.IndexOf(data) + indexDelta;
-				if (num < 0)
+				int targetIndex = sortedCatData.IndexOf(currentCatData) + indexDelta;
+				if (targetIndex < 0)
 				{
-					num = list2.Count - 1;
+					targetIndex = sortedCatData.Count - 1;
 				}
-				else if (num > list2.Count - 1)
+				else if (targetIndex > sortedCatData.Count - 1)
 				{
-					num = 0;
+					targetIndex = 0;
 				}
-				string iD = list2[num].ID;
-				_catInstance = _worldManager.GetCatForItemID(iD);
-				string[] array = new string[7]
+				string targetItemId = sortedCatData[targetIndex].ID;
+				_catInstance = _worldManager.GetCatForItemID(targetItemId);
+				string[] idleAnimations = new string[7]
 				{
 					"Idle",
 					"Sit_Bottom",
@@ -799,7 +799,7 @@ namespace CatCafe.UI.CatInfo
 					"Sit_Idle"
 				};
 				// Each cat change picks a random idle-style pose for the portrait.
-				OpenPanel(_catInstance, array.RandomItem());
+				OpenPanel(_catInstance, idleAnimations.RandomItem());
 			}
 		}
 	}

@@ -191,8 +191,8 @@ namespace CatCafe.UI.Delivery
 			_catAnimation = _catAndCustomerRoot.SearchForNamedChild<SkeletonAnimation>("CatAnimation");
 			_customerAnimation = _catAndCustomerRoot.SearchForNamedChild<SkeletonAnimation>("CustomerAnimation");
 			_catAndCustomerCam = _catAndCustomerRoot.SearchForNamedChild<Camera>("CatCamera");
-			Transform transform = _infoArea.SearchForNamedChild("Timer");
-			_timerText = transform.SearchForNamedChild<Text>("TimerText");
+			Transform timerRoot = _infoArea.SearchForNamedChild("Timer");
+			_timerText = timerRoot.SearchForNamedChild<Text>("TimerText");
 			_bonusRibbon = _contents.SearchForNamedChild<Image>("Ribbon");
 		}
 
@@ -303,9 +303,9 @@ namespace CatCafe.UI.Delivery
 				collectibleBehaviour.gameObject.GetComponentInChildren<SpriteRenderer>().sortingLayerName = "UIFrontEffects";
 				collectibleBehaviour.gameObject.GetComponentInChildren<ParticleSystemRenderer>().sortingLayerName = "UIFrontEffects";
 				collectibleBehaviour.PutAmountTextOverImage();
-				Color color = this._movingHeartImage.color;
-				color.a = 0.2f;
-				this._movingHeartImage.color = color;
+				Color heartColour = this._movingHeartImage.color;
+				heartColour.a = 0.2f;
+				this._movingHeartImage.color = heartColour;
 				this._movingHeartImage.GetComponentInChildren<Text>().gameObject.SetActive(false);
 			});
 			sequence.AppendInterval(2.3f);
@@ -406,8 +406,8 @@ namespace CatCafe.UI.Delivery
 			// captured only once.
 			yield return StartCoroutine(SetCustomerSkin(instant));
 
-			CatItemData data = _dataManger.CatsDB.GetByID(_catInstance.ItemID);
-			_catAnimation.skeleton.SetSkin(data.ResourceTag);
+			CatItemData catData = _dataManger.CatsDB.GetByID(_catInstance.ItemID);
+			_catAnimation.skeleton.SetSkin(catData.ResourceTag);
 			_customerAnimation.skeleton.SetSlotsToSetupPose();
 			_catAnimation.skeleton.SetSlotsToSetupPose();
 			_customerAnimation.Update(0);
@@ -578,47 +578,47 @@ namespace CatCafe.UI.Delivery
 			// panel is converted from canvas units through the scale factor. The bottom edge is
 			// kept above the height of the menu bar rather than 0.
 			Vector2 location = base.transform.position;
-			Camera main = Camera.main;
-			Canvas component = GameObject.Find("StatusViewCanvas/ResizableCanvas").GetComponent<Canvas>();
-			float num = _menuPanel.GetComponent<RectTransform>().rect.height * component.scaleFactor;
-			Vector2 vector = main.ScreenToViewportPoint(new Vector2(0, num));
-			Rect rect = _panelBG.GetComponent<RectTransform>().rect;
-			float num2 = rect.width / 2f * component.scaleFactor;
-			float num3 = rect.height / 2f * component.scaleFactor;
-			Vector2 screenPoint = new Vector2(num2, num3);
-			Vector2 vector2 = main.ScreenToViewportPoint(screenPoint);
-			Vector2 vector3 = main.WorldToViewportPoint(location);
-			float num4 = vector3.x - vector2.x;
-			float num5 = vector3.x + vector2.x;
-			float num6 = vector3.y - vector2.y;
-			float num7 = vector3.y + vector2.y;
-			float num8 = vector3.x;
-			float num9 = vector3.y;
+			Camera mainCamera = Camera.main;
+			Canvas canvas = GameObject.Find("StatusViewCanvas/ResizableCanvas").GetComponent<Canvas>();
+			float menuBarHeight = _menuPanel.GetComponent<RectTransform>().rect.height * canvas.scaleFactor;
+			Vector2 menuBarTopViewport = mainCamera.ScreenToViewportPoint(new Vector2(0, menuBarHeight));
+			Rect panelRect = _panelBG.GetComponent<RectTransform>().rect;
+			float halfPanelWidth = panelRect.width / 2f * canvas.scaleFactor;
+			float halfPanelHeight = panelRect.height / 2f * canvas.scaleFactor;
+			Vector2 screenPoint = new Vector2(halfPanelWidth, halfPanelHeight);
+			Vector2 halfPanelViewportSize = mainCamera.ScreenToViewportPoint(screenPoint);
+			Vector2 noteViewportPosition = mainCamera.WorldToViewportPoint(location);
+			float leftEdge = noteViewportPosition.x - halfPanelViewportSize.x;
+			float rightEdge = noteViewportPosition.x + halfPanelViewportSize.x;
+			float bottomEdge = noteViewportPosition.y - halfPanelViewportSize.y;
+			float topEdge = noteViewportPosition.y + halfPanelViewportSize.y;
+			float clampedX = noteViewportPosition.x;
+			float clampedY = noteViewportPosition.y;
 			// Left overflow is checked before right overflow. When the panel is wider than the
 			// screen, the right clamp wins.
-			if (num4 < 0f)
+			if (leftEdge < 0f)
 			{
-				num8 = vector2.x;
+				clampedX = halfPanelViewportSize.x;
 			}
-			if (num5 > 1f)
+			if (rightEdge > 1f)
 			{
-				num8 = 1f - vector2.x;
+				clampedX = 1f - halfPanelViewportSize.x;
 			}
 			// Bottom overflow is checked before top overflow, so the top clamp wins when both
 			// apply.
-			if (num6 < vector.y)
+			if (bottomEdge < menuBarTopViewport.y)
 			{
-				num9 = vector.y + vector2.y;
+				clampedY = menuBarTopViewport.y + halfPanelViewportSize.y;
 			}
-			if (num7 > 1f)
+			if (topEdge > 1f)
 			{
-				num9 = 1f - vector2.y;
+				clampedY = 1f - halfPanelViewportSize.y;
 			}
 			// The world position is recomputed only when a clamp moved the point, so an unclamped
 			// note keeps its exact depth.
-			if (Math.Abs(num8 - vector3.x) > Mathf.Epsilon || Math.Abs(num9 - vector3.y) > Mathf.Epsilon)
+			if (Math.Abs(clampedX - noteViewportPosition.x) > Mathf.Epsilon || Math.Abs(clampedY - noteViewportPosition.y) > Mathf.Epsilon)
 			{
-				location = main.ViewportToWorldPoint(new Vector3(num8, num9, 0f));
+				location = mainCamera.ViewportToWorldPoint(new Vector3(clampedX, clampedY, 0f));
 			}
 			base.transform.DOMove(location, 0.2f, false);
 		}
@@ -660,15 +660,15 @@ namespace CatCafe.UI.Delivery
 			Sequence sequence = DOTween.Sequence();
 			foreach (Image image in ImagesToFade)
 			{
-				Color color = image.color;
-				color.a = 0f;
-				image.color = color;
+				Color imageColour = image.color;
+				imageColour.a = 0f;
+				image.color = imageColour;
 			}
 			foreach (Text text in childTexts)
 			{
-				Color color2 = text.color;
-				color2.a = 0f;
-				text.color = color2;
+				Color textColour = text.color;
+				textColour.a = 0f;
+				text.color = textColour;
 			}
 			// Images and texts are first made transparent. The wait lets the panel's 0.5-second
 			// scale-in mostly finish before they fade in.
@@ -677,9 +677,9 @@ namespace CatCafe.UI.Delivery
 			{
 				image.DOFade(1f, animationDuration);
 			}
-			foreach (Text text2 in childTexts)
+			foreach (Text text in childTexts)
 			{
-				text2.DOFade(1f, animationDuration);
+				text.DOFade(1f, animationDuration);
 			}
 			_polaroid.transform.localPosition = new Vector2(-61f, 35f);
 			sequence.Append(_polaroid.DOLocalMove(new Vector2(-57f, -19f), animationDuration, false).SetEase(Ease.OutSine));

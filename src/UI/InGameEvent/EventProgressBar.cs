@@ -105,54 +105,54 @@ namespace CatCafe.UI.InGameEvent
 			this.Milestones.Clear();
 			for (int i = 0; i < activeIGEvent.TierRewards.Count; i++)
 			{
-				Milestone milestone2 =
+				Milestone newMilestone =
 					UnityEngine.Object.Instantiate<Milestone>(this._milestoneSample, base.transform, true);
-				string text = activeIGEvent.TierRewards[i];
-				milestone2.Setup(text, i, this._barColour);
-				bool flag = false;
-				bool flag2 = false;
-				string text2 = string.Empty;
-				string text3 = string.Empty;
+				string tierReward = activeIGEvent.TierRewards[i];
+				newMilestone.Setup(tierReward, i, this._barColour);
+				bool useReplacementReward = false;
+				bool useSecondaryReplacementReward = false;
+				string replacementReward = string.Empty;
+				string secondaryReplacementReward = string.Empty;
 				// Once the event has been completed at least once, a furniture tier shows the
 				// replacement reward instead.
-				if (text.Contains("FURN"))
+				if (tierReward.Contains("FURN"))
 				{
-					flag = (this._igEventManager.NumCompletions > 0);
-					text2 = this._igEventManager.ActiveIGEvent.ReplacementReward;
+					useReplacementReward = (this._igEventManager.NumCompletions > 0);
+					replacementReward = this._igEventManager.ActiveIGEvent.ReplacementReward;
 				}
-				else if (text.Contains("CAT"))
+				else if (tierReward.Contains("CAT"))
 				{
-					text2 = this._igEventManager.ActiveIGEvent.ReplacementReward;
-					text3 = this._igEventManager.ActiveIGEvent.SecondaryReplacementReward;
+					replacementReward = this._igEventManager.ActiveIGEvent.ReplacementReward;
+					secondaryReplacementReward = this._igEventManager.ActiveIGEvent.SecondaryReplacementReward;
 					// If the player already owns the T6 reward, the secondary replacement is
 					// shown, but a completed event overrides it below because the primary
 					// replacement is applied last.
 					if (this._igEventManager.PlayerAlreadyOwnedT6Reward())
 					{
-						flag2 = true;
+						useSecondaryReplacementReward = true;
 					}
 
-					flag = (this._igEventManager.NumCompletions > 0);
+					useReplacementReward = (this._igEventManager.NumCompletions > 0);
 				}
 
 				// Setup may run up to three times on a row; the last call wins, so the order of
 				// these two checks matters.
-				if (flag2)
+				if (useSecondaryReplacementReward)
 				{
-					milestone2.Setup(text3, i, this._barColour);
+					newMilestone.Setup(secondaryReplacementReward, i, this._barColour);
 				}
 
-				if (flag)
+				if (useReplacementReward)
 				{
-					milestone2.Setup(text2, i, this._barColour);
+					newMilestone.Setup(replacementReward, i, this._barColour);
 				}
 
-				milestone2.Initialize(this._inputBlockerManager, this._audioManager);
+				newMilestone.Initialize(this._inputBlockerManager, this._audioManager);
 				// Must follow the Setup calls, since the image is chosen from the final
 				// RewardString.
-				this.UpdateMilestoneImage(milestone2);
-				milestone2.OnMilestoneClicked += this.HandleMilestoneClicked;
-				this.Milestones.Add(milestone2);
+				this.UpdateMilestoneImage(newMilestone);
+				newMilestone.OnMilestoneClicked += this.HandleMilestoneClicked;
+				this.Milestones.Add(newMilestone);
 			}
 
 			// A second pass is needed because first and last are only known once every row exists.

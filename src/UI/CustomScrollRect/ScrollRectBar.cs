@@ -33,19 +33,19 @@ namespace CatCafe.UI.CustomScrollRect
 
 			base.GetComponent<Image>().enabled = true;
 			// Fraction of the scroll range; for example 150 over a width of 600 gives 0.25.
-			float num = this.container.transform.localPosition.x / this.container.Contents.MaxScrollWidth;
-			float num2 = Mathf.Abs(this.leftAnchor) + Mathf.Abs(this.rightAnchor);
-			float num3 = num2 * num;
+			float scrollFraction = this.container.transform.localPosition.x / this.container.Contents.MaxScrollWidth;
+			float trackWidth = Mathf.Abs(this.leftAnchor) + Mathf.Abs(this.rightAnchor);
+			float barOffset = trackWidth * scrollFraction;
 			// Up to half the track the bar moves from the left anchor, beyond that it is placed
 			// relative to the right anchor.
-			if (num3 <= num2 / 2f)
+			if (barOffset <= trackWidth / 2f)
 			{
 				base.transform.localPosition =
-					new Vector2(this.leftAnchor + num3, base.transform.localPosition.y);
+					new Vector2(this.leftAnchor + barOffset, base.transform.localPosition.y);
 			}
 			else
 			{
-				base.transform.localPosition = new Vector2(num3 - this.rightAnchor,
+				base.transform.localPosition = new Vector2(barOffset - this.rightAnchor,
 					base.transform.localPosition.y);
 			}
 

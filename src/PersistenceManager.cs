@@ -433,6 +433,7 @@ public class PersistenceManager : IOfflineSubscribable
                     newBurnt.Add(new PooledEarnedDeliveryInstance(burntInDeliveryID, 1));
                 }
             }
+            earnedDeliveryTracker.BurntInDeliveryPool = newBurnt;
 
             //Move normal delivery IDs to list of PooledEarnedDeliveryInstance
             inventoryInstance.BurntInDeliveryIDs = null;
@@ -450,6 +451,7 @@ public class PersistenceManager : IOfflineSubscribable
                     newNormalDeliveries.Add(new PooledEarnedDeliveryInstance(earnedDeliveryID, 1));
                 }
             }
+            earnedDeliveryTracker.EarnedDeliveryPool = newNormalDeliveries;
 
             inventoryInstance.NormalDeliveryIDs = null;
 

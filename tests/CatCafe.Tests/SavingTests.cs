@@ -58,6 +58,24 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void AnOldSavesBasketIdsBecomeTheTrackersPoolsWhenItIsSaved()
+        {
+            using (var scene = new MainScene())
+            {
+                WorldManager world = scene.Resolve<WorldManager>();
+                InventoryInstance inventory = world.GetInventory();
+                world.WorldInstance.SaveVersion = 24;
+                inventory.BurntInDeliveryIDs = new List<string> { "1", "1" };
+                inventory.NormalDeliveryIDs = new List<string> { "2" };
+
+                scene.Resolve<PersistenceManager>().SaveGame(null);
+                EarnedDeliveryTrackerInstance tracker = world.GetEarnedDeliveryTrackerInstance();
+                Assert.Equal(2, tracker.BurntInDeliveryPool.Single().PoolQuantity);
+                Assert.Equal("2", tracker.EarnedDeliveryPool.Single().DeliveryID);
+            }
+        }
+
+        [Fact]
         public void ASaveToAStoppedServerEndsInTheErrorDialogueWhoseAnswerSavesOnceItIsBack()
         {
             using (var scene = new MainScene())

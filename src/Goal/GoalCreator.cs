@@ -140,10 +140,10 @@ namespace CatCafe.Goal{
                     goalData = CreateEarnBasketsGoal(goalCreationData);
                     break;
                 case GoalType.StartBasket:
-                    goalData = CreateEarnGoal(goalCreationData);
+                    goalData = CreateStartBasketGoal(goalCreationData);
                     break;
                 case GoalType.TapCollectable:
-                    goalData = CreateEarnGoal(goalCreationData);
+                    goalData = CreateTapCollectableBasketGoal(goalCreationData);
                     break;
                 case GoalType.Photo:
                     goalData = CreatePhotoGoal(goalCreationData);
@@ -384,7 +384,7 @@ namespace CatCafe.Goal{
         private GoalItemData CreateStartBasketGoal(GoalCreationItemData goalCreationData){
             GoalItemData goalData = new GoalItemData();
             goalData.ID = goalCreationData.ID;
-            goalData.Type = GoalType.EarnBasket;
+            goalData.Type = GoalType.StartBasket;
             goalData.Amount = DoSmartRoundingOnInt(UnityEngine.Random.Range(goalCreationData.MinTarget,goalCreationData.MaxTarget));
             
             string rewardType = goalCreationData.RewardType + ":" +
@@ -401,11 +401,12 @@ namespace CatCafe.Goal{
         private GoalItemData CreateTapCollectableBasketGoal(GoalCreationItemData goalCreationData){
             GoalItemData goalData = new GoalItemData();
             goalData.ID = goalCreationData.ID;
-            goalData.Type = GoalType.EarnBasket;
+            goalData.Type = GoalType.TapCollectable;
             goalData.Amount = DoSmartRoundingOnInt(UnityEngine.Random.Range(goalCreationData.MinTarget,goalCreationData.MaxTarget));
             
             string rewardType = goalCreationData.RewardType + ":" +
                                       DoSmartRoundingOnInt(UnityEngine.Random.Range(goalCreationData.MinReward,goalCreationData.MaxReward));
+            goalData.CollectType = goalCreationData.CollectType;
 
             string loc = _localizationManager.GetString("GOAL_TAP_COLLECTABLES");
             goalData.Description = string.Format(loc, goalData.Amount.ToString("n0"));

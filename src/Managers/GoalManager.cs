@@ -148,6 +148,9 @@ namespace CatCafe.Managers
                 // check if goals are outdated or if they need to be forcibly replaced
                 if ((CheckGoalsDailyReset() || ((_goalInstances[i] != null && _goalInstances[i].Type != GoalType.AllComplete) & forceNew)))
                 {
+                    // give unclaimed goals their rewards and remove them from the world
+                    GiveReward(normalGoals[i]);
+
                     // Replacing any normal goal also replaces the bonus goal, so its count
                     // restarts alongside the new day's goals.
                     RemoveAllCompleteGoal();
@@ -156,8 +159,6 @@ namespace CatCafe.Managers
                     // remove tracked events from goals
                     _statsManager.RemoveTrackedEventToGoalTracking(normalGoals[i].EventType);
 
-                    // give unclaimed goals their rewards and remove them from the world
-                    GiveReward(normalGoals[i]);
                     // Removed after GiveReward, so a finished but unclaimed goal still pays out
                     // before it disappears.
                     _worldManager.RemoveGoal(normalGoals[i]);

@@ -87,6 +87,47 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void StartBasketAndTapCollectableGoalsCountTheirOwnEvents()
+        {
+            using (var scene = new MainScene())
+            {
+                StatisticsManager stats = scene.Resolve<StatisticsManager>();
+                GoalInstance tokens = DayGoal(scene, GoalType.TapCollectable);
+                Assert.StartsWith("Collect", tokens.Description);
+                // A tapped collectible counts only in the goal's own currency.
+                stats.SendEvent(TrackedEvent.TapCollectable, new Dictionary<string, string> { { "Currency", "SC" } });
+                stats.SendEvent(TrackedEvent.TapCollectable, new Dictionary<string, string> { { "Currency", "Tokens" } });
+                Assert.Equal(1, tokens.currentAmount);
+
+                GoalInstance baskets = DayGoal(scene, GoalType.StartBasket);
+                Assert.StartsWith("Start", baskets.Description);
+                stats.SendEvent(TrackedEvent.StartBasket, null);
+                Assert.Equal(1, baskets.currentAmount);
+            }
+        }
+
+        [Fact]
+        public void ANewDayPaysYesterdaysFinishedGoalsWithoutCountingThemForTodaysBonus()
+        {
+            using (var scene = new MainScene())
+            {
+                GoalManager goals = scene.Resolve<GoalManager>();
+                DayGoal(scene, GoalType.LevelUpCats);
+                GoalInstance[] yesterdays = goals._goalInstances.ToArray();
+                foreach (GoalInstance goal in yesterdays)
+                {
+                    goal.currentAmount = goal.Amount;
+                    goal.DayCreated = goal.DayCreated.AddDays(-1);
+                }
+
+                goals.Setup();
+                Assert.All(yesterdays, goal => Assert.True(goal.RewardGiven));
+                Assert.Empty(goals._goalInstances.Intersect(yesterdays));
+                Assert.Equal(0, goals.AllCompleteGoalInstance.currentAmount);
+            }
+        }
+
+        [Fact]
         public void AMinigameGoalsHelpIconExplainsItsGoal()
         {
             using (var scene = new MainScene())

@@ -93,6 +93,26 @@ namespace CatCafe.Tests
         }
 
         [Fact]
+        public void TheCatStopsBeingPattedOnceTheToyIsLetGo()
+        {
+            using (var scene = new MainScene())
+            {
+                CatInstance cat = StartingCatInTheCafe(scene);
+                var minigames = scene.Resolve<MinigameManager>();
+                minigames.CreateMinigame(cat, MinigameType.CatToy);
+                Frames(30);
+                var toy = Object.FindObjectOfType<MinigameCatToy>();
+                var dummyCat = toy.transform.Find("Window/DummyCat").GetComponent<Spine.Unity.SkeletonAnimation>();
+                string idle = dummyCat.AnimationName;
+
+                // A short pull pats the cat; half a second after the toy is let go it sits idle again.
+                Drag(toy.transform.Find("Window/CatToyBehaviour"), "4,0");
+                Assert.True(minigames.IsMinigameActive);
+                Assert.Equal(idle, dummyCat.AnimationName);
+            }
+        }
+
+        [Fact]
         public void AMessIsCleanedWithADrag()
         {
             using (var scene = new MainScene())

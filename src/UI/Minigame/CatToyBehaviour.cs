@@ -136,14 +136,15 @@ namespace CatCafe.UI.Minigame
                     // DateTime.Now is wall-clock time, so this cooldown ignores Time.timeScale.
                     if(DateTime.Now > _nextAvailableStartPatTime)
                         _startPattingCoroutine = StartCoroutine(DelayPat());
-                }
-                else
-                {
+
                     if (_stopPattingCoroutine != null)
                     {
                         StopCoroutine(_stopPattingCoroutine);
+                        _stopPattingCoroutine = null;
                     }
-                    
+                }
+                else if (_stopPattingCoroutine == null)
+                {
                     _stopPattingCoroutine = StartCoroutine(DelayReturnToIdle());
                 }
 

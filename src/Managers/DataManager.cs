@@ -273,13 +273,11 @@ namespace CatCafe.Managers
             CustomerNameManager.EastAsiaMaleNamesDB.SetItems(AttemptToLoadCustomerNameData("EastAsiaMaleNames", lowerLanguage));
             CustomerNameManager.EastAsiaFemaleNamesDB.SetItems(AttemptToLoadCustomerNameData("EastAsiaFemaleNames", lowerLanguage));
 
-            // The Africa name DBs are filled from the SouthAsia blobs, and the SouthAsia DBs from
-            // the Africa blobs.
-            CustomerNameManager.AfricaMaleNamesDB.SetItems(AttemptToLoadCustomerNameData("SouthAsiaMaleNames", lowerLanguage));
-            CustomerNameManager.AfricaFemaleNamesDB.SetItems(AttemptToLoadCustomerNameData("SouthAsiaFemaleNames", lowerLanguage));
+            CustomerNameManager.AfricaMaleNamesDB.SetItems(AttemptToLoadCustomerNameData("AfricaMaleNames", lowerLanguage));
+            CustomerNameManager.AfricaFemaleNamesDB.SetItems(AttemptToLoadCustomerNameData("AfricaFemaleNames", lowerLanguage));
 
-            CustomerNameManager.SouthAsiaMaleNamesDB.SetItems(AttemptToLoadCustomerNameData("AfricaMaleNames", lowerLanguage));
-            CustomerNameManager.SouthAsiaFemaleNamesDB.SetItems(AttemptToLoadCustomerNameData("AfricaFemaleNames", lowerLanguage));
+            CustomerNameManager.SouthAsiaMaleNamesDB.SetItems(AttemptToLoadCustomerNameData("SouthAsiaMaleNames", lowerLanguage));
+            CustomerNameManager.SouthAsiaFemaleNamesDB.SetItems(AttemptToLoadCustomerNameData("SouthAsiaFemaleNames", lowerLanguage));
 
             CustomerNameManager.SouthAmericaPolynesiaMaleNamesDB.SetItems(AttemptToLoadCustomerNameData("SouthAmericaPolynesiaMaleNames", lowerLanguage));
             CustomerNameManager.SouthAmericaPolynesiaFemaleNamesDB.SetItems(AttemptToLoadCustomerNameData("SouthAmericaPolynesiaFemaleNames", lowerLanguage));

@@ -41,6 +41,8 @@ namespace CatCafe.Tests
             Assert.Contains("GDPR_PRIVACY_POLICY_TITLE", data.LocalisedStrings.Keys);
             Assert.NotNull(data.MiscConfigData);
             Assert.NotEmpty(data.CustomerNameManager.AfricaFemaleNamesDB.Items);
+            Assert.Equal("Kwame", data.CustomerNameManager.LookupFirstName("AFM_001", Region.Africa, true));
+            Assert.Equal("Arjun", data.CustomerNameManager.LookupFirstName("SAM_001", Region.SouthAsia, true));
             Assert.NotEmpty(data.NewsDB.Items);
 
             // IDs the code names, and the IDs rows name.

@@ -8,7 +8,7 @@ namespace CatCafe.UI.Effects
 {
     /// <summary>
     /// Floating text that eases upward by FloatDistance and destroys itself DeathTimer seconds
-    /// after Awake.
+    /// after Start.
     /// </summary>
     public class FloatyTextBehaviour : UIBehaviour
     {
@@ -38,8 +38,6 @@ namespace CatCafe.UI.Effects
                 behaviour.transform.position = position;
                 behaviour.transform.SetParent(parent);
                 behaviour.transform.localScale = Vector3.one;
-                // Awake runs inside Create, so the destroy timer uses the prefab's DeathTimer, not
-                // this value. The value set here only changes the SmoothDamp smoothing time.
                 behaviour.DeathTimer = deathTimer;
 
                 if (!string.IsNullOrEmpty(text))
@@ -96,12 +94,11 @@ namespace CatCafe.UI.Effects
         {
             text = GetComponentInChildren<Text>();
             transform = GetComponent<RectTransform>();
-
-            Destroy(gameObject, DeathTimer);
         }
 
         private void Start()
         {
+            Destroy(gameObject, DeathTimer);
             targetPosition = transform.anchoredPosition + Vector2.up * FloatDistance;
             velocity = Vector2.zero;
         }

@@ -606,16 +606,15 @@ namespace CatCafe.Managers
         }
 
         /// <summary>
-        /// Pays out tiers 0 through Count-2 when an unlock-reward event finishes, so the last tier
-        /// in TierRewards is never granted here. Animations are off, and the call counts as a
-        /// successive playthrough only when NumCompletions is 0.
+        /// Pays out tiers 0 through Count-1 when an unlock-reward event finishes. Animations are
+        /// off, and the call counts as a successive playthrough only when NumCompletions is 0.
         /// </summary>
         public void OnEventFinishedHandler(IGEventData eventData)
         {
             if(eventData.EventType == IGEventType.UnlockReward)
             {
                 int totalTier = eventData.TierRewards.Count() - 1;
-                for(int i = 0; i < totalTier; i++)
+                for(int i = 0; i <= totalTier; i++)
                 {
                     GiveEventReward(i, _igEventManager.NumCompletions == 0, false);
                 }
